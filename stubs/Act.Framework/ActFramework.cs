@@ -1,0 +1,1 @@
+namespace Act.Framework { public class ActFramework {} }

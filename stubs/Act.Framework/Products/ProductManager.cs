@@ -1,0 +1,19 @@
+// Stand-in for the CRM engine's product manager: the product catalogue (PRODUCT table) and the
+// products placed on opportunities (OPPORTUNITY_PRODUCT table).
+namespace Act.Framework.Products
+{
+    public partial class ProductManager : Entities.EntityManager
+    {
+        internal ProductManager(ActFramework framework) : base(framework, RecordType.Product, "PRODUCT")
+        {
+            OpportunityProductManager = new OpportunityProductManager(framework);
+        }
+
+        public OpportunityProductManager OpportunityProductManager { get; }
+    }
+
+    public partial class OpportunityProductManager : Entities.EntityManager
+    {
+        internal OpportunityProductManager(ActFramework framework) : base(framework, RecordType.OpportunityProduct, "OPPORTUNITY_PRODUCT") { }
+    }
+}

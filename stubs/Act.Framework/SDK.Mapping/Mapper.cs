@@ -1,0 +1,216 @@
+// Small working replacement of the engine SDK's mapper: model properties that carry a FieldMap
+// read and write that field of a record; other properties match the engine object's properties
+// by name; a model's CustomFields dictionary holds the user-defined fields.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Act.Framework.Database;
+using Act.Framework.MutableEntities;
+using Act.SDK.Mapping.Converters;
+
+namespace Act.SDK.Mapping.Converters
+{
+    public enum DetailFormats
+    {
+        Default = 0, None, Short, Basic, Summary, Detail, Full, All, ReadOnly
+    }
+}
+
+namespace Act.SDK.Mapping
+{
+    public class Mapper : IFieldSource
+    {
+        readonly MapHint hint;
+
+        public Mapper(MapHint hint, List<ICustomFieldInfo> customFields, List<string> schemaDescriptors, double frameworkVersion)
+        {
+            this.hint = hint;
+            TypeMappedTo = hint?.ModelType;
+            CustomFields = customFields ?? new List<ICustomFieldInfo>();
+            SchemaDescriptors = schemaDescriptors ?? new List<string>();
+        }
+
+        /// <summary>The model type this map serves.</summary>
+        public Type TypeMappedTo { get; }
+
+        public List<ICustomFieldInfo> CustomFields { get; }
+
+        public List<string> SchemaDescriptors { get; }
+
+        public ICustomFieldInfo Get(string name)
+        {
+            var property = TypeMappedTo?.GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+            var column = property?.GetCustomAttribute<FieldMap>()?.Column;
+            if (column != null)
+                return Field(column);
+            return CustomFields.FirstOrDefault(f => Matches(f, name));
+        }
+
+        /// <summary>A field of a nested model (an address of a contact, say): prefix of the parent property, column of the nested one.</summary>
+        public ICustomFieldInfo Get(PropertyInfo parent, string name)
+        {
+            var prefix = parent?.GetCustomAttribute<FieldMap>()?.Column;
+            var property = parent?.PropertyType.GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+            var column = property?.GetCustomAttribute<FieldMap>()?.Column;
+            return prefix == null || column == null ? null : Field(prefix + column);
+        }
+
+        static bool Matches(ICustomFieldInfo f, string name)
+            => string.Equals(f.UniqueName, name, StringComparison.OrdinalIgnoreCase)
+               || string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase)
+               || string.Equals(f.Name?.Replace(" ", ""), name.Replace(" ", ""), StringComparison.OrdinalIgnoreCase);
+
+        ICustomFieldInfo Field(string column)
+            => CustomFields.FirstOrDefault(f => string.Equals(f.UniqueName, column, StringComparison.OrdinalIgnoreCase))
+               ?? new CustomFieldInfo(new DBFieldDescriptor(null, column, column, FieldDataType.String));
+
+        public TModel MapFromEntity<TModel, TWrap, TEntity>(TWrap source, TModel model = default(TModel), DetailFormats format = default(DetailFormats)) where TWrap : FrameworkEntity<TEntity>
+        {
+            model = MapFromWithoutCustomFields<TModel, TWrap, TEntity>(source, model, format);
+            var row = source == null ? null : (source.Entity as MutableEntity)?.Row;
+            var custom = model == null ? null : typeof(TModel).GetProperty("CustomFields");
+            if (row != null && custom != null)
+            {
+                var values = custom.GetValue(model) as IDictionary<string, object> ?? (IDictionary<string, object>)Activator.CreateInstance(custom.PropertyType.IsInterface ? typeof(Dictionary<string, object>) : custom.PropertyType);
+                foreach (var field in CustomFields.Where(f => f.IsCustom))
+                    values[field.UniqueName] = row[field.UniqueName];
+                custom.SetValue(model, values);
+            }
+            return model;
+        }
+
+        public TModel MapFromWithoutCustomFields<TModel, TWrap, TEntity>(TWrap source, TModel model = default(TModel), DetailFormats format = default(DetailFormats)) where TWrap : FrameworkEntity<TEntity>
+        {
+            if (source == null || source.Entity == null)
+                return model;
+            object target = model == null ? Activator.CreateInstance<TModel>() : (object)model;
+            CopyFrom(source.Entity, target, "");
+            ResetChanges(target);
+            return (TModel)target;
+        }
+
+        public void MapToEntity<TModel, TWrap, TEntity>(TModel model, TWrap target, bool partial = false, string[] excluded = null, DetailFormats format = default(DetailFormats)) where TWrap : FrameworkEntity<TEntity>
+        {
+            MapToWithoutCustomFields<TModel, TWrap, TEntity>(model, target, partial, excluded, format);
+            var entity = target.Entity as MutableEntity;
+            var custom = typeof(TModel).GetProperty("CustomFields")?.GetValue(model) as IDictionary<string, object>;
+            if (entity == null || custom == null || (partial && !Changed(model, "CustomFields")))
+                return;
+            foreach (var value in custom)
+            {
+                var field = CustomFields.FirstOrDefault(f => f.IsCustom && Matches(f, value.Key));
+                if (field != null)
+                    entity[field.UniqueName] = value.Value;
+            }
+        }
+
+        public void MapToWithoutCustomFields<TModel, TWrap, TEntity>(TModel model, TWrap target, bool partial = false, string[] excluded = null, DetailFormats format = default(DetailFormats)) where TWrap : FrameworkEntity<TEntity>
+        {
+            if (model == null || target == null || target.Entity == null)
+                return;
+            foreach (var property in typeof(TModel).GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanRead && p.GetIndexParameters().Length == 0))
+            {
+                if ((partial && !Changed(model, property.Name)) || (excluded != null && excluded.Contains(property.Name)))
+                    continue;
+                CopyTo(property, property.GetValue(model), target.Entity, "");
+            }
+        }
+
+        static bool Changed(object model, string name)
+            => (model.GetType().GetProperty("ChangedProperties")?.GetValue(model) as IEnumerable<string>)?.Contains(name) ?? true;
+
+        static void ResetChanges(object model)
+            => (model.GetType().GetProperty("ChangedProperties")?.GetValue(model) as ICollection<string>)?.Clear();
+
+        /// <summary>Fills the model's properties from the entity: mapped fields from its record, the rest by name.</summary>
+        static void CopyFrom(object entity, object model, string prefix)
+        {
+            var row = (entity as MutableEntity)?.Row;
+            foreach (var property in model.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanWrite && p.GetIndexParameters().Length == 0))
+            {
+                var column = property.GetCustomAttribute<FieldMap>()?.Column;
+                if (column != null && row != null)
+                {
+                    if (IsNested(property.PropertyType))
+                    {
+                        var nested = Activator.CreateInstance(property.PropertyType);
+                        CopyFrom(entity, nested, prefix + column);
+                        ResetChanges(nested);
+                        property.SetValue(model, nested);
+                    }
+                    else
+                        Set(property, model, row[prefix + column]);
+                    continue;
+                }
+                if (prefix.Length > 0)
+                    continue;
+                var source = entity.GetType().GetProperty(property.Name, BindingFlags.Public | BindingFlags.Instance);
+                if (source != null && source.CanRead && source.GetIndexParameters().Length == 0)
+                    Set(property, model, source.GetValue(entity));
+            }
+        }
+
+        static void CopyTo(PropertyInfo property, object value, object entity, string prefix)
+        {
+            var column = property.GetCustomAttribute<FieldMap>()?.Column;
+            var mutable = entity as MutableEntity;
+            if (column != null && mutable != null)
+            {
+                if (IsNested(property.PropertyType))
+                {
+                    if (value != null)
+                        foreach (var inner in property.PropertyType.GetProperties().Where(p => p.GetIndexParameters().Length == 0 && Changed(value, p.Name)))
+                            CopyTo(inner, inner.GetValue(value), entity, prefix + column);
+                }
+                else
+                    mutable[prefix + column] = value;
+                return;
+            }
+            if (prefix.Length > 0)
+                return;
+            var target = entity.GetType().GetProperty(property.Name, BindingFlags.Public | BindingFlags.Instance);
+            if (target != null && target.CanWrite && target.GetSetMethod() != null)
+            {
+                var converted = Convert(value, target.PropertyType, out var ok);
+                if (ok) target.SetValue(entity, converted);
+            }
+        }
+
+        static bool IsNested(Type type) => type.IsClass && type != typeof(string) && !typeof(IEnumerable).IsAssignableFrom(type);
+
+        static void Set(PropertyInfo property, object model, object value)
+        {
+            var converted = Convert(value, property.PropertyType, out var ok);
+            if (ok) property.SetValue(model, converted);
+        }
+
+        /// <summary>Converts between the engine's and the model's types where a plain conversion exists.</summary>
+        internal static object Convert(object value, Type type, out bool ok)
+        {
+            ok = true;
+            if (value == null || value is DBNull)
+                return type.IsValueType && Nullable.GetUnderlyingType(type) == null ? Activator.CreateInstance(type) : null;
+            if (type.IsInstanceOfType(value))
+                return value;
+            var target = Nullable.GetUnderlyingType(type) ?? type;
+            try
+            {
+                if (target.IsEnum)
+                    return value is string s ? Enum.Parse(target, s, true) : Enum.ToObject(target, value);
+                if (target == typeof(string))
+                    return value.ToString();
+                if (target == typeof(Guid))
+                    return Guid.Parse(value.ToString());
+                if (value is IConvertible)
+                    return System.Convert.ChangeType(value, target, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            catch (Exception)
+            {
+            }
+            ok = false;
+            return null;
+        }
+    }
+}

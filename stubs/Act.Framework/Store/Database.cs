@@ -1,0 +1,171 @@
+// Stand-in for the CRM engine's database: one in-memory store per (server, database), shared by
+// every session of the process and seeded from seed.json in the install folder.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Microsoft.Win32;
+using Newtonsoft.Json;
+
+namespace Act.Framework.Store
+{
+    public sealed class Database
+    {
+        static readonly ConcurrentDictionary<string, Database> open = new ConcurrentDictionary<string, Database>(StringComparer.OrdinalIgnoreCase);
+        readonly ConcurrentDictionary<string, Table> tables = new ConcurrentDictionary<string, Table>(StringComparer.OrdinalIgnoreCase);
+
+        Database(string name, SeedData seed)
+        {
+            Name = name;
+            Seed = seed;
+            Schema = seed.RecordTypes.ToDictionary(r => r.Name, r => r, StringComparer.OrdinalIgnoreCase);
+            foreach (var user in seed.Users)
+            {
+                var row = Table("USERS").Insert(user.ID == Guid.Empty ? Guid.NewGuid() : user.ID);
+                row["USERNAME"] = user.Name;
+                row["PASSWORD"] = user.Password;
+                row["ROLE"] = user.Role;
+                row["DISPLAYNAME"] = user.DisplayName ?? user.Name;
+                row["ISACTIVE"] = true;
+            }
+        }
+
+        public string Name { get; }
+        public SeedData Seed { get; }
+        public Dictionary<string, RecordTypeSeed> Schema { get; }
+        public object Sync { get; } = new object();
+
+        public Table Table(string name) => tables.GetOrAdd(name, n => new Table(n));
+
+        /// <summary>The install folder that the registry names, as the site finds it.</summary>
+        public static string InstallPath
+        {
+            get
+            {
+                var key = Registry.LocalMachine.OpenSubKey(@"Software\Act\Install");
+                return key?.GetValue("InstallPath")?.ToString();
+            }
+        }
+
+        public static string PadFile(string database) => Path.Combine(InstallPath ?? ".", "PadFiles", database + ".pad");
+
+        /// <summary>A database exists when its .pad file does; its store is seeded on first open.</summary>
+        public static Database Open(string server, string database)
+        {
+            if (string.IsNullOrEmpty(database) || !File.Exists(PadFile(database)))
+                throw new DatabaseNotFoundException(string.Format("Database '{0}' was not found on server '{1}'.", database, server));
+            return open.GetOrAdd(database, n => new Database(n, SeedData.Load()));
+        }
+
+        public static Database Create(string database)
+        {
+            File.WriteAllText(PadFile(database), string.Format("<pad database=\"{0}\" />", database));
+            return open.GetOrAdd(database, n => new Database(n, SeedData.Load()));
+        }
+    }
+
+    public sealed class Table
+    {
+        readonly ConcurrentDictionary<Guid, Row> rows = new ConcurrentDictionary<Guid, Row>();
+
+        public Table(string name) { Name = name; }
+
+        public string Name { get; }
+        public IEnumerable<Row> Rows => rows.Values.OrderBy(r => r.Sequence);
+
+        public Row Insert(Guid id)
+        {
+            var row = new Row(id);
+            rows[id] = row;
+            return row;
+        }
+
+        public void Put(Row row) => rows[row.ID] = row;
+        public Row Get(Guid id) => rows.TryGetValue(id, out var row) ? row : null;
+        public bool Remove(Guid id) => rows.TryRemove(id, out _);
+    }
+
+    /// <summary>A record: its field values keyed by column name.</summary>
+    public sealed class Row
+    {
+        static long sequence;
+
+        public Row(Guid id)
+        {
+            ID = id;
+            Sequence = System.Threading.Interlocked.Increment(ref sequence);
+        }
+
+        public Guid ID { get; }
+        public long Sequence { get; }
+        public Dictionary<string, object> Values { get; } = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+
+        public object this[string column]
+        {
+            get => Values.TryGetValue(column, out var v) ? v : null;
+            set => Values[column] = value;
+        }
+
+        public Row Copy(Guid id)
+        {
+            var row = new Row(id);
+            foreach (var v in Values) row.Values[v.Key] = v.Value;
+            return row;
+        }
+    }
+
+    public class SeedData
+    {
+        public List<UserSeed> Users { get; set; } = new List<UserSeed>();
+        public List<RoleSeed> Roles { get; set; } = new List<RoleSeed>();
+        public List<RecordTypeSeed> RecordTypes { get; set; } = new List<RecordTypeSeed>();
+        public Dictionary<string, List<string>> PickLists { get; set; } = new Dictionary<string, List<string>>();
+        public List<TypeSeed> ActivityTypes { get; set; } = new List<TypeSeed>();
+        public List<TypeSeed> HistoryTypes { get; set; } = new List<TypeSeed>();
+
+        public static SeedData Load()
+        {
+            var file = Path.Combine(Database.InstallPath ?? ".", "seed.json");
+            return JsonConvert.DeserializeObject<SeedData>(File.ReadAllText(file));
+        }
+    }
+
+    public class UserSeed
+    {
+        public Guid ID { get; set; }
+        public string Name { get; set; }
+        public string DisplayName { get; set; }
+        public string Password { get; set; }
+        public string Role { get; set; }
+    }
+
+    public class RoleSeed
+    {
+        public string Name { get; set; }
+        public List<Guid> Features { get; set; } = new List<Guid>();
+    }
+
+    public class RecordTypeSeed
+    {
+        public string Name { get; set; }
+        public string Table { get; set; }
+        public List<FieldSeed> Fields { get; set; } = new List<FieldSeed>();
+    }
+
+    public class FieldSeed
+    {
+        public string Column { get; set; }
+        public string Name { get; set; }
+        public string Type { get; set; }
+        public bool AllowEmpty { get; set; } = true;
+        public bool Custom { get; set; }
+        public string PickList { get; set; }
+    }
+
+    public class TypeSeed
+    {
+        public int ID { get; set; }
+        public string Name { get; set; }
+    }
+}

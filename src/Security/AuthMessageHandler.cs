@@ -7,8 +7,16 @@
  */
 using System;
 using System.Configuration;
+using System.Globalization;
+using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using act.web.api.Auth;
+using act.web.api.Constants;
+using Act.SDK.Mapping;
 using act.web.http.Services;
 using log4net;
 using System.Text.RegularExpressions;
@@ -45,7 +53,52 @@ namespace act.web.api.Security
 
 		public IJsonWebTokenParser TokenParser { get; protected set; }
 
+		/// <summary>
+		/// Signs the user on with Basic credentials and the Act- headers, and answers with a bearer
+		/// token of the user's claims: 401 when the logon fails, 403 when it is forbidden.
+		/// </summary>
+		protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+		{
+			try
+			{
+				string username = null, password = null;
+				var authorization = request.Headers.Authorization;
+				if (authorization != null && string.Equals(authorization.Scheme, "Basic", StringComparison.OrdinalIgnoreCase) && authorization.Parameter != null)
+				{
+					var credentials = Encoding.UTF8.GetString(Convert.FromBase64String(authorization.Parameter));
+					var separator = credentials.IndexOf(':');
+					username = separator < 0 ? credentials : credentials.Substring(0, separator);
+					password = separator < 0 ? string.Empty : credentials.Substring(separator + 1);
+				}
+
+				var server = GetHeader(request, Headers.Server);
+				var database = GetHeader(request, Headers.Database);
+				var tier = GetHeader(request, Headers.Tier);
+				IsAttemptedWithValidCredentials(request, username, server, database);
+
+				var isElevated = HmacKeyVerification.IsValidRequest(request);
+				var id = ActAuthenticator.Connect(AuthenticationMechanisms.BasicAuthentication, username, password, server, database, tier, isElevated, false);
+
+				var claims = new Claims(id, username, server, database, tier, request.RequestUri.Host, DateTime.UtcNow, CultureInfo.CurrentCulture.Name);
+				return Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { RequestMessage = request, Content = new StringContent(TokenParser.Encode(claims)) });
+			}
+			catch (ForbiddenException ex)
+			{
+				return Task.FromResult(request.CreateResponse(HttpStatusCode.Forbidden, ex.Model));
+			}
+			catch (Exception ex)
+			{
+				log.ErrorFormat("Unauthorized: {0}", ex.Message);
+				return Task.FromResult(request.CreateErrorResponse(HttpStatusCode.Unauthorized, "Invalid credentials"));
+			}
+		}
+
 		#region Private Methods
+
+		private static string GetHeader(HttpRequestMessage request, string name)
+		{
+			return request.Headers.TryGetValues(name, out var values) ? values.FirstOrDefault() : null;
+		}
 
 		private String GetClientIp(HttpRequestMessage request)
 		{

@@ -2,9 +2,14 @@
  * Holds a token parser, instance provider, authenticator and logger for a Web API message handler.
  * It overrides nothing, so requests reach the inner handler unchanged.
  */
+using System;
+using System.Net;
 using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
 using act.web.api.Auth;
 using act.web.http.Services;
+using Act.SDK.Mapping;
 using log4net;
 using System.Web;
 
@@ -33,5 +38,30 @@ namespace act.web.api.Security
 		public IActInstanceProvider InstanceProvider { get; protected set; }
 
 		public IJsonWebTokenParser TokenParser { get; protected set; }
+
+		/// <summary>
+		/// Renews the session of the bearer token's user: a fresh framework on the next request.
+		/// </summary>
+		protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+		{
+			try
+			{
+				var claims = TokenParser.Decode<Claims>(request.Headers.Authorization?.Parameter);
+				lock (cacheLock)
+				{
+					ActAuthenticator.Connect(AuthenticationMechanisms.BearerToken, claims.Username, "", claims.Server, claims.Database, claims.Tier, HmacKeyVerification.IsValidRequest(request), true);
+				}
+				return Task.FromResult(request.CreateResponse(HttpStatusCode.NoContent));
+			}
+			catch (ForbiddenException ex)
+			{
+				return Task.FromResult(request.CreateResponse(HttpStatusCode.Forbidden, ex.Model));
+			}
+			catch (Exception ex)
+			{
+				log.ErrorFormat("Cache Refresh: {0}", ex.Message);
+				return Task.FromResult(request.CreateErrorResponse(HttpStatusCode.Unauthorized, "Invalid token"));
+			}
+		}
 	}
 }

@@ -1,0 +1,11 @@
+using System.Security;
+
+namespace act.web.api.Security.Providers
+{
+  public interface IEncryptor
+  {
+    SecureString Encrypt(SecureString input);
+
+    SecureString Decrypt(SecureString input);
+  }
+}

@@ -13,6 +13,7 @@ using Act.Framework;
 using Act.Framework.Activities;
 using Act.Framework.Lookups;
 using Act.SDK.Mapping;
+using FilterClause = Act.Framework.FilterClause;
 using act.web.api.Services;
 using Microsoft.AspNet.OData.Query;
 using Microsoft.OData.UriParser;
@@ -23,21 +24,6 @@ using System.Linq;
 
 namespace act.web.api.OData
 {
-    /// <summary>
-    /// Pairs a list of Criteria with an optional OData binary operator kind; the constructor starts
-    /// the list empty, so a new instance never has a null CriteriaNode.
-    /// </summary>
-    public class LookupNode
-    {
-        public BinaryOperatorKind? OperatorKind { get; set; }
-        public List<Criteria> CriteriaNode { get; set; }
-
-        public LookupNode()
-        {
-            CriteriaNode = new List<Criteria>();
-        }
-    }
-
     public static class ActivityODataBinder
     {
         /// <summary>

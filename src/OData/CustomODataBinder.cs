@@ -17,6 +17,7 @@ using Act.Framework.CustomEntities;
 using Act.Framework.MutableEntities;
 using Act.SDK.Mapping;
 using Act.Shared.Collections;
+using FilterClause = Act.Framework.FilterClause;
 using act.web.api.Models;
 using Microsoft.OData;
 using Microsoft.OData.Edm;
@@ -412,7 +413,7 @@ namespace act.web.api.OData
 
             // Always returns a wrapper, even when no descriptor was found, and carries the
             // possibly renamed name such as "CompanyID".
-            return new ActCustomPropertyDescriptor(propertyName, descriptor);
+            return new ActCustomPropertyDescriptor(propertyName, (CustomEntityFieldDescriptor)descriptor);
         }
 
         /// <summary>

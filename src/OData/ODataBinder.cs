@@ -17,6 +17,7 @@ using Act.Framework.Opportunities;
 using Act.SDK.Mapping;
 using Act.Shared;
 using Act.Shared.Collections;
+using FilterClause = Act.Framework.FilterClause;
 using act.web.api.Models;
 using Microsoft.AspNet.OData;
 using Microsoft.AspNet.OData.Query;
@@ -246,7 +247,7 @@ namespace act.web.api.OData
 		/// function nodes, a wrapper for property and constant leaves, and null for node kinds it
 		/// does not handle. T is the model type whose mapper resolves unqualified property names.
 		/// </summary>
-		internal static IFilterCriteria Bind<T>(QueryNode node, IEdmModel model, IDictionary<System.Type, Mapper> mappers, ActFramework framework)
+		internal static IFilterCriteria Bind<T>(this QueryNode node, IEdmModel model, IDictionary<System.Type, Mapper> mappers, ActFramework framework)
 		{
 			switch (node.Kind)
 			{

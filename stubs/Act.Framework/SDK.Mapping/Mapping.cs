@@ -129,6 +129,9 @@ namespace Act.SDK.Mapping
     public interface IFieldSource
     {
         ICustomFieldInfo Get(string name);
+
+        /// <summary>A field of a nested model, under the parent property's column prefix.</summary>
+        ICustomFieldInfo Get(PropertyInfo parent, string name);
     }
 
     /// <summary>Wraps an engine object for the mapper.</summary>

@@ -1,0 +1,71 @@
+// Stand-in for the CRM engine's schema metadata: tables, their columns and the columns' data types.
+using Act.Framework.Database;
+
+namespace Act.Framework.MetaData
+{
+    public enum DomainEnum
+    {
+        Text,
+        Integer,
+        Bits,
+        Date,
+        DateTime,
+        Float,
+        Decimal,
+        Currency,
+        Money,
+        Address
+    }
+
+    public partial class Table
+    {
+        internal Table(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+    }
+
+    public partial class Column
+    {
+        internal Column(string name, DataType dataType)
+        {
+            Name = name;
+            DataType = dataType;
+        }
+
+        public string Name { get; }
+
+        public DataType DataType { get; }
+    }
+
+    public partial class DataType
+    {
+        internal DataType(DomainEnum domain)
+        {
+            DomainEnum = domain;
+        }
+
+        public DomainEnum DomainEnum { get; }
+
+        /// <summary>The domain of a field type.</summary>
+        internal static DomainEnum DomainOf(FieldDataType type)
+        {
+            switch (type)
+            {
+                case FieldDataType.Int: return DomainEnum.Integer;
+                case FieldDataType.Decimal: return DomainEnum.Decimal;
+                case FieldDataType.Money: return DomainEnum.Currency;
+                case FieldDataType.Bit: return DomainEnum.Bits;
+                case FieldDataType.Date: return DomainEnum.Date;
+                case FieldDataType.DateTime:
+                case FieldDataType.DateTimeOffset:
+                case FieldDataType.DateTimeOffsetMDYTZ:
+                case FieldDataType.Time:
+                case FieldDataType.TimeStamp: return DomainEnum.DateTime;
+                default: return DomainEnum.Text;
+            }
+        }
+    }
+}

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="WebApiApplication.cs" Inherits="act.web.api.WebApiApplication" Language="C#" %>

@@ -1,0 +1,14 @@
+using System;
+
+namespace act.web.api.models.WebHooks
+{
+    /// <summary>A webhook sign-up as the service lists it.</summary>
+    public class RegistrationViewModel
+    {
+        public Guid Id { get; set; }
+
+        public string Server { get; set; }
+
+        public string Database { get; set; }
+    }
+}

@@ -33,6 +33,6 @@ namespace act.web.api.Tests
             return install;
         });
 
-        public static string Path => path.Value;
+        public static string Folder => path.Value;
     }
 }

@@ -16,8 +16,8 @@ namespace act.web.api.Tests
 
         static ActConnector NewConnector()
         {
-            Assert.NotNull(Install.Path);
-            return new ActConnector(new NeededMapProvider(typeof(WebApiApplication).Assembly), LogManager.GetLogger(typeof(SignOnTests)));
+            Assert.NotNull(Install.Folder);
+            return new ActConnector(new NeededMapProvider(typeof(Claims).Assembly), LogManager.GetLogger(typeof(SignOnTests)));
         }
 
         [Fact]

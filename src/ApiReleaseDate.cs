@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-namespace act.web.api.Security
+namespace act.web.api
 {
 	/// <summary>
 	/// The release date of this API, part of the key of the trusted clients' signatures.

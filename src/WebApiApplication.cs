@@ -288,6 +288,12 @@ namespace act.web.api
 			container.Register<IWebhooksService, WebhooksService>(Lifestyle.Transient);
 			container.Register<IUserPreferencesService, UserPreferencesService>(Lifestyle.Transient);
 			container.Register<ITeamsService, TeamsService>(Lifestyle.Transient);
+			container.Register<ISyncDataService, SyncDataService>(Lifestyle.Transient);
+
+			// notification services: the topic client publishes only while AWSSNSEnabled is true
+			container.Register<Amazon.SimpleNotificationService.IAmazonSimpleNotificationService>(() => new Amazon.SimpleNotificationService.AmazonSimpleNotificationServiceClient(new Amazon.Runtime.BasicAWSCredentials("dummy", "dummy"), new Amazon.SimpleNotificationService.AmazonSimpleNotificationServiceConfig { ServiceURL = ConfigurationManager.AppSettings["AWSSNSServiceURL"], AuthenticationRegion = "us-east-1" }), Lifestyle.Singleton);
+			container.Register<act.web.api.Services.SNS.ISnsPublishService, act.web.api.Services.SNS.SnsPublishService>(Lifestyle.Singleton);
+			container.Register<INotificationService, NotificationService>(Lifestyle.Transient);
 
 			// preferences services
 			container.Register<ISalutationPreferenceService, SalutationPreferenceService>(Lifestyle.Transient);

@@ -387,7 +387,7 @@ namespace act.web.api.OData
 
                 switch (displayName)
                 {
-                    case "act.web.api.models.Contacts.EmbeddedCompany":
+                    case "act.web.api.models.Companies.EmbeddedCompany":
                         propertyName = "CompanyID";
                         break;
 
@@ -395,12 +395,12 @@ namespace act.web.api.OData
                         propertyName = "ContactID";
                         break;
 
-                    case "act.web.api.models.Contacts.EmbeddedGroup":
+                    case "act.web.api.models.Groups.EmbeddedGroup":
                         propertyName = "GroupID";
                         break;
 
-                        case "act.web.api.models.Contacts.EmbeddedOpportunity":
-                        propertyName = "OpportunityID";
+                        case "act.web.api.models.Opportunities.EmbeddedOpportunity":
+                        propertyName = "OPPORTUNITYID";
                         break;
                 }
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
-using act.web.api.Exceptions;
 using act.web.api.Internal.Extensions.Types;
 using act.web.api.Models;
 using act.web.api.models;
@@ -16,7 +15,6 @@ using act.web.api.models.Utilities;
 using act.web.api.OData;
 using Act.Framework;
 using Act.Framework.Activities;
-using Act.Framework.Activities.SortSpecificities;
 using Act.Framework.CalendarDelegates;
 using Act.Framework.Companies;
 using Act.Framework.Contacts;
@@ -30,6 +28,9 @@ using Act.SDK.Mapping.Exceptions;
 using log4net;
 using Microsoft.AspNet.OData.Query;
 using System.Web.Http.ModelBinding;
+using Company = Act.Framework.Companies.Company;
+using Group = Act.Framework.Groups.Group;
+using Opportunity = Act.Framework.Opportunities.Opportunity;
 
 namespace act.web.api.Services
 {
@@ -52,7 +53,7 @@ namespace act.web.api.Services
         /// occurrence is not visible to the current user or the contact ID matches no contact. A
         /// contact that is already attached is not added twice; its existing entry is returned.
         /// </summary>
-        public models.Activities.EmbededActivityContact AddContact(string occurrenceID, Guid contactID, ActFramework framework, IDictionary<Type, Mapper> mappers)
+        public models.Activities.EmbededActivityContact AddContact(string occurrenceID, Guid contactID, ActFramework framework, IDictionary<Type, Mapper> mappers, Action<ActivityOccurrence, ActivityOccurrence, string> notificationCallback)
         {
             Mapper mapper = mappers[typeof(models.Activities.EmbededActivityContact)];
             var parts = Split(occurrenceID);
@@ -76,6 +77,7 @@ namespace act.web.api.Services
                     {
                         domainActivity.ActivityContacts.Add(contacts[0]);
                         domainActivity.Update();
+                        notificationCallback?.Invoke(Get(occurrenceID, DetailFormats.None, framework, mappers), null, EventService.TaskUpdated);
                     }
 
                     ActivityContact ac = domainActivity.ActivityContacts.Cast<ActivityContact>().First(c => c.Key == contactID);
@@ -115,7 +117,7 @@ namespace act.web.api.Services
         /// as one ModelStateException after every task has been tried. Tasks cleared before a
         /// failure stay cleared, and tasks that are already cleared are skipped without error.
         /// </summary>
-        public bool ClearTasks(TaskListClearRequest clearTasks, ActFramework framework, IDictionary<Type, Mapper> mappers)
+        public bool ClearTasks(TaskListClearRequest clearTasks, ActFramework framework, IDictionary<Type, Mapper> mappers, Action<ActivityOccurrence, ActivityOccurrence, string> notificationCallback)
         {
             ModelStateDictionary lastException = new ModelStateDictionary();
             var taskIds = clearTasks.Tasks;
@@ -189,7 +191,7 @@ namespace act.web.api.Services
                         history.HistoryType = historyType;
                         framework.Activities.ClearActivity(activity, grantors[0], history);
                     }
-
+                    notificationCallback?.Invoke(Get(taskId, DetailFormats.None, framework, mappers), null, EventService.TaskUpdated);
                 }
                 catch (Exception ex)
                 {
@@ -319,7 +321,7 @@ namespace act.web.api.Services
             return true;
         }
 
-        public ActivityOccurrence Create(ActivityOccurrence activity, Guid? organizerId, DetailFormats format, ActFramework framework, IDictionary<Type, Mapper> mappers)
+        public ActivityOccurrence Create(ActivityOccurrence activity, Guid? organizerId, DetailFormats format, ActFramework framework, IDictionary<Type, Mapper> mappers, Action<ActivityOccurrence, ActivityOccurrence, string> notificationCallback)
         {
             activity.SetTransformation(format);
             
@@ -360,11 +362,12 @@ namespace act.web.api.Services
                 ), format: format);
 
             activity = Get(activity.ID, format, framework, mappers);
+            notificationCallback?.Invoke(activity, null, EventService.TaskCreated);
             return activity;
         }
 
         public ActivitySeries Create(ActivitySeries activitySeries, Guid? organizerId, DetailFormats format, ActFramework framework,
-            IDictionary<Type, Mapper> mappers)
+            IDictionary<Type, Mapper> mappers, Action<ActivitySeries, ActivitySeries, string> notificationCallback)
         {
             activitySeries.SetTransformation(format);
 
@@ -407,6 +410,7 @@ namespace act.web.api.Services
                 format: format);
             // The series is returned by the ActivityID of its first instance.
             activitySeries = GetSeries(activityRecurring.ActivityID, format, framework, mappers);
+            notificationCallback?.Invoke(activitySeries, null, EventService.ActivitySeriesCreated);
             return activitySeries;
         }
 
@@ -415,7 +419,7 @@ namespace act.web.api.Services
         /// key TaskId and thrown together after the loop. Tasks already deleted stay deleted when
         /// later ones fail.
         /// </summary>
-        public bool DeleteTasks(TaskListRequest taskListRequest, ActFramework framework, IDictionary<Type, Mapper> mappers)
+        public bool DeleteTasks(TaskListRequest taskListRequest, ActFramework framework, IDictionary<Type, Mapper> mappers, Action<ActivityOccurrence, ActivityOccurrence, string> notificationCallback)
         {
             ModelStateDictionary lastException = new ModelStateDictionary();
             var taskIds = taskListRequest.Tasks;
@@ -437,7 +441,9 @@ namespace act.web.api.Services
                     CalendarDelegateGrantor[] taskGrantors = framework.CalendarDelegates.GetCalendarDelegateGrantorsByActivity(domainTask, CalendarAccessLevel.Full);
                     // grantors[0] needs a grantor with Full access. An empty array throws, and the
                     // failure is recorded for this task.
+                    var deleted = MapActivityOccurrence(domainTask, DetailFormats.None, framework, mappers);
                     framework.Activities.DeleteActivity(domainTask, taskGrantors[0], false);
+                    notificationCallback?.Invoke(deleted, null, EventService.TaskDeleted);
                 }
                 catch (Exception ex)
                 {
@@ -449,7 +455,7 @@ namespace act.web.api.Services
             return true;
         }
 
-        public bool DeleteRecurringTasks(Guid id, ActFramework framework, IDictionary<Type, Mapper> mappers)
+        public bool DeleteRecurringTasks(Guid id, ActFramework framework, IDictionary<Type, Mapper> mappers, Action<ActivitySeries, ActivitySeries, string> notificationCallback)
         {
             // DateTime.MinValue is the same value Split gives for an ID with no date suffix.
             ActivityList activityList = Find(id, DateTime.MinValue, framework);
@@ -461,8 +467,9 @@ namespace act.web.api.Services
             if (grantors.Length == 0) throw new AccessViolationException("API User does not have access to edit this activity");
 
             //If we don't map the series then it can only delete a single occurrence at a time
-            MapActivitySeries(activityList[0], DetailFormats.None, framework, mappers);
+            var series = MapActivitySeries(activityList[0], DetailFormats.None, framework, mappers);
             framework.Activities.DeleteActivity(activityList[0], grantors[0], true);
+            notificationCallback?.Invoke(series, null, EventService.ActivitySeriesDeleted);
             return true;
         }
 
@@ -471,7 +478,7 @@ namespace act.web.api.Services
         /// result may be shorter than the request. Exceptions are not caught here: a failure stops
         /// the loop, and copies made before it remain.
         /// </summary>
-        public List<ActivityOccurrence> DuplicateTasks(TaskListRequest taskListRequest, ActFramework framework, IDictionary<Type, Mapper> mappers)
+        public List<ActivityOccurrence> DuplicateTasks(TaskListRequest taskListRequest, ActFramework framework, IDictionary<Type, Mapper> mappers, Action<ActivityOccurrence, ActivityOccurrence, string> notificationCallback)
         {
             var responses = new List<ActivityOccurrence>();
             var taskIds = taskListRequest.Tasks;
@@ -504,6 +511,7 @@ namespace act.web.api.Services
 
                     var response = Get(taskOccurrence.ID, DetailFormats.None, framework, mappers);
                     responses.Add(response);
+                    notificationCallback?.Invoke(response, null, EventService.TaskCreated);
                 }
             }
             return responses;
@@ -832,7 +840,7 @@ namespace act.web.api.Services
             return new List<ActivityOccurrence>().AsQueryable();
         }
 
-        public IQueryable GetTaskListActivities(Act.Framework.Activities.FirstInstanceRestriction recurType, DetailFormats format, ActFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<ActivityOccurrence> options, 
+        public IQueryable GetTaskListActivities(InstanceRestrictions recurType, DetailFormats format, ActFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<ActivityOccurrence> options, 
             Pagination pagination)
         {
             Mapper mapper = mappers[typeof(ActivityOccurrence)];
@@ -856,7 +864,7 @@ namespace act.web.api.Services
                 {
                     filters.Add(filterCriteria.AppendCustomCriteria(framework));
 
-                    filtered = framework.Activities.GetTaskListItems(null, filters.Cast<IActivityFilterCriteria>().ToArray(), dateRange.Minimum, dateRange.Maximum, recurType)
+                    filtered = framework.Activities.GetTaskListItems(null, filters.Cast<IActivityFilterCriteria>().ToArray(), dateRange.Minimum, dateRange.Maximum, (FirstInstanceRestriction)recurType)
                                         .Cast<Activity>()
                                         .ToArray();
                 }
@@ -868,7 +876,7 @@ namespace act.web.api.Services
                 // maximum.
                 filtered = 
                     framework.Activities.GetTaskListItems(null, new IActivityFilterCriteria[0], dateRange.Minimum, dateRange.Maximum.AddMilliseconds(1),
-                                                          recurType, true).Cast<Activity>().ToArray();
+                                                          (FirstInstanceRestriction)recurType, true).Cast<Activity>().ToArray();
             }
 
             //Handle Custom Fields
@@ -1195,7 +1203,7 @@ namespace act.web.api.Services
         /// Returns false when the occurrence is not visible or the contact is not attached. Returns
         /// true only after the removal has been saved.
         /// </summary>
-        public bool RemoveContact(string occurrenceId, Guid contactID, ActFramework framework, IDictionary<Type, Mapper> mappers)
+        public bool RemoveContact(string occurrenceId, Guid contactID, ActFramework framework, IDictionary<Type, Mapper> mappers, Action<ActivityOccurrence, ActivityOccurrence, string> notificationCallback)
         {
             var parts = Split(occurrenceId);
             Guid id = parts.Item1;
@@ -1213,6 +1221,7 @@ namespace act.web.api.Services
             {
                 domainActivity.ActivityContacts.Remove(contact);
                 domainActivity.Update();
+                notificationCallback?.Invoke(Get(occurrenceId, DetailFormats.None, framework, mappers), null, EventService.TaskUpdated);
                 return true;
             }
 
@@ -1223,7 +1232,7 @@ namespace act.web.api.Services
         /// Assigns a new organizer, who must exist and be Active. Only the GUID part of activityId
         /// is used; any date suffix is replaced by DateTime.MinValue.
         /// </summary>
-        public bool ScheduleFor(string activityId, Guid organizerId, ActFramework framework)
+        public bool ScheduleFor(string activityId, Guid organizerId, ActFramework framework, Action<TasOrganizerChanged, string, string> notificationCallback)
         {
             var organizer = framework.Users.GetUser(organizerId);
             if (organizer == null || organizer.Status != Status.Active) return false;
@@ -1235,6 +1244,7 @@ namespace act.web.api.Services
                 var grantor = activity.Organizer.Key;
                 activity.Organizer = framework.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(organizerId);
                 activity.Update();
+                notificationCallback?.Invoke(new TasOrganizerChanged { OldUserId = grantor.ToString(), NewUserId = organizerId.ToString(), TaskId = activityId }, EventService.OrganizerChanged, organizerId.ToString());
             }
             catch
             {
@@ -1371,7 +1381,7 @@ namespace act.web.api.Services
         /// Tasks that are not cleared are left as they are. Failures are gathered under the key
         /// TaskId and thrown together after all tasks have been tried.
         /// </summary>
-        public bool UnclearTasks(TaskListRequest unclearTaskListRequest, ActFramework framework, IDictionary<Type, Mapper> mappers)
+        public bool UnclearTasks(TaskListRequest unclearTaskListRequest, ActFramework framework, IDictionary<Type, Mapper> mappers, Action<ActivityOccurrence, ActivityOccurrence, string> notificationCallback)
         {
             ModelStateDictionary ms = new ModelStateDictionary();
             var taskIds = unclearTaskListRequest.Tasks;
@@ -1391,6 +1401,7 @@ namespace act.web.api.Services
                     {
                         activity.IsCleared = false;
                         activity.Update();
+                        notificationCallback?.Invoke(Get(taskId, DetailFormats.None, framework, mappers), null, EventService.TaskUpdated);
                     }
                 }
                 catch (Exception ex)
@@ -1404,7 +1415,7 @@ namespace act.web.api.Services
             return true;
         }
 
-        public ActivitySeries Update(ActivitySeries activitySeries, DetailFormats format, bool partial, ActFramework framework, IDictionary<Type, Mapper> mappers)
+        public ActivitySeries Update(ActivitySeries activitySeries, DetailFormats format, bool partial, ActFramework framework, IDictionary<Type, Mapper> mappers, Action<ActivitySeries, ActivitySeries, string> notificationCallback)
         {
             Activity domainActivitySeries =
                 framework.Activities.GetActivityList(null,
@@ -1417,7 +1428,7 @@ namespace act.web.api.Services
             if (domainActivitySeries == null) return null;
 
             //Load Series Specific Properties
-            MapActivitySeries(domainActivitySeries, DetailFormats.None, framework, mappers);
+            var oldSeries = MapActivitySeries(domainActivitySeries, DetailFormats.None, framework, mappers);
             // These are copied from the stored series so the start and end used below stay at the
             // stored values when the request's RecurSpec has no SeriesStart.
             activitySeries.StartTime = domainActivitySeries.StartTime;
@@ -1480,16 +1491,18 @@ namespace act.web.api.Services
 
             if (exceptions.Count > 0) throw new ModelStateException("Unable to update these tasks") { ModelState = exceptions };
 
-            return GetSeries(domainActivitySeries.ActivityId, format, framework, mappers);
+            var updatedSeries = GetSeries(domainActivitySeries.ActivityId, format, framework, mappers);
+            notificationCallback?.Invoke(updatedSeries, oldSeries, EventService.ActivitySeriesUpdated);
+            return updatedSeries;
         }
 
-        public ActivityOccurrence Update(string id, ActivityOccurrence occurrence, Guid? organizerId, DetailFormats format, bool @partial, ActFramework framework, IDictionary<Type, Mapper> mappers)
+        public ActivityOccurrence Update(string id, ActivityOccurrence occurrence, Guid? organizerId, DetailFormats format, bool @partial, ActFramework framework, IDictionary<Type, Mapper> mappers, Action<ActivityOccurrence, ActivityOccurrence, string> notificationCallback)
         {
             var parts = Split(id);
             Activity domainOccurrence = GetActivityDomainEntity(parts.Item1, parts.Item2, framework);
 
             //Load the activity before it gets updated
-            MapActivityOccurrence(domainOccurrence, DetailFormats.None, framework, mappers);
+            var oldOccurrence = MapActivityOccurrence(domainOccurrence, DetailFormats.None, framework, mappers);
 
             mappers[typeof(ActivityOccurrence)].MapToWithoutCustomFields<ActivityOccurrence, BaseFrameworkMutableEntity<Activity>, Activity>(occurrence,
                 new FrameworkEntity<Activity>(domainOccurrence), @partial: partial, format: format);
@@ -1535,7 +1548,8 @@ namespace act.web.api.Services
             }
 
             // The reload uses the ID on the model, not the id argument.
-            var o = Get(occurrence.ID, format, framework, mappers);
+            var o = Get(id, format, framework, mappers);
+            notificationCallback?.Invoke(o, oldOccurrence, EventService.TaskUpdated);
             return o;
         }
         

@@ -6,7 +6,6 @@ using Act.Framework.ComponentModel;
 using Act.Framework.Histories;
 using act.web.api.models.Calendar;
 using act.web.api.OData;
-using act.web.api.Services.Interfaces;
 using Microsoft.AspNet.OData.Query;
 using System;
 using System.Collections.Generic;

@@ -29,7 +29,6 @@ using act.web.api.models;
 using act.web.api.models.Users;
 using act.web.api.models.Utilities;
 using act.web.api.OData;
-using act.web.api.providers;
 using Act.SDK.Mapping;
 using Act.SDK.Mapping.Converters;
 using Act.SDK.Mapping.Exceptions;
@@ -115,7 +114,7 @@ namespace act.web.api.Services
             }
 
             /* Sorting */
-            var sort = ODataBinder.BindOrderBy(options?.OrderBy, mappers, framework);
+            var sort = ODataBinder.BindOrderBy<models.Contacts.Contact>(options?.OrderBy, mappers, framework);
 
             IEnumerable<Act.Framework.Contacts.Contact> domainContacts =
                 framework.Contacts.GetSecondaryContacts(sort, sourceContact)
@@ -410,7 +409,7 @@ namespace act.web.api.Services
             IEnumerable<Act.Framework.Contacts.Contact> domainContacts;
 
             /* Sorting */
-            var sort = ODataBinder.BindOrderBy(options?.OrderBy, mappers, framework);
+            var sort = ODataBinder.BindOrderBy<models.Contacts.Contact>(options?.OrderBy, mappers, framework);
 
             if (filter != null)
             {
@@ -487,7 +486,7 @@ namespace act.web.api.Services
             }
 
             /* Sorting */
-            var sort = ODataBinder.BindOrderBy(options?.OrderBy, mappers, framework);
+            var sort = ODataBinder.BindOrderBy<models.Contacts.Contact>(options?.OrderBy, mappers, framework);
 
             var domainCompany = framework.Companies.GetCompaniesByID(null, id).Cast<Company>().FirstOrDefault();
 
@@ -514,9 +513,9 @@ namespace act.web.api.Services
             }
 
             /* Sorting */
-            var sort = ODataBinder.BindOrderBy(options?.OrderBy, mappers, framework);
+            var sort = ODataBinder.BindOrderBy<models.Contacts.Contact>(options?.OrderBy, mappers, framework);
 
-            var domainGroup = framework.Groups.GetGroupsByID(new SortCriteria[0], id).Cast<Group>().FirstOrDefault();
+            var domainGroup = framework.Groups.GetGroupsByID(new SortCriteria[0], id).Cast<Act.Framework.Groups.Group>().FirstOrDefault();
 
             if (domainGroup == null)
             {
@@ -533,7 +532,7 @@ namespace act.web.api.Services
 
         public models.Contacts.Contact GetByGroup(Guid id, Guid contactId, ActFramework framework, IDictionary<Type, Mapper> mappers)
         {
-            var domainGroup = framework.Groups.GetGroupsByID(new SortCriteria[0], id).Cast<Group>().FirstOrDefault();
+            var domainGroup = framework.Groups.GetGroupsByID(new SortCriteria[0], id).Cast<Act.Framework.Groups.Group>().FirstOrDefault();
 
             if (domainGroup == null)
             {
@@ -554,7 +553,7 @@ namespace act.web.api.Services
             }
 
             /* Sorting */
-            var sort = ODataBinder.BindOrderBy(options?.OrderBy, mappers, framework);
+            var sort = ODataBinder.BindOrderBy<models.Contacts.Contact>(options?.OrderBy, mappers, framework);
 
             var groups = framework.Groups.GetGroupsByID(new SortCriteria[0], ids);
 
@@ -577,7 +576,7 @@ namespace act.web.api.Services
             }
 
             /* Sorting */
-            var sort = ODataBinder.BindOrderBy(options?.OrderBy, mappers, framework);
+            var sort = ODataBinder.BindOrderBy<models.Contacts.Contact>(options?.OrderBy, mappers, framework);
 
             /* Is it in this users space */
             var domainOpp = framework.Opportunities.GetOpportunities(new[] { id }, null, null).Cast<Opportunity>().FirstOrDefault();
@@ -591,7 +590,7 @@ namespace act.web.api.Services
 
                 if (mi != null && filter != null)
                 {
-                    var filters = new[] { ODataBinder.Bind(filter.FilterClause.Expression, filter.Context.Model, mappers, framework) };
+                    var filters = new[] { ODataBinder.Bind<models.Contacts.Contact>(filter.FilterClause.Expression, filter.Context.Model, mappers, framework) };
                     domains = (mi.Invoke(domainOpp, new object[] { sort, filters }) as ContactList).GetRangeImpl(options, pagination).Cast<Act.Framework.Contacts.Contact>();
                 }
                 else
@@ -635,12 +634,12 @@ namespace act.web.api.Services
             }
             
             /* Sorting */
-            var sort = ODataBinder.BindOrderBy(options?.OrderBy, mappers, framework);
+            var sort = ODataBinder.BindOrderBy<models.Contacts.Contact>(options?.OrderBy, mappers, framework);
 
             IFilterCriteria[] _filter = null;
             if (filter != null)
             {
-                var bFilter = ODataBinder.Bind(node, filter.Context.Model, mappers, framework);
+                var bFilter = ODataBinder.Bind<models.Contacts.Contact>(node, filter.Context.Model, mappers, framework);
                 if(bFilter != null)
                     _filter = new[] {bFilter };
             }

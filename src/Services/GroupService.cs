@@ -7,15 +7,10 @@ using Act.Framework.MetaData;
 using Act.Framework.MutableEntities;
 using Act.SDK.Mapping;
 using Act.Shared.Collections;
-using act.web.api.models.Accessors;
 using act.web.api.models.Companies;
 using act.web.api.models.Contacts;
-using act.web.api.models.Criterias;
 using act.web.api.models.Groups;
-using act.web.api.Enum;
 using act.web.api.Internal.Extensions.Types;
-using act.web.api.Mappers;
-using act.web.api.models.Fields;
 using act.web.api.OData;
 using act.web.api.models.Lists;
 using act.web.api.models.Opportunities;
@@ -25,7 +20,6 @@ using Microsoft.AspNet.OData.Query.Expressions;
 using Act.Framework.Products;
 using Act.Controls.Searching;
 using Microsoft.OData.UriParser;
-using act.web.api.Utilities;
 using System.Web.Http.Results;
 using System.Web.Http;
 using Act.Server.Contracts;
@@ -201,7 +195,7 @@ namespace act.web.api.Services
         public IQueryable GetAll(FragntFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Group> options, Pagination pagination)
         {
             var filter = options?.Filter;
-            var orders = ODataBinder.BindOrderBy(options?.OrderBy, mappers, framework);
+            var orders = ODataBinder.BindOrderBy<Group>(options?.OrderBy, mappers, framework);
 
             Framework.Groups.GroupList groups = null;
 
@@ -233,7 +227,7 @@ namespace act.web.api.Services
 
         public IQueryable GetByContact(Guid id, FragntFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Group> options, Pagination pagination)
         {
-            var orders = ODataBinder.BindOrderBy(options?.OrderBy, mappers, framework);
+            var orders = ODataBinder.BindOrderBy<Group>(options?.OrderBy, mappers, framework);
             var contact = (framework.Contacts.GetContactsByID(null, id).Cast<Framework.Contacts.Contact>().FirstOrDefault());
             if (contact == null)
             {
@@ -255,7 +249,7 @@ namespace act.web.api.Services
 
         public IQueryable GetByGroup(Guid id, FragntFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Group> options, Pagination pagination)
         {
-            var orders = ODataBinder.BindOrderBy(options?.OrderBy, mappers, framework);
+            var orders = ODataBinder.BindOrderBy<Group>(options?.OrderBy, mappers, framework);
             var group = (framework.Groups.GetGroupsByID(null, id).Cast<Framework.Groups.Group>().FirstOrDefault());
             if (group == null)
             {
@@ -275,7 +269,7 @@ namespace act.web.api.Services
 
         public IQueryable GetByOpportunity(Guid id, FragntFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Group> options, Pagination pagination)
         {
-            var orders = ODataBinder.BindOrderBy(options?.OrderBy, mappers, framework);
+            var orders = ODataBinder.BindOrderBy<Group>(options?.OrderBy, mappers, framework);
             var opportunity = (framework.Opportunities.GetOpportunities(new[] { id }, null).Cast<Framework.Opportunities.Opportunity>().FirstOrDefault());
             if (opportunity != null)
             {
@@ -967,7 +961,7 @@ namespace act.web.api.Services
                 {
                     // Text and Integer columns convert only for equal, not-equal and the wildcard
                     // operators. Comparisons keep the raw value.
-                    if (criteria.Operator == OperatorEnum.EqualTo || criteria.Operator == OperatorEnum.NotEqualTo || criteria.Operator == OperatorEnum.Wildcarded || criteria.Operator == OperatorEnum.NotWildcarded)
+                    if (criteria.Operator == Framework.Lookups.OperatorEnum.EqualTo || criteria.Operator == Framework.Lookups.OperatorEnum.NotEqualTo || criteria.Operator == Framework.Lookups.OperatorEnum.Wildcarded || criteria.Operator == Framework.Lookups.OperatorEnum.NotWildcarded)
                     {
                         criteria.Value = (Framework.Lookups.ValueEnum)System.Enum.Parse(typeof(Framework.Lookups.ValueEnum), criteria.Value.ToString());
                     }
@@ -979,7 +973,7 @@ namespace act.web.api.Services
                 {
                     // Date, time and numeric columns convert only for the wildcard operators.
                     // Currency, Money and other types are never converted.
-                    if (criteria.Operator == OperatorEnum.Wildcarded || criteria.Operator == OperatorEnum.NotWildcarded)
+                    if (criteria.Operator == Framework.Lookups.OperatorEnum.Wildcarded || criteria.Operator == Framework.Lookups.OperatorEnum.NotWildcarded)
                     {
                         criteria.Value = (Framework.Lookups.ValueEnum)System.Enum.Parse(typeof(Framework.Lookups.ValueEnum), criteria.Value.ToString());
                     }

@@ -145,6 +145,22 @@ namespace act.web.api.Services
         }
 
         /// <summary>
+        /// As CreateHistoryItem, but the history is recorded for the user in the body's
+        /// CreateUserID rather than for the current user.
+        /// </summary>
+        public History CreateHistoryItemForUser(History history, DetailFormats format, ActFramework framework, IDictionary<Type, Mapper> mappers)
+        {
+            var domainHistory = framework.Histories.CreateHistory();
+            mappers[typeof(History)].MapToWithoutCustomFields(history, new FrameworkEntity<Framework.Histories.History>(domainHistory), partial: true, format: format);
+            domainHistory.CreateUserID = history.CreateUserID;
+            this.MapComplexProperties(ref domainHistory, history, framework);
+            domainHistory.Update();
+
+            var newHistory = Find(framework, domainHistory.ID, HistoryItems, new HistorySortCriteria[] { });
+            return this.MapHistory(newHistory, mappers, format);
+        }
+
+        /// <summary>
         /// Returns true only when the contact was linked and the update ran. It returns false for a
         /// missing history, an attachment record, or a contact that was not linked.
         /// </summary>

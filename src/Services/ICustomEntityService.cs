@@ -30,7 +30,7 @@ namespace act.web.api.Services
         /// This takes non-generic ODataQueryOptions because no element type exists at compile time.
         /// Its parameter is named entity rather than entityName.
         /// </summary>
-        IQueryable Get(string entity, ActFramework framework, IDictionary<System.Type, Mapper> mappers, ODataQueryOptions options);
+        IQueryable Get(string entity, ActFramework framework, IDictionary<System.Type, Mapper> mappers, ODataQueryOptions options, act.web.api.models.Utilities.Pagination pagination = null);
         object Get(string entityName, System.Guid id, ActFramework framework, IDictionary<System.Type, Mapper> mappers);
         /// <summary>
         /// Omitting partial selects the non-partial path.

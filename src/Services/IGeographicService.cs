@@ -11,7 +11,7 @@ using act.web.api.models.Geographics;
 using Act.SDK.Mapping;
 using Microsoft.AspNet.OData.Query;
 
-using DomainMask = Act.Framework.Contacts.Mask;
+using DomainMask = Act.Framework.Phones.Mask;
 using Mask = act.web.api.models.Geographics.Mask;
 using Act.Server.Contracts;
 using Act.Framework.Entities;

@@ -23,7 +23,6 @@ using model = act.web.api.models.Groups.Group;
 using DomainEntity = Act.Framework.Groups.Group;
 using Contact = act.web.api.models.Contacts.Contact;
 using AccessLevel = act.web.api.models.Contacts.AccessLevel;
-using Conditions = act.web.api.models.Lists.Conditions;
 using Condition = Act.Framework.Lists.Condition;
 using Criteria = act.web.api.models.Lists.Criteria;
 using Opportunity = act.web.api.models.Opportunities.Opportunity;

@@ -283,12 +283,6 @@ namespace act.web.api.Services
 		OpportunityProduct AddProduct(Guid id, OpportunityProduct product, ActFramework framework, IDictionary<Type, Mapper> mappers);
 
 		/// <summary>
-		/// Lists the opportunity's products with OData options only. It takes no Pagination
-		/// argument, unlike IProductsService.GetByOpportunity.
-		/// </summary>
-		IQueryable GetProducts(Guid id, ActFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<OpportunityProduct> options);
-
-		/// <summary>
 		/// Unlike GetProduct, no product identifier is passed, so the product to change is carried
 		/// in the model. The id names the opportunity.
 		/// </summary>

@@ -76,7 +76,7 @@ namespace act.web.api.Services
 		/// <param name="associateTo">Generic object <see cref="AttachmentMate"/>.</param>
 		/// <param name="id">Identifier.</param>
 		/// <param name="attachment">Attachment object representing the file.</param>
-		bool AddAttachment(ActFramework framework, AttachmentMate associateTo, Guid id, Attachment attachment);
+		bool AddAttachment(ActFramework framework, AttachmentMate associateTo, Guid id, models.Attachments.Attachment attachment);
 
 		/// <summary>
 		/// Returns the full path to the supplemental file folder.

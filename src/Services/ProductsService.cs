@@ -2,14 +2,11 @@ using Act.Framework;
 using Act.Framework.Opportunities;
 using Act.SDK.Mapping;
 using Act.Shared.Collections;
-using Act.Shared.Database;
 using Microsoft.AspNet.OData.Query;
 using OpportunityProduct = act.web.api.models.Opportunities.OpportunityProduct;
 using Product = act.web.api.models.Products.Product;
 using act.web.api.models.Utilities;
-using act.web.api.Internal.Database;
 using Act.SDK.Mapping.Converters;
-using AutoMapper;
 using act.web.api.OData;
 using System;
 using System.Linq;
@@ -75,7 +72,7 @@ namespace act.web.api.Services
                               ODataQueryOptions<Product> options,
                               Pagination pagination)
         {
-            var sortCriteria = ODataBinder.BindOrderBy(options?.OrderBy, mappers, framework);
+            var sortCriteria = ODataBinder.BindOrderBy<Product>(options?.OrderBy, mappers, framework);
             var products = framework.Products.GetProducts(sortCriteria)
                                              .GetRangeImpl(options, pagination);
             IQueryable<Product> apiProducts = products.Cast<Act.Framework.Opportunities.Product>()
@@ -115,7 +112,7 @@ namespace act.web.api.Services
                                            ODataQueryOptions<OpportunityProduct> options,
                                            Pagination pagination)
         {
-            var sortCriteria = ODataBinder.BindOrderBy(options?.OrderBy, mappers, framework);
+            var sortCriteria = ODataBinder.BindOrderBy<OpportunityProduct>(options?.OrderBy, mappers, framework);
             var opportunity = framework.Opportunities.GetOpportunities(new Guid[] { id })
                                              .Cast<Act.Framework.Opportunities.Opportunity>()
                                              .FirstOrDefault();

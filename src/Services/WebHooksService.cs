@@ -163,9 +163,9 @@ namespace act.web.api.Services {
         else
         {
           ctx.Registrations.Remove(hook);
-          WebHookRefreshNotification();
-
           result = ctx.SaveChanges() <= 0;
+
+          WebHookRefreshNotification();
         }
       }
       return result;
@@ -361,9 +361,9 @@ namespace act.web.api.Services {
             hook.Suspended      = DateTime.UtcNow;
             hook.FailedRestarts = byte.MaxValue;
             
-            WebHookRefreshNotification();
-
             result = ctx.SaveChanges() <= 0;
+
+            WebHookRefreshNotification();
           }
         }
       }

@@ -8,6 +8,7 @@ using act.web.api.models.Users;
 using Act.Framework;
 using Act.Framework.PickLists;
 using Act.SDK.Mapping;
+using PickList = Act.Framework.PickLists.PickList;
 
 namespace act.web.api.Services.Preferences
 {

@@ -1,4 +1,5 @@
 using System;
+using Act.Framework.Database;
 
 namespace act.web.api.models.Database
 {
@@ -8,6 +9,19 @@ namespace act.web.api.models.Database
     /// </summary>
     public class LockResult
     {
+        public LockResult()
+        {
+        }
+
+        public LockResult(DatabaseLockInfo info)
+        {
+            LockTypeId = (DatabaseLockType)(int)info.LockState;
+            LockType = info.LockState.ToString();
+            Reason = info.Reason?.ToString();
+            UserId = info.UserId;
+            Effective = info.Effective;
+        }
+
         public DatabaseLockType LockTypeId { get; set; }
 
         public string LockType { get; set; }

@@ -1,14 +1,59 @@
 using System;
+using System.Collections.Generic;
+using Act.SDK.Mapping;
+using Newtonsoft.Json;
 
 namespace act.web.api.models.Opportunities
 {
     /// <summary>
     /// The stage of an opportunity. A filter on ID or Name tests the opportunity's stage fields.
+    /// ChangedProperties names each member the request set, so a partial update touches only
+    /// those.
     /// </summary>
+    [MapHint]
     public partial class Stage
     {
+        string name;
+        int? number;
+        string description;
+        int? probability;
+
+        [JsonIgnore]
+        public ICollection<string> ChangedProperties { get; } = new HashSet<string>();
+
         public Guid ID { get; set; }
 
-        public string Name { get; set; }
+        public string Name
+        {
+            get => name;
+            set => Set(ref name, value, nameof(Name));
+        }
+
+        /// <summary>The stage's place in its process, from 0.</summary>
+        public int? Number
+        {
+            get => number;
+            set => Set(ref number, value, nameof(Number));
+        }
+
+        public string Description
+        {
+            get => description;
+            set => Set(ref description, value, nameof(Description));
+        }
+
+        public int? Probability
+        {
+            get => probability;
+            set => Set(ref probability, value, nameof(Probability));
+        }
+
+        public Process Process { get; set; }
+
+        void Set<T>(ref T field, T value, string propertyName)
+        {
+            field = value;
+            ChangedProperties.Add(propertyName);
+        }
     }
 }

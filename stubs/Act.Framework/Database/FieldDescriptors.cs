@@ -127,10 +127,10 @@ namespace Act.Framework.Database
             { RecordType.CustomOpportunity, "Opportunity" }, { RecordType.SecondaryContact, "Contact" }
         };
 
-        public FieldDescriptor[] GetFields(RecordType recordType)
+        public List<FieldDescriptor> GetFields(RecordType recordType)
         {
             var fields = GetFields<FieldDescriptor>(framework.Store, recordType);
-            return recordType >= RecordType.CustomContact && recordType <= RecordType.CustomOpportunity ? fields.Where(f => f.IsCustomField).ToArray() : fields;
+            return (recordType >= RecordType.CustomContact && recordType <= RecordType.CustomOpportunity ? fields.Where(f => f.IsCustomField) : fields).ToList();
         }
 
         /// <summary>The descriptors of a record type, made as T from the seed's schema.</summary>
@@ -147,6 +147,7 @@ namespace Act.Framework.Database
                     d.IsCustomField = f.Custom;
                     d.PickListName = f.PickList;
                     d.RecordType = recordType;
+                    d.Load(store, schema.Name, f);
                     return d;
                 }).ToArray();
             }

@@ -53,8 +53,16 @@ namespace Act.Framework.Lookups
         internal CriteriaColumn(DBFieldDescriptor field)
         {
             Table = new Table(field.TableName);
-            Column = new Column(field.ColumnName, new DataType(DataType.DomainOf(field.ACTFieldType)));
+            Column = new Column(field.ColumnName, new DataType(DataType.DomainOf(field.ACTFieldType))) { ColumnType = Column.TypeOf(field.ACTFieldType) };
+            DisplayName = field.DisplayName;
+            Entity = new Entity(field.RecordType == RecordType.None ? field.TableName : field.RecordType.ToString().ToUpperInvariant(), field.TableName);
         }
+
+        /// <summary>The field's name as users see it.</summary>
+        public string DisplayName { get; }
+
+        /// <summary>The record type the column belongs to.</summary>
+        public Entity Entity { get; }
 
         public Table Table { get; }
 

@@ -3,17 +3,18 @@ using Act.Framework.Database;
 
 namespace Act.Framework.MetaData
 {
+    /// <summary>The kinds of column data; the site casts them by number to its own list of kinds, so the order is kept.</summary>
     public enum DomainEnum
     {
         Text,
         Integer,
+        Decimal,
+        Float,
+        Currency,
+        Money,
         Bits,
         Date,
         DateTime,
-        Float,
-        Decimal,
-        Currency,
-        Money,
         Address
     }
 

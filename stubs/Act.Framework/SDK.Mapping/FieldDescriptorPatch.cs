@@ -12,5 +12,12 @@ namespace Act.SDK.Mapping
         /// </summary>
         public static string PatchAlias(this string alias)
             => alias == null ? null : new string(alias.Select(c => char.IsLetterOrDigit(c) || c == '_' || c == ' ' ? c : '_').ToArray());
+
+        /// <summary>
+        /// The property name a display name gives: every character other than a letter, digit or
+        /// underscore becomes an underscore, so "Invoice Number" becomes "Invoice_Number".
+        /// </summary>
+        public static string PatchDisplayName(string displayName)
+            => displayName == null ? null : new string(displayName.Select(c => char.IsLetterOrDigit(c) || c == '_' ? c : '_').ToArray());
     }
 }

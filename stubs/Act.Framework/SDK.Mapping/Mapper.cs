@@ -66,7 +66,7 @@ namespace Act.SDK.Mapping
             => CustomFields.FirstOrDefault(f => string.Equals(f.UniqueName, column, StringComparison.OrdinalIgnoreCase))
                ?? new CustomFieldInfo(new DBFieldDescriptor(null, column, column, FieldDataType.String));
 
-        public TModel MapFromEntity<TModel, TWrap, TEntity>(TWrap source, TModel model = default(TModel), DetailFormats format = default(DetailFormats)) where TWrap : FrameworkEntity<TEntity>
+        public TModel MapFromEntity<TModel, TWrap, TEntity>(TWrap source, TModel model = default(TModel), DetailFormats format = default(DetailFormats)) where TWrap : BaseFrameworkMutableEntity<TEntity>
         {
             model = MapFromWithoutCustomFields<TModel, TWrap, TEntity>(source, model, format);
             var row = source == null ? null : (source.Entity as MutableEntity)?.Row;
@@ -81,7 +81,7 @@ namespace Act.SDK.Mapping
             return model;
         }
 
-        public TModel MapFromWithoutCustomFields<TModel, TWrap, TEntity>(TWrap source, TModel model = default(TModel), DetailFormats format = default(DetailFormats)) where TWrap : FrameworkEntity<TEntity>
+        public TModel MapFromWithoutCustomFields<TModel, TWrap, TEntity>(TWrap source, TModel model = default(TModel), DetailFormats format = default(DetailFormats)) where TWrap : BaseFrameworkMutableEntity<TEntity>
         {
             if (source == null || source.Entity == null)
                 return model;
@@ -91,7 +91,11 @@ namespace Act.SDK.Mapping
             return (TModel)target;
         }
 
-        public void MapToEntity<TModel, TWrap, TEntity>(TModel model, TWrap target, bool partial = false, string[] excluded = null, DetailFormats format = default(DetailFormats)) where TWrap : FrameworkEntity<TEntity>
+        /// <summary>As the three-type form, with the wrapper's entity type read from the argument.</summary>
+        public TModel MapFromWithoutCustomFields<TModel, TEntity>(BaseFrameworkMutableEntity<TEntity> source, TModel model = default(TModel), DetailFormats format = default(DetailFormats))
+            => MapFromWithoutCustomFields<TModel, BaseFrameworkMutableEntity<TEntity>, TEntity>(source, model, format);
+
+        public void MapToEntity<TModel, TWrap, TEntity>(TModel model, TWrap target, bool partial = false, string[] excluded = null, DetailFormats format = default(DetailFormats)) where TWrap : BaseFrameworkMutableEntity<TEntity>
         {
             MapToWithoutCustomFields<TModel, TWrap, TEntity>(model, target, partial, excluded, format);
             var entity = target.Entity as MutableEntity;
@@ -106,7 +110,7 @@ namespace Act.SDK.Mapping
             }
         }
 
-        public void MapToWithoutCustomFields<TModel, TWrap, TEntity>(TModel model, TWrap target, bool partial = false, string[] excluded = null, DetailFormats format = default(DetailFormats)) where TWrap : FrameworkEntity<TEntity>
+        public void MapToWithoutCustomFields<TModel, TWrap, TEntity>(TModel model, TWrap target, bool partial = false, string[] excluded = null, DetailFormats format = default(DetailFormats)) where TWrap : BaseFrameworkMutableEntity<TEntity>
         {
             if (model == null || target == null || target.Entity == null)
                 return;
@@ -117,6 +121,18 @@ namespace Act.SDK.Mapping
                 CopyTo(property, property.GetValue(model), target.Entity, "");
             }
         }
+
+        /// <summary>The same, with the entity type taken from the wrapper.</summary>
+        public void MapToEntity<TModel, TEntity>(TModel model, BaseFrameworkMutableEntity<TEntity> target, bool partial = false, string[] excluded = null, DetailFormats format = default(DetailFormats))
+            => MapToEntity<TModel, BaseFrameworkMutableEntity<TEntity>, TEntity>(model, target, partial, excluded, format);
+
+        /// <summary>The same, with the entity type taken from the wrapper.</summary>
+        public void MapToWithoutCustomFields<TModel, TEntity>(TModel model, BaseFrameworkMutableEntity<TEntity> target, bool partial = false, string[] excluded = null, DetailFormats format = default(DetailFormats))
+            => MapToWithoutCustomFields<TModel, BaseFrameworkMutableEntity<TEntity>, TEntity>(model, target, partial, excluded, format);
+
+        /// <summary>The same, for callers that name the flag isPartial.</summary>
+        public void MapToWithoutCustomFields<TModel, TWrap, TEntity>(TModel model, TWrap target, bool isPartial) where TWrap : BaseFrameworkMutableEntity<TEntity>
+            => MapToWithoutCustomFields<TModel, TWrap, TEntity>(model, target, isPartial, null, default(DetailFormats));
 
         static bool Changed(object model, string name)
             => (model.GetType().GetProperty("ChangedProperties")?.GetValue(model) as IEnumerable<string>)?.Contains(name) ?? true;
@@ -146,9 +162,21 @@ namespace Act.SDK.Mapping
                 }
                 if (prefix.Length > 0)
                     continue;
-                var source = entity.GetType().GetProperty(property.Name, BindingFlags.Public | BindingFlags.Instance);
+                var source = entity.GetType().GetProperty(property.Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
                 if (source != null && source.CanRead && source.GetIndexParameters().Length == 0)
-                    Set(property, model, source.GetValue(entity));
+                {
+                    var value = source.GetValue(entity);
+                    // An engine object under a nested model's name fills that model by name.
+                    if (value != null && IsNested(property.PropertyType) && !property.PropertyType.IsInstanceOfType(value) && property.PropertyType.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        var nested = Activator.CreateInstance(property.PropertyType);
+                        CopyFrom(value, nested, "");
+                        ResetChanges(nested);
+                        property.SetValue(model, nested);
+                    }
+                    else
+                        Set(property, model, value);
+                }
             }
         }
 
@@ -170,7 +198,7 @@ namespace Act.SDK.Mapping
             }
             if (prefix.Length > 0)
                 return;
-            var target = entity.GetType().GetProperty(property.Name, BindingFlags.Public | BindingFlags.Instance);
+            var target = entity.GetType().GetProperty(property.Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
             if (target != null && target.CanWrite && target.GetSetMethod() != null)
             {
                 var converted = Convert(value, target.PropertyType, out var ok);
@@ -205,6 +233,28 @@ namespace Act.SDK.Mapping
                     return Guid.Parse(value.ToString());
                 if (value is IConvertible)
                     return System.Convert.ChangeType(value, target, System.Globalization.CultureInfo.InvariantCulture);
+                // A list or array converts item by item (engine days to model days, say).
+                var element = target.IsArray ? target.GetElementType()
+                    : target.IsGenericType && target.GetGenericTypeDefinition() == typeof(List<>) ? target.GetGenericArguments()[0] : null;
+                if (element != null && value is IEnumerable items)
+                {
+                    var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
+                    foreach (var item in items)
+                    {
+                        var converted = Convert(item, element, out var itemOk);
+                        if (!itemOk)
+                        {
+                            ok = false;
+                            return null;
+                        }
+                        list.Add(converted);
+                    }
+                    if (!target.IsArray)
+                        return list;
+                    var array = Array.CreateInstance(element, list.Count);
+                    list.CopyTo(array, 0);
+                    return array;
+                }
             }
             catch (Exception)
             {

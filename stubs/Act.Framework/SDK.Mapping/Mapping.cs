@@ -134,10 +134,10 @@ namespace Act.SDK.Mapping
         ICustomFieldInfo Get(PropertyInfo parent, string name);
     }
 
-    /// <summary>Wraps an engine object for the mapper.</summary>
-    public class FrameworkEntity<T>
+    /// <summary>Wraps an engine object for the mapper; the base of every wrapper, so callers may name it for any of them.</summary>
+    public class BaseFrameworkMutableEntity<T>
     {
-        public FrameworkEntity(T entity)
+        public BaseFrameworkMutableEntity(T entity)
         {
             Entity = entity;
         }
@@ -145,12 +145,12 @@ namespace Act.SDK.Mapping
         public T Entity { get; }
     }
 
-    public class BaseFrameworkMutableEntity<T> : FrameworkEntity<T>
+    public class FrameworkEntity<T> : BaseFrameworkMutableEntity<T>
     {
-        public BaseFrameworkMutableEntity(T entity) : base(entity) { }
+        public FrameworkEntity(T entity) : base(entity) { }
     }
 
-    public class FrameworkMutableEntity<T> : BaseFrameworkMutableEntity<T>
+    public class FrameworkMutableEntity<T> : FrameworkEntity<T>
     {
         public FrameworkMutableEntity(T entity) : base(entity) { }
     }

@@ -15,5 +15,11 @@ namespace Act.Shared.Collections
         internal PropertyDescriptor Field { get; }
 
         internal ListSortDirection Direction { get; }
+
+        /// <summary>The field to sort on, as the site reads it.</summary>
+        public PropertyDescriptor Property => Field;
+
+        /// <summary>The direction, as the site reads it.</summary>
+        public ListSortDirection Order => Direction;
     }
 }

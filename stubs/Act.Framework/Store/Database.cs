@@ -37,6 +37,7 @@ namespace Act.Framework.Store
         public object Sync { get; } = new object();
 
         public Table Table(string name) => tables.GetOrAdd(name, n => new Table(n));
+        public IEnumerable<Table> Tables => tables.Values;
 
         /// <summary>The install folder that the registry names, as the site finds it.</summary>
         public static string InstallPath
@@ -119,10 +120,22 @@ namespace Act.Framework.Store
     {
         public List<UserSeed> Users { get; set; } = new List<UserSeed>();
         public List<RoleSeed> Roles { get; set; } = new List<RoleSeed>();
+        public List<FeatureSeed> Features { get; set; } = new List<FeatureSeed>();
+        public List<FeatureSetSeed> FeatureSets { get; set; } = new List<FeatureSetSeed>();
         public List<RecordTypeSeed> RecordTypes { get; set; } = new List<RecordTypeSeed>();
+
+        /// <summary>The user-defined record types (custom entities), each with the record types it links to (Parents).</summary>
+        public List<RecordTypeSeed> CustomEntities { get; set; } = new List<RecordTypeSeed>();
         public Dictionary<string, List<string>> PickLists { get; set; } = new Dictionary<string, List<string>>();
         public List<TypeSeed> ActivityTypes { get; set; } = new List<TypeSeed>();
         public List<TypeSeed> HistoryTypes { get; set; } = new List<TypeSeed>();
+
+        /// <summary>The sales processes a new database has, each with its stages in order.</summary>
+        public List<ProcessSeed> Processes { get; set; } = new List<ProcessSeed>();
+
+        /// <summary>The number of contacts the database is licensed for; 0 for no limit.</summary>
+        public int ContactLimit { get; set; }
+        public List<TypeSeed> ActivityPriorities { get; set; } = new List<TypeSeed>();
 
         public static SeedData Load()
         {
@@ -151,9 +164,12 @@ namespace Act.Framework.Store
         public string Name { get; set; }
         public string Table { get; set; }
         public List<FieldSeed> Fields { get; set; } = new List<FieldSeed>();
+
+        /// <summary>For a custom entity: the record types its records link to (Company, Contact, Group, Opportunity).</summary>
+        public List<string> Parents { get; set; } = new List<string>();
     }
 
-    public class FieldSeed
+    public partial class FieldSeed
     {
         public string Column { get; set; }
         public string Name { get; set; }
@@ -167,5 +183,13 @@ namespace Act.Framework.Store
     {
         public int ID { get; set; }
         public string Name { get; set; }
+
+        /// <summary>For a history type: the activity type it records, or -1 for none.</summary>
+        public int ActivityTypeID { get; set; }
+
+        /// <summary>For a history type: its description, what clearing with it records, and whether it is its activity type's default.</summary>
+        public string Description { get; set; }
+        public Histories.HistoryClearType ClearType { get; set; }
+        public bool IsDefault { get; set; }
     }
 }

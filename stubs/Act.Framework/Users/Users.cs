@@ -39,7 +39,7 @@ namespace Act.Framework.Users
             this.store = store;
         }
 
-        internal Role Get(string name) => new Role(store.Seed.Roles.FirstOrDefault(r => string.Equals(r.Name, name, StringComparison.OrdinalIgnoreCase))?.Name ?? name);
+        internal Role Get(string name) => new Role(store.Seed.Roles.FirstOrDefault(r => string.Equals(r.Name, name, StringComparison.OrdinalIgnoreCase))?.Name ?? name) { Seed = store.Seed };
 
         public Role Role_Administrator => Get("Administrator");
         public Role Role_Manager => Get("Manager");

@@ -1,0 +1,20 @@
+using Act.Framework.Histories;
+using Act.SDK.Mapping;
+
+namespace act.web.api.models.ActivityTypes
+{
+    /// <summary>A history type that clearing an activity of a type records.</summary>
+    [MapHint]
+    public class ClearHistoryType
+    {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string Description { get; set; }
+
+        public HistoryClearType ClearType { get; set; }
+
+        public bool IsDefault { get; set; }
+    }
+}

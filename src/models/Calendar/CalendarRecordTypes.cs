@@ -1,0 +1,9 @@
+namespace act.web.api.models.Calendar
+{
+    /// <summary>The kinds of calendar items.</summary>
+    public enum CalendarRecordTypes
+    {
+        Activity,
+        History
+    }
+}

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+namespace act.web.api.models.Calendar
+{
+    /// <summary>One day of a calendar: its date, its items and how many of each kind there are.</summary>
+    public class Schedule
+    {
+        public string Date { get; set; }
+
+        public int Total { get; set; }
+
+        public int TotalActivities { get; set; }
+
+        public int TotalHistories { get; set; }
+
+        public List<ScheduledItems> Items { get; set; }
+    }
+}

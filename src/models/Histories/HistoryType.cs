@@ -1,0 +1,13 @@
+using Act.SDK.Mapping;
+
+namespace act.web.api.models.Histories
+{
+    /// <summary>The type of a history, as the history shows it: its number and name.</summary>
+    [MapHint]
+    public class HistoryType
+    {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+    }
+}

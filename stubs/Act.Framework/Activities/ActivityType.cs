@@ -1,0 +1,51 @@
+// Stand-in for the CRM engine's activity type: a row of the ACTIVITYTYPE table (built-in types from
+// the seed data, custom types added by users). Changes are held on a copy of the row until the
+// activity manager saves them.
+using System;
+using System.Drawing;
+
+namespace Act.Framework.Activities
+{
+    public partial class ActivityType
+    {
+        internal ActivityType(Store.Row row)
+        {
+            Row = row;
+        }
+
+        internal Store.Row Row { get; }
+
+        public int ActivityTypeId => (int)Row["ACTIVITYTYPEID"];
+
+        /// <summary>The type's number, under the name the API models read.</summary>
+        public int Id => ActivityTypeId;
+
+        /// <summary>The type's record id, under the names the API models read.</summary>
+        public Guid ActivityTypeGuid => Row.ID;
+
+        public Guid TaskTypeGuid => Row.ID;
+
+        public string Name
+        {
+            get => (string)Row["NAME"];
+            set => Row["NAME"] = value;
+        }
+
+        public string Description
+        {
+            get => (string)Row["DESCRIPTION"];
+            set => Row["DESCRIPTION"] = value;
+        }
+
+        public bool IsActive => (bool?)Row["ISACTIVE"] ?? true;
+
+        public bool IsCustom => (bool?)Row["ISCUSTOM"] ?? false;
+
+        /// <summary>The pick list of the type's Regarding values; Guid.Empty when it has none.</summary>
+        public Guid PickListId => (Guid?)Row["PICKLISTID"] ?? Guid.Empty;
+
+        public Image Icon => Row["ICON"] as Image;
+
+        public override string ToString() => Name;
+    }
+}

@@ -1,0 +1,36 @@
+// Stand-in for the CRM engine's schema metadata of a database: its tables with their columns, and
+// its entities (one per record type), read from the store's schema when asked for.
+using System;
+using System.Collections;
+using System.Collections.Specialized;
+using System.Linq;
+using Act.Framework.Database;
+
+namespace Act.Framework.MetaData
+{
+    public partial class SchemaMetaData
+    {
+        internal SchemaMetaData(ActFramework framework)
+        {
+            foreach (var recordType in FieldDescriptorCollection.RecordTypeNames.Keys.Where(r => r < RecordType.CustomContact))
+            {
+                var name = FieldDescriptorCollection.RecordTypeNames[recordType];
+                if (!framework.Store.Schema.TryGetValue(name, out var schema) || TableByName.Contains(schema.Table))
+                    continue;
+                var table = new Table(schema.Table);
+                foreach (var field in FieldDescriptorCollection.GetFields<FieldDescriptor>(framework.Store, recordType))
+                    table.ColumnByName[field.ColumnName] = Column.Of(field);
+                TableByName[schema.Table] = table;
+                EntityByName[EntityNameOf(name)] = new Entity(EntityNameOf(name), schema.Table);
+            }
+        }
+
+        public IDictionary TableByName { get; } = new OrderedDictionary(StringComparer.OrdinalIgnoreCase);
+
+        public IDictionary EntityByName { get; } = new OrderedDictionary(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The entity name of a record type: its own name, but "product_service" for products.</summary>
+        internal static string EntityNameOf(string recordTypeName)
+            => string.Equals(recordTypeName, "Product", StringComparison.OrdinalIgnoreCase) ? "product_service" : recordTypeName;
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the CRM engine's Act.Server.Contracts namespace, which the site imports without
+// using any of its types: it keeps the namespace present.
+namespace Act.Server.Contracts
+{
+    internal static class ContractsNamespace
+    {
+    }
+}

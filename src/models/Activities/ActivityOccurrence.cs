@@ -22,10 +22,12 @@ namespace act.web.api.models.Activities
         [FieldMap("ActivityId")]
         public Guid ActivityID { get => activityId; set { activityId = value; ChangedProperties.Add(nameof(ActivityID)); } }
 
+        [FieldMap("RecurSourceActivityId")]
         public Guid RecurSourceActivityId { get => recurSourceActivityId; set { recurSourceActivityId = value; ChangedProperties.Add(nameof(RecurSourceActivityId)); } }
 
         public Guid OrganizerId { get => organizerId; set { organizerId = value; ChangedProperties.Add(nameof(OrganizerId)); } }
 
+        [FieldMap("IsCleared")]
         public bool IsCleared { get => isCleared; set { isCleared = value; ChangedProperties.Add(nameof(IsCleared)); } }
 
         public Attachment Attachment { get => attachment; set { attachment = value; ChangedProperties.Add(nameof(Attachment)); } }

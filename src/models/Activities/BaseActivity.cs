@@ -12,8 +12,8 @@ namespace act.web.api.models.Activities
     /// <summary>
     /// What a task occurrence and a recurring series share: subject, times, flags, type, priority
     /// and the records it is linked to. The setters record the names of the properties set, so a
-    /// PATCH writes only those. StartTime and EndTime map to the activity fields that the
-    /// database filters and sorts on.
+    /// PATCH writes only those. FieldMap names the activity field that the database filters and
+    /// sorts a property by.
     /// </summary>
     public abstract class BaseActivity<TModel>
     {
@@ -36,10 +36,13 @@ namespace act.web.api.models.Activities
 
         public void SetTransformation(DetailFormats format) => Transformation = format;
 
+        [FieldMap("Regarding")]
         public string Subject { get => subject; set { subject = value; ChangedProperties.Add(nameof(Subject)); } }
 
+        [FieldMap("Details")]
         public string Details { get => details; set { details = value; ChangedProperties.Add(nameof(Details)); } }
 
+        [FieldMap("Location")]
         public string Location { get => location; set { location = value; ChangedProperties.Add(nameof(Location)); } }
 
         [FieldMap("TimestampClient")]
@@ -48,16 +51,21 @@ namespace act.web.api.models.Activities
         [FieldMap("EndTime")]
         public DateTime EndTime { get => endTime; set { endTime = value; ChangedProperties.Add(nameof(EndTime)); } }
 
+        [FieldMap("IsPrivate")]
         public bool IsPrivate { get => isPrivate; set { isPrivate = value; ChangedProperties.Add(nameof(IsPrivate)); } }
 
+        [FieldMap("IsTimeless")]
         public bool IsTimeless { get => isTimeless; set { isTimeless = value; ChangedProperties.Add(nameof(IsTimeless)); } }
 
+        [FieldMap("IsAlarmed")]
         public bool IsAlarmed { get => isAlarmed; set { isAlarmed = value; ChangedProperties.Add(nameof(IsAlarmed)); } }
 
         public int LeadMinutes { get => leadMinutes; set { leadMinutes = value; ChangedProperties.Add(nameof(LeadMinutes)); } }
 
+        [FieldMap("ExternalId")]
         public string ExternalId { get => externalId; set { externalId = value; ChangedProperties.Add(nameof(ExternalId)); } }
 
+        [FieldMap("ActivityTypeId")]
         public int ActivityTypeId { get => activityTypeId; set { activityTypeId = value; ChangedProperties.Add(nameof(ActivityTypeId)); } }
 
         public string ActivityTypeName { get => activityTypeName; set { activityTypeName = value; ChangedProperties.Add(nameof(ActivityTypeName)); } }

@@ -18,7 +18,17 @@ namespace Act.Framework.Activities
         TimestampClient,
         StartTimeServer,
         EndTimeServer,
-        Doctor
+        Doctor,
+        Regarding,
+        Details,
+        Location,
+        ExternalId,
+        IsPrivate,
+        IsTimeless,
+        IsAlarmed,
+        IsCleared,
+        ActivityTypeId,
+        RecurSourceActivityId
     }
 
     /// <summary>An activity field; its column in the ACTIVITY table is named after the field.</summary>
@@ -42,8 +52,15 @@ namespace Act.Framework.Activities
         {
             switch (field)
             {
-                case ActivityField.ActivityId: return FieldDataType.Guid;
-                case ActivityField.OccurSequence: return FieldDataType.Int;
+                case ActivityField.ActivityId:
+                case ActivityField.RecurSourceActivityId: return FieldDataType.Guid;
+                case ActivityField.OccurSequence:
+                case ActivityField.ActivityTypeId: return FieldDataType.Int;
+                case ActivityField.IsPrivate:
+                case ActivityField.IsTimeless:
+                case ActivityField.IsAlarmed:
+                case ActivityField.IsCleared: return FieldDataType.Bit;
+                case ActivityField.Details: return FieldDataType.Memo;
                 case ActivityField.OccurTime:
                 case ActivityField.EndTime:
                 case ActivityField.TimestampClient:

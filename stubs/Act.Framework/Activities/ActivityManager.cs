@@ -44,7 +44,14 @@ namespace Act.Framework.Activities
 
         static bool IsRecurring(Store.Row row) => SpecOf(row) != null && SpecOf(row).Period != ActivityRecurPeriod.Never;
 
-        Activity Wrap(Store.Row row) => new Activity(this, row);
+        /// <summary>An activity on a copy of the row, so that its changes are kept only when it is saved.</summary>
+        Activity Wrap(Store.Row row)
+        {
+            var copy = row.Copy(row.ID);
+            if (SpecOf(row) != null)
+                copy["RECURSPEC"] = SpecOf(row).Copy();
+            return new Activity(this, copy);
+        }
 
         #region Types and priorities
 
@@ -128,11 +135,10 @@ namespace Act.Framework.Activities
         public void DeleteCustomActivityType(ActivityType type, Guid pickListId)
         {
             lock (Framework.Store.Sync)
-            {
                 Types.Remove(type.Row.ID);
-                if (pickListId != Guid.Empty)
-                    Framework.Store.Table("PICKLIST").Remove(pickListId);
-            }
+            var pickList = pickListId == Guid.Empty ? null : Framework.PickLists.GetPickList(pickListId);
+            if (pickList != null)
+                Framework.PickLists.DeletePickList(pickList);
             Framework.Histories.SetHistoryTypes(type, new Histories.BareCustomHistoryType[0]);
         }
 

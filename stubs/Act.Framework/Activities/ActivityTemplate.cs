@@ -27,6 +27,9 @@ namespace Act.Framework.Activities
             Row["ACCESSORID"] = user;
             Row["ACTIVITYTYPEID"] = manager.GetActivityTypes(false).FirstOrDefault()?.ActivityTypeId;
             Row["PRIORITYID"] = manager.GetActivityPriorities(false).FirstOrDefault()?.Id;
+            Row["RECURSOURCEACTIVITYID"] = Guid.Empty;
+            foreach (var flag in new[] { "ISPRIVATE", "ISTIMELESS", "ISALARMED", "ISALARMCLEARED", "ISCLEARED" })
+                Row[flag] = false;
             StartTime = DateTime.Now;
             EndTime = StartTime;
         }

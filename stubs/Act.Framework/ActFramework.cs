@@ -19,9 +19,9 @@ namespace Act.Framework
 
         public User CurrentUser { get; private set; }
 
-        public Roles Roles { get; private set; }
+        public Users.Roles Roles { get; private set; }
 
-        public Features Features { get; private set; }
+        public Users.Features Features { get; private set; }
 
         public LicenseManager LicenseManager { get; } = new LicenseManager();
 
@@ -56,8 +56,8 @@ namespace Act.Framework
                 throw new InactiveUserException();
 
             Store = store;
-            Roles = new Roles(store);
-            Features = new Features(this);
+            Roles = new Users.Roles(store);
+            Features = new Users.Features(this);
             CurrentUser = new User(this, row);
             ActDatabase = new ActDatabase(this);
             Fields = new FieldDescriptorCollection(this);

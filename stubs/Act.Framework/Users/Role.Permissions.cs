@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Linq;
+using Act.Framework.Features;
 
 namespace Act.Framework.Users
 {

@@ -2,6 +2,7 @@
 using System;
 using System.Linq;
 using Act.Framework.Contacts;
+using Act.Framework.Features;
 
 namespace Act.Framework.Users
 {

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Act.Framework.Contacts;
+using Act.Framework.Features;
 
 namespace Act.Framework.Users
 {

@@ -1,6 +1,7 @@
 // Stand-in for the CRM engine's users, roles, features and licence.
 using System;
 using System.Linq;
+using Act.Framework.Features;
 
 namespace Act.Framework.Users
 {
@@ -56,12 +57,6 @@ namespace Act.Framework.Users
         public static bool operator !=(Role a, Role b) => !Equals(a, b);
     }
 
-    public partial class Feature
-    {
-        internal Feature(Guid id) { ID = id; }
-
-        public Guid ID { get; }
-    }
 
     /// <summary>The features a role grants, as the seed data's roles list them.</summary>
     public partial class Features

@@ -1,7 +1,7 @@
 // Stand-in for the CRM engine's feature group: its id, names and description.
 using System;
 
-namespace Act.Framework.Users
+namespace Act.Framework.Features
 {
     public partial class FeatureSet
     {

@@ -1,7 +1,7 @@
 // Stand-in for the CRM engine's feature, continued: its names and its group, from the seed data's catalogue.
 using System.Linq;
 
-namespace Act.Framework.Users
+namespace Act.Framework.Features
 {
     public partial class Feature
     {

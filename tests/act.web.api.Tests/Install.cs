@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace act.web.api.Tests
 {
     /// <summary>

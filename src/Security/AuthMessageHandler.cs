@@ -11,6 +11,7 @@ using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Formatting;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -84,7 +85,7 @@ namespace act.web.api.Security
 			}
 			catch (ForbiddenException ex)
 			{
-				return Task.FromResult(request.CreateResponse(HttpStatusCode.Forbidden, ex.Model));
+				return Task.FromResult(request.CreateResponse(HttpStatusCode.Forbidden, ex.Model, new JsonMediaTypeFormatter()));
 			}
 			catch (Exception ex)
 			{

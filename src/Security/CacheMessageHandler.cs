@@ -5,6 +5,7 @@
 using System;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Formatting;
 using System.Threading;
 using System.Threading.Tasks;
 using act.web.api.Auth;
@@ -55,7 +56,7 @@ namespace act.web.api.Security
 			}
 			catch (ForbiddenException ex)
 			{
-				return Task.FromResult(request.CreateResponse(HttpStatusCode.Forbidden, ex.Model));
+				return Task.FromResult(request.CreateResponse(HttpStatusCode.Forbidden, ex.Model, new JsonMediaTypeFormatter()));
 			}
 			catch (Exception ex)
 			{

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Formatting;
 using System.Net.Http.Headers;
 using System.Security;
 using System.Threading;
@@ -83,7 +84,7 @@ namespace act.web.api.Security
 			}
 			catch (ForbiddenException ex)
 			{
-				context.ErrorResult = new ResponseMessageResult(request.CreateResponse(HttpStatusCode.Forbidden, ex.Model));
+				context.ErrorResult = new ResponseMessageResult(request.CreateResponse(HttpStatusCode.Forbidden, ex.Model, new JsonMediaTypeFormatter()));
 				return Task.FromResult(0);
 			}
 			var instance = InstanceProvider.GetInstance(claims.Server, claims.Database);

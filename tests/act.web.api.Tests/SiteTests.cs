@@ -38,6 +38,27 @@ namespace act.web.api.Tests
         }
 
         [Fact]
+        public void SignOnAnswersWithTheLicenceOrRefusesTheCredentials()
+        {
+            HttpResponseMessage SignOn(string credentials, string database)
+            {
+                var request = new HttpRequestMessage(HttpMethod.Post, "authorize");
+                request.Headers.Authorization = new AuthenticationHeaderValue("Basic", System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(credentials)));
+                request.Headers.Add("Act-Server-Name", "localhost");
+                if (database != null)
+                    request.Headers.Add("Act-Database-Name", database);
+                return new HttpClient(site.Server) { BaseAddress = site.Client.BaseAddress }.SendAsync(request).Result;
+            }
+
+            var refused = SignOn("Jane:jane", "Demo");
+            Assert.Equal(HttpStatusCode.Forbidden, refused.StatusCode);
+            Assert.Contains("\"Errors\"", refused.Content.ReadAsStringAsync().Result);
+            Assert.Contains("Subscription required.", refused.Content.ReadAsStringAsync().Result);
+            Assert.Equal(HttpStatusCode.Unauthorized, SignOn("Jane:wrong", "Demo").StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, SignOn("Jane:jane", null).StatusCode);
+        }
+
+        [Fact]
         public void TheSystemVersionNeedsNoSignOn()
         {
             var response = new HttpClient(site.Server) { BaseAddress = site.Client.BaseAddress }.GetAsync("api/system").Result;

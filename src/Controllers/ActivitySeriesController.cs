@@ -253,7 +253,7 @@ namespace act.web.api.Controllers
         /// The callback handed to the service. It must run while the request is still available,
         /// because it reads both claims and the source header from the current request.
         /// </summary>
-        public void TaskEventNotification<T>(T task, T oldTask, string eventName)
+        protected void TaskEventNotification<T>(T task, T oldTask, string eventName)
         {
             // The claims are read from the Authorization header each time the callback runs, and
             // they supply both the event's Claims and the routing key.
@@ -277,7 +277,7 @@ namespace act.web.api.Controllers
         /// The overload for events with no previous state. It passes default(T), which is null for
         /// reference types such as ActivitySeries, as the old object.
         /// </summary>
-        public void TaskEventNotification<T>(T task, string eventName)
+        protected void TaskEventNotification<T>(T task, string eventName)
         {
             TaskEventNotification<T>(task, default(T), eventName);
         }

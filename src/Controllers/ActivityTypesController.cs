@@ -1,14 +1,10 @@
-using Act.Interop.Server.DTO;
 using act.web.api.Internal;
 using act.web.api.Internal.Extensions.Http;
-using act.web.api.ManualMapping;
 using act.web.api.models;
 using act.web.api.models.Activities;
 using act.web.api.models.ActivityTypes;
-using act.web.api.models.MappingConfiguration;
 using act.web.api.models.MetaData.Picklists;
 using act.web.api.models.MetaData.TypeCodes;
-using act.web.api.models.Persons;
 using act.web.api.Services;
 using Microsoft.AspNet.OData.Query;
 using Swashbuckle.Swagger.Annotations;

@@ -5,8 +5,8 @@ namespace act.web.api.Controllers
     using System.Web.Http.Description;
     using Attributes;
     using log4net;
-    using Models.Calendar;
-    using Models.Utilities;
+    using models.Calendar;
+    using models.Utilities;
     using Security;
     using Services;
     using Swashbuckle.Swagger.Annotations;

@@ -5,10 +5,8 @@ using System.Net;
 using System.Web.Http;
 using System.Web.Http.Description;
 using System.Web.Http.ModelBinding;
-using Act.SDK.Extensions;
 using Act.SDK.Mapping.ModelBinders;
 using act.web.api.Attributes;
-using act.web.api.models.Attributes;
 using act.web.api.models.Contacts;
 using act.web.api.models.Users;
 using act.web.api.Services;
@@ -958,7 +956,7 @@ namespace act.web.api.Controllers
 
 			// The 201 response is built from the route name "post:Contact", the new record's ID
 			// and the created record as body.
-			return CreatedContent("post:Contact", new { id = results.ID }, results);
+			return CreatedContent("get:Contact", new { contactId = results.ID }, results);
 		}
 
 		/// <summary>

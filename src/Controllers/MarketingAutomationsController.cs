@@ -8,8 +8,8 @@ namespace act.web.api.Controllers
     using Attributes;
     using log4net;
     using Microsoft.AspNet.OData.Query;
-    using Models.MarketingAutomation;
-    using Models.Utilities;
+    using models.MarketingAutomation;
+    using models.Utilities;
     using Security;
     using Services;
     using Swashbuckle.Swagger.Annotations;
@@ -64,7 +64,7 @@ namespace act.web.api.Controllers
             Pagination pagination = new Pagination();
             // The contact id from the route goes to the service along with the OData options, and
             // the result is paged by PaginationContent.
-            var ods = Service.GetCampaignResults(id, User.Framework, options);
+            var ods = Service.GetCampaignResults(id, User.Framework, options, pagination);
 
             return PaginationContent<CampaignResult>(ods, pagination);
         }

@@ -101,7 +101,7 @@ namespace act.web.api.Controllers
       // DeleteContactNote takes the contact first and the note second, the reverse of this
       // method's parameters and of RemoveContact. Both are Guids, so swapped arguments would still
       // compile.
-      if (!Service.DeleteContactNote(contactId, id, User.Framework))
+      if (!Service.DeleteContactNote(id, contactId, User.Framework))
       {
         return NotFound();
       }

@@ -119,7 +119,7 @@ namespace act.web.api.Controllers
         {
             // The OData options are passed through unapplied. Any filtering or paging of processes
             // happens inside GetProcesses.
-            IQueryable<Process> processes = this.OpportunityService.GetProcesses(this.User.Framework, this.User.Instance.Mappers, options);
+            var processes = this.OpportunityService.GetProcesses(this.User.Framework, this.User.Instance.Mappers, options);
             return this.Ok(processes);
         }
 
@@ -267,7 +267,7 @@ namespace act.web.api.Controllers
         {
             // Lists all stages, with no process restriction. The options are handed to the service
             // unapplied.
-            IQueryable<Stage> stages = this.OpportunityService.GetStages(this.User.Framework, this.User.Instance.Mappers, options);
+            var stages = this.OpportunityService.GetStages(this.User.Framework, this.User.Instance.Mappers, options);
             return this.Ok(stages);
         }
 
@@ -306,7 +306,7 @@ namespace act.web.api.Controllers
         {
             // processId has no guid constraint in this route and is not checked for Guid.Empty.
             // The value is passed to the service as it is.
-            IQueryable<Stage> stages = this.OpportunityService.GetStages(processId, this.User.Framework, this.User.Instance.Mappers, options);
+            var stages = this.OpportunityService.GetStages(processId, this.User.Framework, this.User.Instance.Mappers, options);
             return this.Ok(stages);
         }
 
@@ -446,8 +446,8 @@ namespace act.web.api.Controllers
             // The same Pagination instance goes to the service and then to PaginationContent.
             // Anything the service records on it is what the paged response reports.
             var pagination = new Pagination();
-            IQueryable<Opportunity> opportunities = this.OpportunityService.GetAll(this.User.Framework, this.User.Instance.Mappers, altOptions, pagination);
-            return this.PaginationContent(opportunities, pagination);
+            var opportunities = this.OpportunityService.GetAll(this.User.Framework, this.User.Instance.Mappers, altOptions, pagination);
+            return this.PaginationContent<Opportunity>(opportunities, pagination);
         }
 
         /// <summary>
@@ -548,8 +548,8 @@ namespace act.web.api.Controllers
             var idsGuid = ids.Select(System.Guid.Parse).ToArray();
 
             var pagination = new Pagination();
-            IQueryable<Opportunity> opportunities = this.OpportunityService.GetByIds(idsGuid, this.User.Framework, this.User.Instance.Mappers, options, pagination);
-            return this.PaginationContent(opportunities, pagination);
+            var opportunities = this.OpportunityService.GetByIds(idsGuid, this.User.Framework, this.User.Instance.Mappers, options, pagination);
+            return this.PaginationContent<Opportunity>(opportunities, pagination);
         }
 
         /// <summary>
@@ -599,8 +599,8 @@ namespace act.web.api.Controllers
             }
 
             var pagination = new Pagination();
-            IQueryable<Opportunity> opportunities = this.OpportunityService.GetOpportunitiesByGroup(groupId, this.User.Framework, this.User.Instance.Mappers, options, pagination);
-            return this.PaginationContent(opportunities, pagination);
+            var opportunities = this.OpportunityService.GetOpportunitiesByGroup(groupId, this.User.Framework, this.User.Instance.Mappers, options, pagination);
+            return this.PaginationContent<Opportunity>(opportunities, pagination);
         }
 
         /// <summary>
@@ -624,8 +624,8 @@ namespace act.web.api.Controllers
             }
 
             var pagination = new Pagination();
-            IQueryable<Opportunity> opportunities = this.OpportunityService.GetOpportunitiesByCompany(companyId, false, this.User.Framework, this.User.Instance.Mappers, options, pagination);
-            return this.PaginationContent(opportunities, pagination);
+            var opportunities = this.OpportunityService.GetOpportunitiesByCompany(companyId, false, this.User.Framework, this.User.Instance.Mappers, options, pagination);
+            return this.PaginationContent<Opportunity>(opportunities, pagination);
         }
 
         /// <summary>
@@ -648,8 +648,8 @@ namespace act.web.api.Controllers
             }
 
             var pagination = new Pagination();
-            IQueryable<Opportunity> opportunities = this.OpportunityService.GetOpportunitiesByContact(contactId, this.User.Framework, this.User.Instance.Mappers, options, pagination);
-            return this.PaginationContent(opportunities, pagination);
+            var opportunities = this.OpportunityService.GetOpportunitiesByContact(contactId, this.User.Framework, this.User.Instance.Mappers, options, pagination);
+            return this.PaginationContent<Opportunity>(opportunities, pagination);
         }
 
         /// <summary>
@@ -671,8 +671,8 @@ namespace act.web.api.Controllers
 
             // The same Pagination instance is handed to the service and then to PaginationContent.
             var pagination = new Pagination();
-            IQueryable<Opportunity> opportunities = this.OpportunityService.GetOpportunitiesByCompany(companyId, true, this.User.Framework, this.User.Instance.Mappers, options, pagination);
-            return this.PaginationContent(opportunities, pagination);
+            var opportunities = this.OpportunityService.GetOpportunitiesByCompany(companyId, true, this.User.Framework, this.User.Instance.Mappers, options, pagination);
+            return this.PaginationContent<Opportunity>(opportunities, pagination);
         }
 
         [SwaggerResponse(HttpStatusCode.OK, Type = typeof(System.Collections.Generic.IEnumerable<Opportunity>), Description = "OK indicates that the request succeeded and that the requested information is in the response.")]
@@ -689,8 +689,8 @@ namespace act.web.api.Controllers
             }
 
             var pagination = new Pagination();
-            IQueryable<Opportunity> opportunities = this.OpportunityService.GetOpportunitiesByContact(contactId, this.User.Framework, this.User.Instance.Mappers, options, pagination);
-            return this.PaginationContent(opportunities, pagination);
+            var opportunities = this.OpportunityService.GetOpportunitiesByContact(contactId, this.User.Framework, this.User.Instance.Mappers, options, pagination);
+            return this.PaginationContent<Opportunity>(opportunities, pagination);
         }
 
         [SwaggerResponse(HttpStatusCode.OK, Type = typeof(System.Collections.Generic.IEnumerable<Opportunity>), Description = "OK indicates that the request succeeded and that the requested information is in the response.")]
@@ -707,8 +707,8 @@ namespace act.web.api.Controllers
             }
 
             var pagination = new Pagination();
-            IQueryable<Opportunity> opportunities = this.OpportunityService.GetOpportunitiesByGroup(groupId, this.User.Framework, this.User.Instance.Mappers, options, pagination);
-            return this.PaginationContent(opportunities, pagination);
+            var opportunities = this.OpportunityService.GetOpportunitiesByGroup(groupId, this.User.Framework, this.User.Instance.Mappers, options, pagination);
+            return this.PaginationContent<Opportunity>(opportunities, pagination);
         }
 
         [SwaggerResponseRemoveDefaults]
@@ -1077,8 +1077,8 @@ namespace act.web.api.Controllers
             var pagination = new Pagination();
             // Products for an opportunity are listed through the products service, not through the
             // opportunity service that handles single-product reads and writes.
-            IQueryable<OpportunityProduct> products = this.ProductServices.GetByOpportunity(opportunityId, this.User.Framework, this.User.Instance.Mappers, options, pagination);
-            return this.PaginationContent(products, pagination);
+            var products = this.ProductServices.GetByOpportunity(opportunityId, this.User.Framework, this.User.Instance.Mappers, options, pagination);
+            return this.PaginationContent<OpportunityProduct>(products, pagination);
         }
 
         [SwaggerResponse(HttpStatusCode.OK, Type = typeof(OpportunityProduct), Description = "OK indicates that the request succeeded and that the requested information is in the response.")]

@@ -87,7 +87,7 @@ namespace act.web.api.Controllers
             // Without a search list, all preferences are returned and the OData options apply.
             // With one, only the named preferences are fetched and the options are not passed on.
             // The comma-delimited binder turns "search=a,b" into ["a", "b"].
-            var result = search == null ? this.userPreferenceServices.GetAllPreferences(User.Instance.ID, User.Framework, options) : this.userPreferenceServices.GetPreferences(User.Instance.ID, search, User.Framework);
+            var result = search == null ? (object)this.userPreferenceServices.GetAllPreferences(User.Instance.ID, User.Framework, options) : this.userPreferenceServices.GetPreferences(User.Instance.ID, search, User.Framework);
             // A null result from either service call becomes 404. The cast is needed because the
             // two branches of the conditional have different result types.
             return result == null ? NotFound() : (IHttpActionResult)Ok(result);

@@ -156,7 +156,7 @@ namespace act.web.api.Controllers
             // The Location link is built from the route named "get:Contact" with controller
             // "contacts" and the new secondary contact's ID. The link therefore depends on that
             // route name existing in the route table.
-            return CreatedContent("get:Contact", new { controller = "contacts", action = "Get", id = result.ID }, result);
+            return CreatedContent("get:Contact", new { controller = "contacts", action = "Get", contactId = result.ID }, result);
         }
         
         /// <summary>

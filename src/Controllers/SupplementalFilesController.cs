@@ -30,6 +30,7 @@ using Newtonsoft.Json;
 using log4net;
 using Act.Server.Contracts;
 using Swashbuckle.Swagger.Annotations;
+using Attachment = act.web.api.models.Attachments.Attachment;
 
 namespace act.web.api.Controllers
 {

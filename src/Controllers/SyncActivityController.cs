@@ -9,7 +9,6 @@
  */
 using act.web.api.Auth;
 using act.web.api.Models;
-using act.web.api.models.Accounts;
 using act.web.api.models.ActivityWithContacts;
 using Act.Framework;
 using Act.SDK.Mapping;

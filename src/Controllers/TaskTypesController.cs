@@ -297,7 +297,7 @@ namespace act.web.api.Controllers
 
             // Every item's Id is checked before the loop starts, so one item without an Id rejects
             // the whole batch and nothing is written.
-            if (customTaskTypes.Any(x => x.Id == null))
+            if (customTaskTypes.Any(x => x.Id == -1))
             {
                 return BadRequest("Some task types without unique identifier.");
             }

@@ -301,7 +301,7 @@ namespace act.web.api.Controllers
         [SwaggerResponse(HttpStatusCode.Unauthorized, "Unauthorized indicates that the requested resource requires authentication. The WWW-Authenticate header contains the details of how to perform the authentication.")]
         [SwaggerResponse(HttpStatusCode.NotFound, "NotFound indicates that the requested resource does not exist on the server.", null)]
         [SwaggerResponse(HttpStatusCode.InternalServerError, "Unexpected error.")]
-        [Route("api/recurring-tasks/{recurringId}", Name = "get:RecurringTask")]
+        [Route("api/recurring-tasks/{recurringId:guid}", Name = "get:RecurringTask")]
         public IHttpActionResult GetRecurringTasks(
             Guid recurringId,
             DetailFormats format = DetailFormats.Basic)

@@ -2,7 +2,6 @@ using act.web.api.Attributes;
 using act.web.api.models.Configuration;
 using act.web.api.models.Users;
 using act.web.api.Services;
-using act.web.api.Utilities;
 using Act.SDK.Mapping;
 using log4net;
 using Microsoft.AspNet.OData.Query;

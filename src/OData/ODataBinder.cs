@@ -254,9 +254,9 @@ namespace act.web.api.OData
 				// Only the lambda body is bound, as a plain comparison; the any or all quantifier
 				// itself adds nothing to the criteria.
 				case QueryNodeKind.All:
-					return Bind<T>(((node as AllNode).Body as LambdaNode).Body as BinaryOperatorNode, model, mappers, framework);
+					return Bind<T>((node as AllNode)?.Body as BinaryOperatorNode, model, mappers, framework);
 				case QueryNodeKind.Any:
-					return Bind<T>(((node as AnyNode).Body as LambdaNode).Body as BinaryOperatorNode, model, mappers, framework);
+					return Bind<T>((node as AnyNode)?.Body as BinaryOperatorNode, model, mappers, framework);
 				case QueryNodeKind.BinaryOperator:
 					return BindBinaryNode<T>(node as BinaryOperatorNode, model, mappers, framework);
 				case QueryNodeKind.Constant:
@@ -1125,26 +1125,26 @@ namespace act.web.api.OData
 						value = ((DateTimeOffset)node.Value).LocalDateTime.ToString("O", CultureInfo.InvariantCulture);
 						break;
 					case OperatorEnum.IsGreaterThan:
-						value = ((DateTimeOffset)node.Value).UtcDateTime.ToString("O", CultureInfo.InvariantCulture);
-						oe = OperatorEnum.GreaterThanDate;
-						break;
-					case OperatorEnum.IsGreaterThanOrEqual:
 						value = ((DateTimeOffset)node.Value).UtcDateTime.AddSeconds(1).ToString("O", CultureInfo.InvariantCulture);
 						oe = OperatorEnum.GreaterThanDate;
 						break;
-					case OperatorEnum.IsLessThanOrEqual:
+					case OperatorEnum.IsGreaterThanOrEqual:
 						value = ((DateTimeOffset)node.Value).UtcDateTime.ToString("O", CultureInfo.InvariantCulture);
+						oe = OperatorEnum.GreaterThanDate;
+						break;
+					case OperatorEnum.IsLessThanOrEqual:
+						value = ((DateTimeOffset)node.Value).UtcDateTime.AddSeconds(1).ToString("O", CultureInfo.InvariantCulture);
 						oe = OperatorEnum.LessThanDate; 
 						break;
 					case OperatorEnum.IsLessThan:
-						value = ((DateTimeOffset)node.Value).UtcDateTime.AddSeconds(1).ToString("O", CultureInfo.InvariantCulture); 
+						value = ((DateTimeOffset)node.Value).UtcDateTime.ToString("O", CultureInfo.InvariantCulture); 
 						oe = OperatorEnum.LessThanDate; 
 						break;
 				}
 				return;
 
 			}
-			else if ((propertyDescriptor.PropertyType == typeof(DateTime)))
+			else if ((propertyDescriptor?.PropertyType == typeof(DateTime)) && node.Value != null)
 			{
 				if ((node.Value is DateTime))
 				{

@@ -134,7 +134,7 @@ namespace act.web.api.Services
             // Image.FromFile throws if the icon file is missing under the application base
             // directory, so the create fails before inserting.
             Image customActivityTypeIcon =
-                Image.FromFile($"{AppDomain.CurrentDomain.BaseDirectory}\\Content\\Images\\generic_activity.ico");
+                Image.FromFile($"{AppDomain.CurrentDomain.BaseDirectory}/Content/Images/generic_activity.ico");
             List<BareCustomHistoryType> historyTypes =
                 GetBareCustomHistoryTypesFromClearHistoryTypes(customActivityType.HistoryTypes, customActivityType.Name);
 

@@ -464,7 +464,7 @@ namespace act.web.api.Services
             var modelState = new ModelStateDictionary();
             var entityManager = new CustomEntityManager(entityName, framework);
             var entity = entityManager.DAL.GetCustomEntitiesByID(null, id).FirstOrDefault();
-            if (entity == null) return false;
+            if (entity == null) return null;
 
             var parents = GetParentAssociatedEntities(entity, framework);
 

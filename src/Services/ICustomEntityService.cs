@@ -24,17 +24,17 @@ namespace act.web.api.Services
     /// </summary>
     public interface ICustomEntityService
     {
-        object Create(string entityName, ExpandoObject content, ActFramework framework, IDictionary<System.Type, Mapper> mappers);
+        dynamic Create(string entityName, ExpandoObject content, ActFramework framework, IDictionary<System.Type, Mapper> mappers);
         bool Delete(string entityName, System.Guid id, ActFramework framework);
         /// <summary>
         /// This takes non-generic ODataQueryOptions because no element type exists at compile time.
         /// Its parameter is named entity rather than entityName.
         /// </summary>
         IQueryable Get(string entity, ActFramework framework, IDictionary<System.Type, Mapper> mappers, ODataQueryOptions options, act.web.api.models.Utilities.Pagination pagination = null);
-        object Get(string entityName, System.Guid id, ActFramework framework, IDictionary<System.Type, Mapper> mappers);
+        dynamic Get(string entityName, System.Guid id, ActFramework framework, IDictionary<System.Type, Mapper> mappers);
         /// <summary>
         /// Omitting partial selects the non-partial path.
         /// </summary>
-        object Update(string entityName, System.Guid id, ExpandoObject content, ActFramework framework, IDictionary<System.Type, Mapper> mappers, bool partial = false);
+        dynamic Update(string entityName, System.Guid id, ExpandoObject content, ActFramework framework, IDictionary<System.Type, Mapper> mappers, bool partial = false);
     }
 }

@@ -12,7 +12,7 @@ namespace act.web.api.Services
 {
     public interface IMarketingAutomation
     {
-        IQueryable GetCampaignResults(Guid contactId, ActFramework framework, ODataQueryOptions<CampaignResult> options);
+        IQueryable GetCampaignResults(Guid contactId, ActFramework framework, ODataQueryOptions<CampaignResult> options, models.Utilities.Pagination pagination);
         MarketingAutomationEmail CreateChronicleAMAEmail(MarketingAutomationEmail email, ActFramework framework);
     }
 }

@@ -1,5 +1,6 @@
 using Act.Framework;
 using act.web.api.models.MarketingAutomation;
+using act.web.api.Internal.Extensions.Types;
 using AutoMapper;
 using Microsoft.AspNet.OData.Query;
 using System;
@@ -28,7 +29,7 @@ namespace act.web.api.Services
 		/// <param name="framework"></param>
 		/// <param name="options"></param>
 		/// <returns>IQueryable</returns>
-		public IQueryable GetCampaignResults(Guid contactId, ActFramework framework, ODataQueryOptions<CampaignResult> options)
+		public IQueryable GetCampaignResults(Guid contactId, ActFramework framework, ODataQueryOptions<CampaignResult> options, models.Utilities.Pagination pagination)
 		{
 			var queryResult = new List<CampaignResult>();
 
@@ -43,6 +44,7 @@ namespace act.web.api.Services
 				queryResult = Mapper.Map<IReadOnlyCollection<Act.Framework.MarketingAutomation.TBL_CAMPAIGN_RESULT>, List<models.MarketingAutomation.CampaignResult>>(campaignResultData);
 			}
 
+			queryResult.SetPagination(options, pagination);
 			if (options == null)
 			{
 				return queryResult.AsQueryable<CampaignResult>();

@@ -45,7 +45,7 @@ namespace act.web.api.Services
             }
             // Image.FromFile throws if the icon file is missing under the application base
             // directory, and nothing has been inserted at that point.
-            Image imageDefault = Image.FromFile($"{AppDomain.CurrentDomain.BaseDirectory}\\Content\\Images\\generic_activity.ico");
+            Image imageDefault = Image.FromFile($"{AppDomain.CurrentDomain.BaseDirectory}/Content/Images/generic_activity.ico");
             // Throws ArgumentNullException when the request has no HistoryTypes list, before
             // anything is written, so an empty list must be sent instead of null.
             var historyTypes = this.GetBareCustomHistoryTypesFromClearHistoryTypes(taskType.HistoryTypes, taskType.Name);

@@ -39,6 +39,10 @@ namespace act.web.http
 
 			PostRegisterComponents(configuration, configuration.DependencyResolver, container);
 
+			// The mapper is built here, at the start: the services read AutoMapper's static maps,
+			// which exist only once the registered mapper has made them.
+			container.GetInstance<AutoMapper.IMapper>();
+
 			return container;
 		}
 

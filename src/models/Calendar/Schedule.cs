@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace act.web.api.models.Calendar
 {
@@ -14,5 +16,9 @@ namespace act.web.api.models.Calendar
         public int TotalHistories { get; set; }
 
         public List<ScheduledItems> Items { get; set; }
+
+        /// <summary>The start of the day, which a calendar request's $filter on StartTime selects; not sent.</summary>
+        [JsonIgnore]
+        public DateTime StartTime => DateTime.Parse(Date);
     }
 }

@@ -84,6 +84,7 @@ namespace act.web.api.models.Contacts
         [FieldMap("EDITDATE")]
         public DateTime? Edited { get; set; }
 
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public Dictionary<string, object> CustomFields { get => customFields; set { customFields = value; ChangedProperties.Add(nameof(CustomFields)); } }
     }
 }

@@ -3,6 +3,7 @@ using System;
 namespace act.web.api.models.Users
 {
     /// <summary>A permission a user's role holds, and its group.</summary>
+    [Act.SDK.Mapping.MapHint]
     public class Feature
     {
         public Guid ID { get; set; }

@@ -10,5 +10,15 @@ namespace act.web.api.models.WebHooks
         public string Server { get; set; }
 
         public string Database { get; set; }
+
+        public MonitorHooks Monitor { get; set; }
+
+        public TriggerEvents TriggerEvent { get; set; }
+
+        public string CallbackUrl { get; set; }
+
+        public string Description { get; set; }
+
+        public DateTime? Suspended { get; set; }
     }
 }

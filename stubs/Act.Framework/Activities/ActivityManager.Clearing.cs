@@ -49,6 +49,7 @@ namespace Act.Framework.Activities
             history.CompanyList = activity.GetCompaniesFromDB();
             history.GroupList = activity.GetGroupsFromDB();
             history.OpportunityList = activity.GetOpportunitiesFromDB();
+            history.ActivityID = activity.ActivityId;
             history.CreateUserID = Framework.CurrentUser.ID;
             history.ManageUserID = grantor.Key;
             history.Update();

@@ -68,6 +68,7 @@ namespace Act.Framework.Activities
                         row["NAME"] = type.Name;
                         row["ISACTIVE"] = true;
                         row["ISCUSTOM"] = false;
+                        row["PICKLISTID"] = RegardingList(type.Name);
                     }
                 if (!Priorities.Rows.Any())
                     foreach (var priority in Framework.Store.Seed.ActivityPriorities)
@@ -79,6 +80,9 @@ namespace Act.Framework.Activities
                     }
             }
         }
+
+        /// <summary>Each activity type has a Regarding drop-down list of its own, empty when made.</summary>
+        Guid RegardingList(string typeName) => Framework.PickLists.CreatePickList(PickLists.PickListType.String, typeName + " Regarding", null, true, false).ID;
 
         public ActivityPriority[] GetActivityPriorities(bool includeInactive)
         {
@@ -114,6 +118,7 @@ namespace Act.Framework.Activities
                 row["ICON"] = icon;
                 row["ISACTIVE"] = isActive;
                 row["ISCUSTOM"] = true;
+                row["PICKLISTID"] = RegardingList(name);
                 type = new ActivityType(row);
             }
             Framework.Histories.SetHistoryTypes(type, historyTypes);

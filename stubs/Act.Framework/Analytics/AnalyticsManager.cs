@@ -583,8 +583,7 @@ namespace Act.Framework.Analytics
         /// <summary>The rows of a record type (Contact, Company, Group, Opportunity...), the opportunities filtered as the dashboard asks, others by create date and record manager.</summary>
         IEnumerable<Row> EntityRows(string entity, object filters)
         {
-            if (!Store.Schema.TryGetValue(entity ?? string.Empty, out var schema))
-                throw new ArgumentException(string.Format("'{0}' is not a record type.", entity));
+            var schema = SchemaOf(entity);
             if (string.Equals(schema.Table, "OPPORTUNITY", StringComparison.OrdinalIgnoreCase))
                 return Opportunities(filters);
             var users = FilterList(filters, "UserIds");
@@ -592,10 +591,21 @@ namespace Act.Framework.Analytics
                                                              && IdIn(users, Id(r, "MANAGEUSERID"))).ToList();
         }
 
+        /// <summary>A record type by its name, or by the plural the routes use (contacts, opportunities).</summary>
+        RecordTypeSeed SchemaOf(string entity)
+        {
+            var name = entity ?? string.Empty;
+            if (Store.Schema.TryGetValue(name, out var schema)
+                || name.EndsWith("ies", StringComparison.OrdinalIgnoreCase) && Store.Schema.TryGetValue(name.Substring(0, name.Length - 3) + "y", out schema)
+                || name.EndsWith("s", StringComparison.OrdinalIgnoreCase) && Store.Schema.TryGetValue(name.Substring(0, name.Length - 1), out schema))
+                return schema;
+            throw new ArgumentException(string.Format("'{0}' is not a record type.", entity));
+        }
+
         /// <summary>A field's column, by column or display name.</summary>
         string ColumnOf(string entity, string field)
         {
-            var schema = Store.Schema[entity];
+            var schema = SchemaOf(entity);
             return schema.Fields.FirstOrDefault(f => string.Equals(f.Column, field, StringComparison.OrdinalIgnoreCase))?.Column
                    ?? schema.Fields.FirstOrDefault(f => string.Equals(f.Name, field, StringComparison.OrdinalIgnoreCase))?.Column
                    ?? throw new ArgumentException(string.Format("'{0}' is not a field of {1}.", field, entity));
@@ -640,7 +650,7 @@ namespace Act.Framework.Analytics
             lock (Store.Sync)
             {
                 var column = ColumnOf(entity, field);
-                var name = Store.Schema[entity].Fields.Select(f => f.Column).FirstOrDefault(c => c == "FULLNAME" || c == "NAME");
+                var name = SchemaOf(entity).Fields.Select(f => f.Column).FirstOrDefault(c => c == "FULLNAME" || c == "NAME");
                 return EntityRows(entity, filters).Where(r => string.Equals(r[column] == null ? null : Convert.ToString(r[column], CultureInfo.InvariantCulture), fieldValue, StringComparison.OrdinalIgnoreCase))
                                                   .Select(r => (object)new { ID = r.ID, Name = name == null ? null : Convert.ToString(r[name], CultureInfo.InvariantCulture), Value = fieldValue }).ToList();
             }

@@ -199,7 +199,9 @@ namespace Act.SDK.Mapping
             if (prefix.Length > 0)
                 return;
             var target = entity.GetType().GetProperty(property.Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-            if (target != null && target.CanWrite && target.GetSetMethod() != null)
+            // A nested model (a stage, say) has no plain conversion to the engine's object of that
+            // name, whether it is set or null: the service links such objects itself.
+            if (target != null && target.CanWrite && target.GetSetMethod() != null && !(IsNested(property.PropertyType) && !target.PropertyType.IsAssignableFrom(property.PropertyType)))
             {
                 var converted = Convert(value, target.PropertyType, out var ok);
                 if (ok) target.SetValue(entity, converted);

@@ -28,6 +28,42 @@ namespace Act.Framework.Store
                 row["ROLE"] = user.Role;
                 row["DISPLAYNAME"] = user.DisplayName ?? user.Name;
                 row["ISACTIVE"] = true;
+                // The user's own contact record ("my record") has the user's ID.
+                var contact = Table("CONTACT").Insert(row.ID);
+                contact["FULLNAME"] = row["DISPLAYNAME"];
+                contact["ISUSER"] = true;
+                contact["CREATEDATE"] = DateTime.UtcNow;
+                row["CONTACTID"] = row.ID;
+            }
+            foreach (var country in seed.PhoneCountries)
+            {
+                var row = Table("PHONE_COUNTRY").Insert(Guid.NewGuid());
+                row["NAME"] = country.Name;
+                row["COUNTRYCODE"] = country.CountryCode;
+                foreach (var format in country.Masks)
+                {
+                    var mask = Table("PHONE_MASK").Insert(Guid.NewGuid());
+                    mask["MASKTEXT"] = format;
+                    mask["COUNTRYID"] = row.ID;
+                    mask["ISACTIVE"] = true;
+                    mask["ISDEFAULT"] = format == country.Masks[0];
+                }
+            }
+            foreach (var preference in seed.Preferences)
+            {
+                var row = Table("PREFERENCES").Insert(Guid.NewGuid());
+                row["USERID"] = Guid.Empty;
+                row["NAME"] = preference.Key;
+                row["VALUE"] = preference.Value;
+            }
+            foreach (var link in seed.WebInfo)
+            {
+                var row = Table("WEBINFO").Insert(Guid.NewGuid());
+                row["ENTITY"] = link.Entity;
+                row["GROUPNAME"] = link.Group;
+                row["NAME"] = link.Name;
+                row["URL"] = link.Url;
+                row["EDITABLE"] = link.Editable;
             }
         }
 
@@ -137,6 +173,15 @@ namespace Act.Framework.Store
         public int ContactLimit { get; set; }
         public List<TypeSeed> ActivityPriorities { get; set; } = new List<TypeSeed>();
 
+        /// <summary>The web-info links a new database has, by record type and group.</summary>
+        public List<WebInfoSeed> WebInfo { get; set; } = new List<WebInfoSeed>();
+
+        /// <summary>The countries phone numbers are shown for, each with its masks, the default first.</summary>
+        public List<PhoneCountrySeed> PhoneCountries { get; set; } = new List<PhoneCountrySeed>();
+
+        /// <summary>The database-wide preferences a new database has, name to value.</summary>
+        public Dictionary<string, string> Preferences { get; set; } = new Dictionary<string, string>();
+
         public static SeedData Load()
         {
             var file = Path.Combine(Database.InstallPath ?? ".", "seed.json");
@@ -151,6 +196,22 @@ namespace Act.Framework.Store
         public string DisplayName { get; set; }
         public string Password { get; set; }
         public string Role { get; set; }
+    }
+
+    public class PhoneCountrySeed
+    {
+        public string Name { get; set; }
+        public int CountryCode { get; set; }
+        public List<string> Masks { get; set; } = new List<string>();
+    }
+
+    public class WebInfoSeed
+    {
+        public string Entity { get; set; }
+        public string Group { get; set; }
+        public string Name { get; set; }
+        public string Url { get; set; }
+        public bool Editable { get; set; } = true;
     }
 
     public class RoleSeed

@@ -1,0 +1,224 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using Microsoft.Owin;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace act.web.api.Tests
+{
+    public class OpportunitiesTests : IClassFixture<Site>
+    {
+        readonly Site site;
+
+        public OpportunitiesTests(Site site)
+        {
+            this.site = site;
+        }
+
+        static StringContent Json(object body) => new StringContent(JToken.FromObject(body).ToString(), Encoding.UTF8, "application/json");
+
+        static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        HttpResponseMessage Send(string method, string url, object body = null) =>
+            site.Client.SendAsync(new HttpRequestMessage(new HttpMethod(method), url) { Content = body == null ? null : Json(body) }).Result;
+
+        static JToken Read(HttpResponseMessage response) => JToken.Parse(response.Content.ReadAsStringAsync().Result);
+
+        JToken Ok(string method, string url, object body = null)
+        {
+            var response = Send(method, url, body);
+            Assert.True(response.IsSuccessStatusCode, response.StatusCode + " " + response.Content?.ReadAsStringAsync().Result);
+            return response.StatusCode == HttpStatusCode.NoContent ? null : Read(response);
+        }
+
+        JToken NewProcess(string name)
+        {
+            return Ok("POST", "api/opportunities/processes", new { name, stages = new[] { new { name = "Lead", probability = 10, number = 1 }, new { name = "Close", probability = 90, number = 2 } } });
+        }
+
+        string NewOpportunity(string name, string stageId, object contacts = null, object companies = null, object groups = null, string status = null)
+        {
+            return (string)Ok("POST", "api/opportunities", new { name, estimatedCloseDate = DateTime.UtcNow.AddDays(30), total = 100, status, stage = new { id = stageId }, contacts, companies, groups })["id"];
+        }
+
+        [Fact]
+        public void AnOpportunityPostedWithAStageAContactAndAProductComesBackWithThem()
+        {
+            var stage = (string)NewProcess(Unique("P"))["stages"][1]["id"];
+            var contact = site.Framework.Contacts.CreateContact();
+            contact["FULLNAME"] = Unique("Opp Contact ");
+            contact.Update();
+
+            var id = NewOpportunity(Unique("Deal"), stage, new[] { new { id = contact.ID } });
+            Ok("POST", "api/opportunities/" + id + "/products", new { name = "Widget", quantity = 4, price = 12.5, discountPrice = 12.5 });
+
+            var read = Ok("GET", "api/opportunities/" + id);
+            Assert.Equal(stage, (string)read["stage"]["id"]);
+            Assert.Equal(90, (int)read["probability"]);
+            Assert.Equal(contact.ID.ToString(), (string)read["contacts"].Single()["id"]);
+            Assert.Equal(50m, (decimal)read["productTotal"]);
+        }
+
+        [Fact]
+        public void TheListFiltersByStatusInAnyFormOrdersPagesAndListsByIds()
+        {
+            var stage = (string)NewProcess(Unique("P"))["stages"][0]["id"];
+            var name = Unique("List");
+            var open = NewOpportunity(name + "a", stage);
+            var won = NewOpportunity(name + "b", stage, status: "Won");
+
+            foreach (var status in new[] { "'won'", "'Won'", "1" })
+            {
+                var list = Ok("GET", "api/opportunities?$filter=status eq " + status + " and stage/id eq " + stage);
+                Assert.Equal(new[] { won }, list.Select(o => (string)o["id"]));
+            }
+            var host = new OwinContext();
+            var request = new HttpRequestMessage(HttpMethod.Get, "api/opportunities?$filter=stage/id eq " + stage + "&$orderby=name desc&$top=1");
+            request.SetOwinContext(host);
+            var page = Read(site.Client.SendAsync(request).Result);
+            Assert.Equal(new[] { won }, page.Select(o => (string)o["id"]));
+            Assert.Equal("2", host.Response.Headers["Act-Resource-Totals"]);
+
+            var byIds = Ok("GET", "api/opportunity-lists?ids=" + open + "," + won + "&$orderby=name");
+            Assert.Equal(new[] { open, won }, byIds.Select(o => (string)o["id"]));
+        }
+
+        [Fact]
+        public void PatchChangesOneFieldPutReplacesAndDeleteRemoves()
+        {
+            var stage = (string)NewProcess(Unique("P"))["stages"][0]["id"];
+            var name = Unique("Edit");
+            var id = NewOpportunity(name, stage);
+
+            var patched = Ok("PATCH", "api/opportunities/" + id, new { id, description = "patched" });
+            Assert.Equal("patched", (string)patched["description"]);
+            Assert.Equal(name, (string)patched["name"]);
+            Assert.Equal(100m, (decimal)patched["total"]);
+
+            var put = Ok("PUT", "api/opportunities/" + id, new { id, name = name + "x", estimatedCloseDate = DateTime.UtcNow.AddDays(5), status = "Lost" });
+            Assert.Equal(name + "x", (string)put["name"]);
+            Assert.Null((string)put["description"]);
+            Assert.Equal(0, (int)put["probability"]);
+
+            Assert.Equal(HttpStatusCode.NoContent, Send("DELETE", "api/opportunities/" + id).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Send("GET", "api/opportunities/" + id).StatusCode);
+        }
+
+        [Fact]
+        public void BadOrUnknownOpportunitiesAreRefused()
+        {
+            var stage = (string)NewProcess(Unique("P"))["stages"][0]["id"];
+            var id = NewOpportunity(Unique("Bad"), stage);
+            var unknown = Guid.NewGuid().ToString();
+
+            Assert.Equal(HttpStatusCode.BadRequest, Send("PATCH", "api/opportunities/" + id, new { id = unknown, name = "x" }).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, Send("PUT", "api/opportunities/" + id, new { id, name = "no close date" }).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Send("GET", "api/opportunities/" + unknown).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Send("PATCH", "api/opportunities/" + unknown, new { id = unknown, name = "x" }).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Send("DELETE", "api/opportunities/" + unknown).StatusCode);
+        }
+
+        [Fact]
+        public void TheOpportunitiesOfACompanyContactOrGroupAreListed()
+        {
+            var stage = (string)NewProcess(Unique("P"))["stages"][0]["id"];
+            var company = site.Framework.Companies.CreateCompany();
+            company["NAME"] = Unique("Co");
+            company.Update();
+            var contact = site.Framework.Contacts.CreateContact();
+            contact["FULLNAME"] = Unique("Ct");
+            contact.Update();
+            var group = site.Framework.Groups.CreateGroup();
+            group["NAME"] = Unique("Gr");
+            group.Update();
+            var id = NewOpportunity(Unique("Rel"), stage, new[] { new { id = contact.ID } }, new[] { new { id = company.ID } }, new[] { new { id = group.ID } });
+
+            foreach (var owner in new[] { "companies/" + company.ID, "contacts/" + contact.ID, "groups/" + group.ID })
+            {
+                Assert.Equal(new[] { id }, Ok("GET", "api/" + owner + "/associated-opportunities").Select(o => (string)o["id"]));
+                Assert.Equal(new[] { id }, Ok("GET", "api/" + owner + "/opportunities").Select(o => (string)o["id"]));
+            }
+            Assert.Empty(Ok("GET", "api/contacts/" + Guid.NewGuid() + "/associated-opportunities"));
+        }
+
+        [Fact]
+        public void TheAccessOfAnOpportunityIsReadAndSet()
+        {
+            var stage = (string)NewProcess(Unique("P"))["stages"][0]["id"];
+            var id = NewOpportunity(Unique("Acc"), stage);
+
+            var set = Ok("PUT", "api/opportunities/" + id + "/access", new { type = "Private" });
+            Assert.Equal(set, Ok("GET", "api/opportunities/" + id + "/access"));
+            Assert.Equal(1, (int)set["type"]);
+            Assert.Equal(0, (int)Ok("PUT", "api/opportunities/" + id + "/access", new { type = "AllUsers" })["type"]);
+            Assert.Equal(HttpStatusCode.Forbidden, Send("GET", "api/opportunities/" + Guid.NewGuid() + "/access").StatusCode);
+        }
+
+        [Fact]
+        public void AProcessWithTwoStagesListsBothAndIsChangedAndDeleted()
+        {
+            var name = Unique("Proc");
+            var process = NewProcess(name);
+            var id = (string)process["id"];
+
+            var read = Ok("GET", "api/opportunities/processes/" + id);
+            Assert.Equal(new[] { "Lead", "Close" }, read["stages"].Select(s => (string)s["name"]));
+            Assert.Contains(id, Ok("GET", "api/opportunities/processes").Select(p => (string)p["id"]));
+
+            var patched = Ok("PATCH", "api/opportunities/processes/" + id, new { id, description = "patched" });
+            Assert.Equal(name, (string)patched["name"]);
+            Assert.Equal("patched", (string)patched["description"]);
+            var put = Ok("PUT", "api/opportunities/processes/" + id, new { id, name = name + "x" });
+            Assert.Equal(name + "x", (string)put["name"]);
+            Assert.Null((string)put["description"]);
+
+            Assert.Equal(HttpStatusCode.NoContent, Send("DELETE", "api/opportunities/processes/" + id).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Send("GET", "api/opportunities/processes/" + id).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Send("DELETE", "api/opportunities/processes/" + id).StatusCode);
+        }
+
+        [Fact]
+        public void AStageInsertedIntoAProcessMovesTheLaterOnesAndIsChangedAndDeleted()
+        {
+            var process = (string)NewProcess(Unique("Proc"))["id"];
+
+            var stage = Ok("POST", "api/opportunities/processes/" + process + "/stages", new { name = "Middle", probability = 50, number = 1 });
+            var id = (string)stage["id"];
+            Assert.Equal(new[] { "Lead", "Middle", "Close" }, Ok("GET", "api/opportunities/processes/" + process + "/stages").OrderBy(s => (int)s["number"]).Select(s => (string)s["name"]));
+            Assert.Contains(id, Ok("GET", "api/opportunities/stages").Select(s => (string)s["id"]));
+
+            var patched = Ok("PATCH", "api/opportunities/stages/" + id, new { id, probability = 60 });
+            Assert.Equal("Middle", (string)patched["name"]);
+            Assert.Equal(60, (int)Ok("GET", "api/opportunities/stages/" + id)["probability"]);
+            Assert.Equal("Renamed", (string)Ok("PUT", "api/opportunities/stages/" + id, new { id, name = "Renamed", number = 1, probability = 55 })["name"]);
+
+            Assert.Equal(HttpStatusCode.NoContent, Send("DELETE", "api/opportunities/stages/" + id).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Send("GET", "api/opportunities/stages/" + id).StatusCode);
+            Assert.Equal(2, Ok("GET", "api/opportunities/processes/" + process + "/stages").Count());
+        }
+
+        [Fact]
+        public void TheProductsOfAnOpportunityAreAddedTotalledChangedAndRemoved()
+        {
+            var stage = (string)NewProcess(Unique("P"))["stages"][0]["id"];
+            var id = NewOpportunity(Unique("Prod"), stage);
+
+            var product = Ok("POST", "api/opportunities/" + id + "/products", new { name = "Gear", quantity = 3, price = 10, discountPrice = 8, total = 1 });
+            var productId = (string)product["id"];
+            Assert.Equal(24m, (decimal)product["total"]);
+            Assert.Equal(new[] { productId }, Ok("GET", "api/opportunities/" + id + "/products").Select(p => (string)p["id"]));
+
+            var patched = Ok("PATCH", "api/opportunities/" + id + "/products/" + productId, new { id = productId, quantity = 5 });
+            Assert.Equal("Gear", (string)patched["name"]);
+            Assert.Equal(40m, (decimal)Ok("GET", "api/opportunities/" + id + "/products/" + productId)["total"]);
+            Assert.Equal("Cog", (string)Ok("PUT", "api/opportunities/" + id + "/products/" + productId, new { id = productId, name = "Cog", quantity = 1, discountPrice = 2 })["name"]);
+
+            Assert.Equal(HttpStatusCode.NoContent, Send("DELETE", "api/opportunities/" + id + "/products/" + productId).StatusCode);
+            Assert.Empty(Ok("GET", "api/opportunities/" + id + "/products"));
+            Assert.Equal(HttpStatusCode.NotFound, Send("POST", "api/opportunities/" + Guid.NewGuid() + "/products", new { name = "Lost" }).StatusCode);
+        }
+    }
+}

@@ -5,6 +5,8 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using System.Web;
+using System.Web.Hosting;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -114,6 +116,46 @@ namespace act.web.api.Tests
             Assert.Equal(HttpStatusCode.NotFound, site.Client.GetAsync("api/attachments/notes/" + Guid.NewGuid()).Result.StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, site.Client.DeleteAsync("api/attachments/history/" + Guid.NewGuid()).Result.StatusCode);
             Assert.Equal(HttpStatusCode.UnsupportedMediaType, site.Client.PostAsync("api/attachments/notes/" + Guid.NewGuid(), Json(new { file = "x" })).Result.StatusCode);
+        }
+
+        /// <summary>The host's view of an upload: the action reads the body through HttpContext.Current.</summary>
+        sealed class HostedUpload : SimpleWorkerRequest
+        {
+            readonly byte[] body;
+
+            public HostedUpload(byte[] body) : base("/", Path.GetTempPath(), "api/templates", "", TextWriter.Null)
+            {
+                this.body = body;
+            }
+
+            public override byte[] GetPreloadedEntityBody() => body;
+
+            public override bool IsEntireEntityBodyIsPreloaded() => true;
+
+            public override string GetKnownRequestHeader(int index) => index == HeaderContentLength ? body.Length.ToString() : base.GetKnownRequestHeader(index);
+        }
+
+        [Fact]
+        public void AnUploadedTemplateIsKeptInTheTemplatesFolder()
+        {
+            var name = Unique("letter") + ".adt";
+            var bytes = Enumerable.Range(0, 2000).Select(i => (byte)(i * 13)).ToArray();
+            var file = new ByteArrayContent(bytes);
+            file.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+            var form = new MultipartFormDataContent { { file, "file", name } };
+            form.LoadIntoBufferAsync().Wait();
+
+            HttpContext.Current = new HttpContext(new HostedUpload(form.ReadAsByteArrayAsync().Result));
+            try
+            {
+                Assert.Equal(HttpStatusCode.NoContent, site.Client.PostAsync("api/templates", form).Result.StatusCode);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+                Install.KeepTheApplicationSettings();
+            }
+            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(site.Framework.ActDatabase.GetDataRootPath(), "templates", name)));
         }
 
         [Fact]

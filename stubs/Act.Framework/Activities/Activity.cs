@@ -279,12 +279,6 @@ namespace Act.Framework.Activities
 
         public void SetOpportunities(OpportunityList opportunities) => Row["OPPORTUNITIES"] = (opportunities ?? new OpportunityList()).Cast<Opportunity>().Select(o => o.ID).Distinct().ToArray();
 
-        internal bool HasContact(Guid contactId) => IdsOf(Row, "CONTACTS").Contains(contactId);
-
-        internal bool HasCompany(Guid companyId) => IdsOf(Row, "COMPANIES").Contains(companyId);
-
-        internal bool HasOpportunity(Guid opportunityId) => IdsOf(Row, "OPPORTUNITIES").Contains(opportunityId);
-
         /// <summary>Saves the activity's values without its contacts.</summary>
         public void UpdateCoreFields() => Save(false);
 

@@ -44,8 +44,6 @@ namespace Act.Framework.Activities
         /// <summary>The pick list of the type's Regarding values; Guid.Empty when it has none.</summary>
         public Guid PickListId => (Guid?)Row["PICKLISTID"] ?? Guid.Empty;
 
-        public Image Icon => Row["ICON"] as Image;
-
         public override string ToString() => Name;
     }
 }

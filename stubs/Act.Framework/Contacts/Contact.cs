@@ -46,8 +46,6 @@ namespace Act.Framework.Contacts
             Row["RECORDMANAGER"] = user.DisplayName;
         }
 
-        internal Guid PrimaryContactID => (Guid?)Row["PRIMARYCONTACTID"] ?? Guid.Empty;
-
         /// <summary>Links the contact to the company and shows the company's name.</summary>
         public void SetCompanyLink(Companies.Company company)
         {

@@ -1,9 +1,13 @@
 using System;
+using System.Configuration;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.Sockets;
+using System.Web;
+using System.Web.Hosting;
 using act.web.api.Internal.Handlers;
 using act.web.api.Security;
 using act.web.api.Services;
@@ -51,6 +55,36 @@ namespace act.web.api.Tests
 
             Assert.Equal("http://localhost:3000", answer.Headers.GetValues("Access-Control-Allow-Origin").Single());
             Assert.False(site.Client.SendAsync(other).Result.Headers.Contains("Access-Control-Allow-Origin"));
+        }
+
+        [Fact]
+        public void AnOriginIsAddedToTheCustomerSettingsFileAndRemoved()
+        {
+            var origin = Guid.NewGuid().ToString("N") + ".example";
+            // The host maps the site's folder, where the customer settings file lies beside the configuration.
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            HttpContext.Current = new HttpContext(new SimpleWorkerRequest("api/cors", "", TextWriter.Null));
+            try
+            {
+                Assert.Equal(HttpStatusCode.Created, site.Client.PutAsync("api/cors/" + origin, null).Result.StatusCode);
+                // The host restarts the application when its configuration changes.
+                ConfigurationManager.RefreshSection("customerSettings");
+                Assert.Equal(HttpStatusCode.OK, site.Client.GetAsync("api/cors/" + origin.ToUpper()).Result.StatusCode);
+                Assert.Contains(origin, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Web.customer.config")));
+
+                Assert.Equal(HttpStatusCode.NoContent, site.Client.DeleteAsync("api/cors/" + origin).Result.StatusCode);
+                ConfigurationManager.RefreshSection("customerSettings");
+                Assert.Equal(HttpStatusCode.NotFound, site.Client.DeleteAsync("api/cors/" + origin).Result.StatusCode);
+                Assert.Contains("http://localhost:3000", site.Client.GetStringAsync("api/cors").Result);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+                AppDomain.CurrentDomain.SetData(".appVPath", null);
+                AppDomain.CurrentDomain.SetData(".appPath", null);
+                Install.KeepTheApplicationSettings();
+            }
         }
 
         [Fact]

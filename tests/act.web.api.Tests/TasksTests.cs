@@ -247,6 +247,53 @@ namespace act.web.api.Tests
             Assert.Equal(new[] { "Low", "Medium", "High" }, Get("api/tasks/priorities").Select(p => (string)p["name"]));
         }
 
+        /// <summary>Waits for the host's queued work to show its result.</summary>
+        JToken Eventually(string uri, Func<JToken, bool> done)
+        {
+            for (var tries = 0; tries < 100; tries++, System.Threading.Thread.Sleep(100))
+            {
+                var result = Get(uri);
+                if (done(result))
+                    return result;
+            }
+            throw new TimeoutException(uri);
+        }
+
+        [Fact]
+        public void TasksAndSeriesWithNewContactsAreSavedByTheHostsBackgroundWork()
+        {
+            // The ASP.NET host that queues background work, as the web server sets it up.
+            Activator.CreateInstance(typeof(System.Web.Hosting.HostingEnvironment).Assembly.GetType("System.Web.Hosting.BareApplicationHost"), true);
+            var contact = NewContact();
+            var start = new DateTime(2029, 5, 2, 9, 0, 0, DateTimeKind.Utc);
+            var subject = Unique("Synced");
+            Assert.Equal(HttpStatusCode.OK, Send("POST", "api/tasks-with-contacts", new
+            {
+                Subject = subject, StartTime = start, EndTime = start.AddHours(1), ActivityTypeName = "Call",
+                Contacts = new[] { new { ID = contact } },
+                NewContacts = new[] { new { FullName = Unique("New"), IsInvited = true } }
+            }).StatusCode);
+            var task = Eventually($"api/contacts/{contact}/associated-tasks", l => l.Any())[0];
+            Assert.Equal(subject, (string)task["subject"]);
+            Assert.Equal(2, task["contacts"].Count());
+
+            var id = (string)task["id"];
+            Assert.Equal(HttpStatusCode.OK, Send("PATCH", "api/tasks-with-contacts/" + id, new { ID = id, Location = "Room 2", Contacts = task["contacts"].Select(c => new { ID = (Guid)c["id"] }), NewContacts = new[] { new { FullName = Unique("Later") } } }).StatusCode);
+            Assert.Equal(3, Eventually("api/tasks/" + id, t => (string)t["location"] == "Room 2")["contacts"].Count());
+
+            var other = NewContact();
+            Assert.Equal(HttpStatusCode.OK, Send("POST", "api/recurring-tasks-with-contacts", new
+            {
+                Subject = Unique("Series"), StartTime = start, EndTime = start.AddHours(1), ActivityTypeName = "Call",
+                Contacts = new[] { new { ID = other } },
+                NewContacts = new[] { new { FullName = Unique("Guest") } },
+                RecurSpec = new { SeriesStart = start, SeriesEnd = start.AddDays(7).AddHours(1), Frequency = 1, RecurType = "Weekly", Day = new { DaysOfWeek = new[] { "Wednesday" } } }
+            }).StatusCode);
+            var series = (string)Eventually($"api/contacts/{other}/associated-tasks", l => l.Count() == 2)[0]["recurSourceActivityId"];
+            Assert.Equal(HttpStatusCode.OK, Send("PATCH", "api/recurring-tasks-with-contacts/" + series, new { ID = series, Details = "agenda" }).StatusCode);
+            Eventually("api/recurring-tasks/" + series, s => (string)s["details"] == "agenda");
+        }
+
         [Fact]
         public void UnknownTasksAndSeriesGiveNotFoundAndBadIdsOrBodiesBadRequest()
         {

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's database work of a session: creating a database and logging on to
-// it by its .pad file, its settings (culture, currency), backups, maintenance and the open sessions.
+// Stand-in for the CRM engine's database work of a session: creating and opening a database by its .pad file, its settings, backups and sessions.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's ActFramework: a session over one in-memory database (Store).
-// Other parts of the partial class (one file per area) add the managers that the site uses.
+// Stand-in for the CRM engine's ActFramework: a session over one in-memory database, its managers added by the other parts of the class.
 using System;
 using System.Linq;
 using Act.Framework.Database;
@@ -13,7 +12,6 @@ namespace Act.Framework
     public partial class ActFramework : IDisposable
     {
         internal Store.Database Store { get; private set; }
-        internal bool IsService { get; private set; }
 
         public bool IsLoggedOn { get; private set; }
 
@@ -73,14 +71,10 @@ namespace Act.Framework
         public void LogOff()
         {
             IsLoggedOn = false;
-            IsService = false;
         }
 
-        /// <summary>Marks the session as one that runs for a service host.</summary>
-        void AllowService()
-        {
-            IsService = true;
-        }
+        /// <summary>Found by the site by its name: lets a service host open sessions; the in-memory store has nothing to change for that.</summary>
+        void AllowService() { }
 
         /// <summary>
         /// Checks a user's credentials without logging on. Returns true with the user's id, or

@@ -1,4 +1,4 @@
-// Stand-in for the exceptions of the CRM engine that the site catches.
+// Stand-in for the CRM engine's exceptions that the site catches.
 using System;
 
 namespace Act.Framework
@@ -7,7 +7,6 @@ namespace Act.Framework
     public class InvalidLogonException : Exception
     {
         public InvalidLogonException() : base("Invalid user name or password.") { }
-        public InvalidLogonException(string message) : base(message) { }
     }
 
     [Serializable]
@@ -23,14 +22,8 @@ namespace Act.Framework
     }
 
     [Serializable]
-    public class PermissionDeniedException : Exception
-    {
-        public PermissionDeniedException(string message) : base(message) { }
-    }
+    public class PermissionDeniedException : Exception { }
 
     [Serializable]
-    public class DuplicateEntityException : Exception
-    {
-        public DuplicateEntityException(string message) : base(message) { }
-    }
+    public class DuplicateEntityException : Exception { }
 }

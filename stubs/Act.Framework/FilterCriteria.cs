@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's filter criteria: comparisons and clauses that the record managers
-// apply to a table's rows (Store.Query evaluates them).
+// Stand-in for the CRM engine's filter criteria: comparisons and clauses that Store.Query applies to a table's rows.
 using System;
 using System.ComponentModel;
 using System.Globalization;
@@ -92,7 +91,7 @@ namespace Act.Framework
         public object leftSide;
 
         /// <summary>The field on the right, or null when the right side is a value.</summary>
-        public PropertyDescriptor rightSideField;
+        readonly PropertyDescriptor rightSideField;
 
         /// <summary>The right value; for In, a list such as (1,'a') or a collection.</summary>
         public object rightSide;

@@ -1,9 +1,4 @@
-// Stand-in for the CRM engine's activity: a row of the ACTIVITY table (a single activity, the
-// source of a recurring series, or a changed occurrence of a series), or an occurrence of a series
-// made from its source for one date. Columns named after ActivityField hold the id, sequence and
-// times that criteria test; the rest hold the activity's values and the ids of its contacts,
-// companies, groups and opportunities. Update saves it; an occurrence is saved as a changed
-// occurrence of its series.
+// Stand-in for the CRM engine's activity: a row of the ACTIVITY table (single, series source or changed occurrence), or an occurrence made from its series.
 using System;
 using System.Collections.Generic;
 using System.Linq;

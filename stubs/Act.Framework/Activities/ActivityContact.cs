@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's contact of an activity: the contact's id (Key), its name and
-// e-mail address as the contact record holds them, and whether it was invited.
+// Stand-in for the CRM engine's contact of an activity: the contact's id, name and e-mail address, and whether it was invited.
 using System;
 using Act.Framework.Contacts;
 

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's activity criteria: activity fields, and the comparisons, clauses,
-// In lists and sort keys over them that the activity manager applies (through Store.Query).
+// Stand-in for the CRM engine's activity criteria: the fields, comparisons, clauses, In lists and sort keys the activity manager applies.
 using System.Collections;
 using System.ComponentModel;
 using System.Linq;

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's activity manager, continued: clearing an activity marks it (or the
-// occurrence) cleared and records a history of the result with the records it is linked to.
+// Stand-in for the CRM engine's activity manager, continued: clearing an activity and recording the history of the result.
 using System;
 using System.Linq;
 using Act.Framework.CalendarDelegates;

@@ -1,8 +1,4 @@
-// Stand-in for the CRM engine's activity manager: activities are rows of the ACTIVITY table; a
-// recurring activity is one row (the series' source) whose occurrences are made from its
-// recurrence for the dates asked for, and a changed or removed occurrence is a row of its own
-// (RECURSOURCEACTIVITYID and OCCURDATE name it). Lists apply the activity criteria and sort keys
-// through Store.Query; private activities of other users are left out of occurrence lists.
+// Stand-in for the CRM engine's activity manager: ACTIVITY rows, a recurring series' occurrences made from its source, and lists over them.
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's recurrence day: the day of the month (a number), the days of the
-// week, a typed day (any day, weekday, weekend day) or every business weekday.
+// Stand-in for the CRM engine's recurrence day: a day of the month, days of the week, a typed day or every business weekday.
 using System;
 using System.Linq;
 

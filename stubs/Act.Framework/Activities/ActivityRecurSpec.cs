@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's recurrence of an activity: period, frequency, end, month, ordinal
-// and day; it lists the dates of the occurrences of a series.
+// Stand-in for the CRM engine's recurrence of an activity: period, frequency, end and day, and the dates of the series' occurrences.
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's new activity: an activity with a new id, scheduled by and for the
-// current user, that Update adds to the ACTIVITY table.
+// Stand-in for the CRM engine's new activity: a new activity of the current user that Update adds to the ACTIVITY table.
 using System;
 using System.Collections.Generic;
 using System.Linq;

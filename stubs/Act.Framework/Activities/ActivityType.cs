@@ -1,6 +1,4 @@
-// Stand-in for the CRM engine's activity type: a row of the ACTIVITYTYPE table (built-in types from
-// the seed data, custom types added by users). Changes are held on a copy of the row until the
-// activity manager saves them.
+// Stand-in for the CRM engine's activity type: an ACTIVITYTYPE row (seeded or custom), changed on a copy until the activity manager saves it.
 using System;
 using System.Drawing;
 

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's editable activity: what an activity and a new activity's template
-// share.
+// Stand-in for the CRM engine's editable activity: what an activity and a new activity's template share.
 using Act.Framework.Companies;
 using Act.Framework.Groups;
 using Act.Framework.Opportunities;

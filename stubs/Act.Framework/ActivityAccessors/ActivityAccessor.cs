@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's activity accessor: a user whose calendar holds activities (Key is
-// the user's id).
+// Stand-in for the CRM engine's activity accessor: a user whose calendar holds activities (Key is the user's id).
 using System;
 
 namespace Act.Framework.ActivityAccessors

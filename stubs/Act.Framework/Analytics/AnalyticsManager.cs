@@ -1,6 +1,4 @@
-// Stand-in for the CRM engine's analytics: dashboard figures computed at each call from the store
-// (opportunities, their products and stage history, activities, campaign results, contacts), and
-// each user's saved dashboard definitions (ANALYTICS_DEFINITION rows: USERID, KIND, NAME, DEFINITION).
+// Stand-in for the CRM engine's analytics: dashboard figures computed from the store at each call, and each user's saved dashboard definitions.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -101,7 +99,7 @@ namespace Act.Framework.Analytics
         static OpportunityStatus StatusOf(Row row) => Opportunity.StatusOf(row);
         static int ProbabilityOf(Row row) => (int?)row["PROBABILITY"] ?? 0;
 
-        IEnumerable<Row> ProductRows(Guid opportunityId) => Store.Table("OPPORTUNITY_PRODUCT").Rows.Where(p => Id(p, "OPPORTUNITYID") == opportunityId);
+        IEnumerable<Row> ProductRows(Guid opportunityId) => framework.Products.OpportunityProductManager.RowsOf(opportunityId);
 
         /// <summary>The opportunity's total: its own, or else the sum of its products' totals.</summary>
         decimal AmountOf(Row row) => (decimal?)row["TOTAL"] ?? ProductRows(row.ID).Sum(p => (decimal?)p["TOTAL"] ?? 0m);
@@ -115,13 +113,13 @@ namespace Act.Framework.Analytics
 
         static bool Compare(decimal value, string operation, decimal target)
         {
-            switch ((operation ?? "eq").Trim().ToLowerInvariant())
+            switch (operation)
             {
-                case "gt": case ">": return value > target;
-                case "ge": case "gte": case ">=": return value >= target;
-                case "lt": case "<": return value < target;
-                case "le": case "lte": case "<=": return value <= target;
-                case "ne": case "<>": case "!=": return value != target;
+                case "gt": return value > target;
+                case "ge": return value >= target;
+                case "lt": return value < target;
+                case "le": return value <= target;
+                case "ne": return value != target;
                 default: return value == target;
             }
         }
@@ -149,7 +147,7 @@ namespace Act.Framework.Analytics
                                               && IdIn(users, Id(o, "MANAGEUSERID"))
                                               && IdIn(processes, Id(o, "PROCESSID"))
                                               && IdIn(stages, Id(o, "STAGEID"))
-                                              && (statuses.Length == 0 || statuses.Any(s => string.Equals(s, StatusOf(o).ToString(), StringComparison.OrdinalIgnoreCase) || s == ((int)StatusOf(o)).ToString(CultureInfo.InvariantCulture)))
+                                              && (statuses.Length == 0 || statuses.Contains(StatusOf(o).ToString(), StringComparer.OrdinalIgnoreCase))
                                               && (probability == null || Compare(ProbabilityOf(o), (string)Filter(filters, "ProbabilityOperation"), probability.Value))
                                               && (amount == null || Compare(weighted ? WeightedOf(o) : AmountOf(o), (string)Filter(filters, "AmountOperation"), amount.Value))
                                               && !(omitPrivate && (bool?)o["ISPRIVATE"] == true)).ToList();
@@ -358,9 +356,8 @@ namespace Act.Framework.Analytics
         static List<Tuple<DateTime, DateTime>> Periods(string interval, DateTime start, DateTime end, int fiscalYearStart)
         {
             var months = string.Equals(interval, "Year", StringComparison.OrdinalIgnoreCase) ? 12 : string.Equals(interval, "Quarter", StringComparison.OrdinalIgnoreCase) ? 3 : 1;
-            var first = fiscalYearStart >= 1 && fiscalYearStart <= 12 ? fiscalYearStart : 1;
             var from = new DateTime(start.Year, start.Month, 1);
-            while (months > 1 && ((from.Month - first) % months + months) % months != 0)
+            while (months > 1 && ((from.Month - fiscalYearStart) % months + months) % months != 0)
                 from = from.AddMonths(-1);
             var periods = new List<Tuple<DateTime, DateTime>>();
             for (; from <= end; from = from.AddMonths(months))
@@ -423,8 +420,10 @@ namespace Act.Framework.Analytics
         #endregion
         #region Marketing
 
+        MarketingAutomation.MarketingAutomationManager Marketing => framework.MarketingAutomationManager;
+
         IEnumerable<Row> Results(DateTime start, DateTime end)
-            => Store.Table("CAMPAIGN_RESULT").Rows.Where(r => Within(Date(r, "SENDDATE") ?? Date(r, "CREATEDATE"), start, end));
+            => Marketing.Results.Rows.Where(r => Within(Date(r, "SENDDATE") ?? Date(r, "CREATEDATE"), start, end));
 
         static bool Opened(Row r) => ((int?)r["OPENS"] ?? 0) > 0;
         static bool Clicked(Row r) => ((int?)r["CLICKS"] ?? 0) > 0;
@@ -481,7 +480,7 @@ namespace Act.Framework.Analytics
         }
 
         Guid[] ContactsOf(Row result)
-            => Store.Table("CAMPAIGN_RESULT_CONTACT").Rows.Where(l => Id(l, "CAMPAIGN_RESULTSID") == result.ID).Select(l => (Guid)l["CONTACTID"]).ToArray();
+            => Marketing.ResultContacts.Rows.Where(l => Id(l, "CAMPAIGN_RESULTSID") == result.ID).Select(l => (Guid)l["CONTACTID"]).ToArray();
 
         object Lead(Guid contactId, IEnumerable<Row> results)
         {
@@ -497,9 +496,12 @@ namespace Act.Framework.Analytics
                 Sent = list.Count,
                 Opens = list.Sum(r => (int?)r["OPENS"] ?? 0),
                 Clicks = list.Sum(r => (int?)r["CLICKS"] ?? 0),
-                LastActivity = list.SelectMany(r => new[] { Date(r, "SENDDATE"), Date(r, "OPENDATE"), Date(r, "LASTCLICKDATE") }).Max()
+                LastActivity = LastActivity(list)
             };
         }
+
+        static DateTime? LastActivity(IEnumerable<Row> results)
+            => results.SelectMany(r => new[] { Date(r, "SENDDATE"), Date(r, "OPENDATE"), Date(r, "LASTCLICKDATE") }).Max();
 
         /// <summary>
         /// The contacts that e-mails of the period went to, with their figures, for results with
@@ -514,7 +516,7 @@ namespace Act.Framework.Analytics
                 return Results(start, end).Where(r => IdIn(campaignIds ?? new string[0], Id(r, "CAMPAIGNID"))
                                                       && (wanted.Length == 0 || Actions(r).Any(a => wanted.Contains(a, StringComparer.OrdinalIgnoreCase))))
                                           .SelectMany(r => ContactsOf(r).Select(c => Tuple.Create(c, r)))
-                                          .Where(t => IdIn(userIds ?? new string[0], Id(Store.Table("CONTACT").Get(t.Item1) ?? new Row(Guid.Empty), "MANAGEUSERID")))
+                                          .Where(t => IdIn(userIds ?? new string[0], (Guid?)Store.Table("CONTACT").Get(t.Item1)?["MANAGEUSERID"]))
                                           .GroupBy(t => t.Item1)
                                           .Select(g => Lead(g.Key, g.Select(t => t.Item2))).ToList();
             }
@@ -541,7 +543,8 @@ namespace Act.Framework.Analytics
         {
             lock (Store.Sync)
             {
-                if (!Guid.TryParse(contactId, out var id) || Store.Table("CONTACT").Get(id) == null)
+                var id = Guid.Parse(contactId);
+                if (Store.Table("CONTACT").Get(id) == null)
                     return false;
                 var table = Store.Table("HOTLEAD_SUBSCRIPTION");
                 var row = table.Rows.FirstOrDefault(r => Id(r, "CONTACTID") == id && Id(r, "USERID") == framework.CurrentUser.ID)
@@ -560,11 +563,11 @@ namespace Act.Framework.Analytics
             {
                 var followed = Store.Table("HOTLEAD_SUBSCRIPTION").Rows.Where(r => Id(r, "USERID") == framework.CurrentUser.ID && (bool?)r["ISACTIVE"] == true)
                                     .Select(r => (Guid)r["CONTACTID"]).ToList();
-                var results = Store.Table("CAMPAIGN_RESULT").Rows.SelectMany(r => ContactsOf(r).Select(c => Tuple.Create(c, r))).ToList();
+                var results = Marketing.Results.Rows.SelectMany(r => ContactsOf(r).Select(c => Tuple.Create(c, r))).ToList();
                 return followed.Select(c => new { Contact = c, Results = results.Where(t => t.Item1 == c).Select(t => t.Item2).ToList() })
                                .Where(l => l.Results.Count > 0)
-                               .Select(l => Lead(l.Contact, l.Results))
-                               .OrderByDescending(l => (DateTime?)l.GetType().GetProperty("LastActivity").GetValue(l)).ToList();
+                               .OrderByDescending(l => LastActivity(l.Results))
+                               .Select(l => Lead(l.Contact, l.Results)).ToList();
             }
         }
 
@@ -602,14 +605,10 @@ namespace Act.Framework.Analytics
             throw new ArgumentException(string.Format("'{0}' is not a record type.", entity));
         }
 
-        /// <summary>A field's column, by column or display name.</summary>
+        /// <summary>A field's column, by its name (case ignored).</summary>
         string ColumnOf(string entity, string field)
-        {
-            var schema = SchemaOf(entity);
-            return schema.Fields.FirstOrDefault(f => string.Equals(f.Column, field, StringComparison.OrdinalIgnoreCase))?.Column
-                   ?? schema.Fields.FirstOrDefault(f => string.Equals(f.Name, field, StringComparison.OrdinalIgnoreCase))?.Column
-                   ?? throw new ArgumentException(string.Format("'{0}' is not a field of {1}.", field, entity));
-        }
+            => SchemaOf(entity).Fields.FirstOrDefault(f => string.Equals(f.Column, field, StringComparison.OrdinalIgnoreCase))?.Column
+               ?? throw new ArgumentException(string.Format("'{0}' is not a field of {1}.", field, entity));
 
         static decimal? Number(object value)
         {
@@ -634,7 +633,7 @@ namespace Act.Framework.Analytics
                 switch ((operation ?? "count").ToLowerInvariant())
                 {
                     case "sum": return new List<object> { new { Field = field, Value = (object)null, Result = numbers.Sum() } };
-                    case "avg": case "average": return new List<object> { new { Field = field, Value = (object)null, Result = numbers.Count == 0 ? 0m : numbers.Average() } };
+                    case "avg": return new List<object> { new { Field = field, Value = (object)null, Result = numbers.Count == 0 ? 0m : numbers.Average() } };
                     case "min": return new List<object> { new { Field = field, Value = (object)null, Result = numbers.Count == 0 ? 0m : numbers.Min() } };
                     case "max": return new List<object> { new { Field = field, Value = (object)null, Result = numbers.Count == 0 ? 0m : numbers.Max() } };
                     default:
@@ -668,11 +667,7 @@ namespace Act.Framework.Analytics
                             .ToList();
         }
 
-        string UserName(Guid id)
-        {
-            var row = Store.Table("USERS").Get(id);
-            return row == null ? null : (string)row["DISPLAYNAME"] ?? (string)row["USERNAME"];
-        }
+        string UserName(Guid id) => framework.Users.GetUser(id)?.Name;
 
         object Item(Activities.Activity a) => new
         {
@@ -698,7 +693,7 @@ namespace Act.Framework.Analytics
             List<Activities.Activity> items = ActivitiesIn(start, end, typeIds, false);
             lock (Store.Sync)
                 return items.Where(a => a.OrganizeUserId == me && (priorities.Length == 0 || priorities.Contains(a.ActivityPriorityId.ToString(CultureInfo.InvariantCulture))))
-                            .OrderBy(a => a.StartTime).Take(Math.Max(max, 0)).Select(Item).ToList();
+                            .OrderBy(a => a.StartTime).Take(max).Select(Item).ToList();
         }
 
         /// <summary>For each user listed (all when none) and activity type: the number of activities scheduled in the range and how many are cleared.</summary>

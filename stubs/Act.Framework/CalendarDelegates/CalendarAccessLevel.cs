@@ -3,7 +3,6 @@ namespace Act.Framework.CalendarDelegates
 {
     public enum CalendarAccessLevel
     {
-        ReadOnly,
         Full
     }
 }

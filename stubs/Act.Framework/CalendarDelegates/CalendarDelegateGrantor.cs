@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's calendar grantor: a user whose calendar a delegate (or the user)
-// works on.
+// Stand-in for the CRM engine's calendar grantor: a user whose calendar is worked on.
 using System;
 using Act.Framework.ActivityAccessors;
 

@@ -1,8 +1,5 @@
-// Stand-in for the CRM engine's calendar delegation: each user works on the own calendar; the
-// CALENDARDELEGATE table (GRANTORID, DELEGATEID, ACCESSLEVEL) lets a delegate work on another's.
+// Stand-in for the CRM engine's calendar delegation: each user works on the own calendar and on the activities they organize or created.
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using Act.Framework.Activities;
 
 namespace Act.Framework.CalendarDelegates
@@ -29,19 +26,14 @@ namespace Act.Framework.CalendarDelegates
         public CalendarDelegateGrantor UserAsDelegationGrantor() => GetCalendarDelegateGrantorByAccessorId(framework.CurrentUser.ID);
 
         /// <summary>
-        /// The grantors through whom the current user may change the activity with the access
-        /// level: its organizer, when the current user organizes or created it or is the
-        /// organizer's delegate at that level.
+        /// The grantors through whom the current user may change the activity: its organizer,
+        /// when the current user is its organizer, accessor or creator.
         /// </summary>
         public CalendarDelegateGrantor[] GetCalendarDelegateGrantorsByActivity(Activity activity, CalendarAccessLevel accessLevel)
         {
             var me = framework.CurrentUser.ID;
             var organizer = activity.OrganizeUserId;
             bool allowed = organizer == me || activity.AccessorId == me || activity.CreateUserId == me;
-            if (!allowed)
-                lock (framework.Store.Sync)
-                    allowed = framework.Store.Table("CALENDARDELEGATE").Rows.Any(r => r["GRANTORID"] as Guid? == organizer && r["DELEGATEID"] as Guid? == me
-                                                                                        && (r["ACCESSLEVEL"] as CalendarAccessLevel? ?? CalendarAccessLevel.ReadOnly) >= accessLevel);
             var grantor = allowed ? GetCalendarDelegateGrantorByAccessorId(organizer) : null;
             return grantor == null ? new CalendarDelegateGrantor[0] : new[] { grantor };
         }

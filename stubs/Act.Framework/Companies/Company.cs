@@ -1,6 +1,4 @@
-// Stand-in for the CRM engine's company: a row of the COMPANY table, its parent company (PARENTID),
-// its static contacts (link table COMPANY_CONTACT: COMPANYID and CONTACTID) and its links to
-// opportunities.
+// Stand-in for the CRM engine's company: a COMPANY row, its parent company, its static contacts (COMPANY_CONTACT) and its opportunity links.
 using System;
 using System.Linq;
 using Act.Framework.Contacts;
@@ -9,11 +7,9 @@ using Act.Shared.Collections;
 
 namespace Act.Framework.Companies
 {
-    public partial class Company : MutableEntity, IData
+    public partial class Company : RecordEntity, IData
     {
         internal Company(CompanyManager manager, Store.Row row) : base(manager, row) { }
-
-        CompanyManager Companies => (CompanyManager)Manager;
 
         Store.Links StaticContacts => new Store.Links(Manager.Framework.Store, "COMPANY_CONTACT");
 
@@ -52,20 +48,10 @@ namespace Act.Framework.Companies
 
         public void ClearParent() => Row["PARENTID"] = null;
 
-        public string RecordManager => (string)Row["RECORDMANAGER"];
-
-        public Guid RecordManagerID => (Guid?)Row["MANAGEUSERID"] ?? Guid.Empty;
-
         /// <summary>The record manager may hand the record on, and so may an administrator.</summary>
         public bool CanChangeRecordManager
             => RecordManagerID == Guid.Empty || RecordManagerID == Manager.Framework.CurrentUser.ID
                || Manager.Framework.CurrentUser.Role == Manager.Framework.Roles.Role_Administrator;
-
-        public void SetRecordManager(Users.User user)
-        {
-            Row["MANAGEUSERID"] = user.ID;
-            Row["RECORDMANAGER"] = user.DisplayName;
-        }
 
         /// <summary>The company's contacts: its static contacts and the contacts linked to it.</summary>
         public ContactList GetContacts(SortCriteria[] sort)
@@ -104,21 +90,6 @@ namespace Act.Framework.Companies
                 opportunities.UpdateLinks(id, "COMPANY", new[] { ID }, null);
             foreach (var id in removed ?? new Guid[0])
                 opportunities.UpdateLinks(id, "COMPANY", null, new[] { ID });
-        }
-
-        public override void Update()
-        {
-            lock (Manager.Framework.Store.Sync)
-            {
-                if (IsNew && Row["CREATEUSERID"] == null)
-                {
-                    Row["CREATEUSERID"] = Manager.Framework.CurrentUser.ID;
-                    if (Row["MANAGEUSERID"] == null)
-                        SetRecordManager(Manager.Framework.CurrentUser);
-                }
-                Row["EDITUSERID"] = Manager.Framework.CurrentUser.ID;
-                base.Update();
-            }
         }
     }
 }

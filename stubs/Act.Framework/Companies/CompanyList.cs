@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's company list: the companies a query found, in its order, and the
-// fields the list shows.
+// Stand-in for the CRM engine's company list: the companies a query found, in its order, and the fields the list shows.
 using System.Collections.Generic;
 using Act.Framework.MutableEntities;
 

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's company manager: creates, finds, lists and deletes the rows of the
-// COMPANY table and keeps their static contacts.
+// Stand-in for the CRM engine's company manager: creates, finds, lists and deletes COMPANY rows and keeps their static contacts.
 using System;
 using System.Collections.Generic;
 using System.Linq;

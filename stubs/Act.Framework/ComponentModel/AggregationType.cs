@@ -4,9 +4,6 @@ namespace Act.Framework.ComponentModel
     public enum AggregationType
     {
         /// <summary>A record must be in the scope and meet the filters.</summary>
-        And,
-
-        /// <summary>A record must be in the scope or meet the filters.</summary>
-        Or
+        And
     }
 }

@@ -1,6 +1,4 @@
-// Stand-in for the CRM engine's contact: a row of the CONTACT table, its company link (COMPANYID
-// and the company's name in COMPANYNAME), its primary contact when it is a secondary one
-// (PRIMARYCONTACTID), and its links to opportunities.
+// Stand-in for the CRM engine's contact: a CONTACT row, its company link, its primary contact when secondary, and its opportunity links.
 using System;
 using System.Linq;
 using Act.Framework.MutableEntities;
@@ -8,11 +6,9 @@ using Act.Shared.Collections;
 
 namespace Act.Framework.Contacts
 {
-    public partial class Contact : MutableEntity, IData
+    public partial class Contact : RecordEntity, IData
     {
         internal Contact(ContactManager manager, Store.Row row) : base(manager, row) { }
-
-        ContactManager Contacts => (ContactManager)Manager;
 
         public string FullName
         {
@@ -35,16 +31,6 @@ namespace Act.Framework.Contacts
         public ContactType ContactType => IsUser ? ContactType.User : ContactType.Text;
 
         public ContactFields ContactFields => new ContactFields(this);
-
-        public string RecordManager => (string)Row["RECORDMANAGER"];
-
-        public Guid RecordManagerID => (Guid?)Row["MANAGEUSERID"] ?? Guid.Empty;
-
-        public void SetRecordManager(Users.User user)
-        {
-            Row["MANAGEUSERID"] = user.ID;
-            Row["RECORDMANAGER"] = user.DisplayName;
-        }
 
         /// <summary>Links the contact to the company and shows the company's name.</summary>
         public void SetCompanyLink(Companies.Company company)
@@ -72,34 +58,25 @@ namespace Act.Framework.Contacts
         /// </summary>
         void ParseName()
         {
-            var parts = new[] { "FIRSTNAME", "MIDDLENAME", "LASTNAME" }.Select(c => Row[c] as string).ToArray();
             if (string.IsNullOrWhiteSpace(FullName))
             {
-                if (parts.Any(p => !string.IsNullOrWhiteSpace(p)))
-                    FullName = string.Join(" ", parts.Where(p => !string.IsNullOrWhiteSpace(p)));
+                var joined = new ContactName(null) { FirstName = Row["FIRSTNAME"] as string, MiddleName = Row["MIDDLENAME"] as string, LastName = Row["LASTNAME"] as string }.FullName;
+                if (joined.Length > 0)
+                    FullName = joined;
                 return;
             }
-            if (!string.IsNullOrWhiteSpace(parts[0]) || !string.IsNullOrWhiteSpace(parts[2]))
+            if (!string.IsNullOrWhiteSpace(Row["FIRSTNAME"] as string) || !string.IsNullOrWhiteSpace(Row["LASTNAME"] as string))
                 return;
-            var words = FullName.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            Row["FIRSTNAME"] = words[0];
-            if (words.Length > 1)
-                Row["LASTNAME"] = words[words.Length - 1];
-            if (words.Length > 2)
-                Row["MIDDLENAME"] = string.Join(" ", words.Skip(1).Take(words.Length - 2));
+            var name = new ContactName(FullName);
+            Row["FIRSTNAME"] = name.FirstName;
+            Row["LASTNAME"] = name.LastName ?? Row["LASTNAME"];
+            Row["MIDDLENAME"] = name.MiddleName ?? Row["MIDDLENAME"];
         }
 
         public override void Update()
         {
             lock (Manager.Framework.Store.Sync)
             {
-                if (IsNew && Row["CREATEUSERID"] == null)
-                {
-                    Row["CREATEUSERID"] = Manager.Framework.CurrentUser.ID;
-                    if (Row["MANAGEUSERID"] == null)
-                        SetRecordManager(Manager.Framework.CurrentUser);
-                }
-                Row["EDITUSERID"] = Manager.Framework.CurrentUser.ID;
                 ParseName();
                 base.Update();
             }

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's contact manager: the fields it resolves by name, among them the
-// parent-id columns of the custom entities' link tables (CUST_COMPANY_<ENTITY>.COMPANYID).
+// Stand-in for the CRM engine's contact manager: the fields it resolves by name, the custom entities' parent-id columns among them.
 using System;
 using System.Linq;
 using Act.Framework.CustomEntities;

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's contact manager: finding contacts by their e-mail address (for
-// recording campaign results against them).
+// Stand-in for the CRM engine's contact manager: finding contacts by their e-mail address.
 using System;
 using System.Linq;
 

@@ -1,6 +1,4 @@
-// Stand-in for the CRM engine's contact manager: creates, finds, lists and deletes the rows of the
-// CONTACT table; a secondary contact is a row whose PRIMARYCONTACTID names its primary contact and
-// is listed only under that contact.
+// Stand-in for the CRM engine's contact manager: creates, finds, lists and deletes CONTACT rows; secondary contacts are listed under their primary one.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's custom entities of a database: the user-defined record types of
-// the seed data, and a record manager for each.
+// Stand-in for the CRM engine's custom entities of a database: the seed data's user-defined record types, each with a record manager.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's custom entity definition: a user-defined record type from the seed
-// data, its table and the record types its records link to.
+// Stand-in for the CRM engine's custom entity definition: a user-defined record type, its table and the record types it links to.
 using System;
 using System.Linq;
 using Act.Framework.Store;

@@ -5,13 +5,11 @@ namespace Act.Framework.CustomEntities
 {
     public partial class CustomEntityDescriptor
     {
+        /// <summary>Found by the site by its parameter types.</summary>
         internal CustomEntityDescriptor(SchemaMetaData schema, string name)
         {
-            Schema = schema;
             Name = name;
         }
-
-        internal SchemaMetaData Schema { get; }
 
         public string Name { get; }
     }

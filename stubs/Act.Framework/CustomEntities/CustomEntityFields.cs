@@ -1,4 +1,4 @@
-// Stand-in for the CRM engine's field values of a custom record, named by SQL alias or display name.
+// Stand-in for the CRM engine's field values of a custom record, named by SQL alias.
 using System;
 using System.Linq;
 using Act.Framework.MutableEntities;
@@ -26,10 +26,8 @@ namespace Act.Framework.CustomEntities
 
         CustomEntityFieldDescriptor Field(string name, FieldNameType nameType)
         {
-            var fields = ((ICustomEntityManager)entity.Manager).GetCustomEntityFieldDescriptors();
-            var field = nameType == FieldNameType.Sql
-                ? fields.FirstOrDefault(f => string.Equals(f.Alias ?? f.ColumnName, name, StringComparison.OrdinalIgnoreCase))
-                : fields.FirstOrDefault(f => string.Equals(f.DisplayName, name, StringComparison.OrdinalIgnoreCase));
+            var field = ((ICustomEntityManager)entity.Manager).GetCustomEntityFieldDescriptors()
+                                                               .FirstOrDefault(f => string.Equals(f.Alias ?? f.ColumnName, name, StringComparison.OrdinalIgnoreCase));
             if (field == null)
                 throw new Lookups.InvalidColumnException(string.Format("{0} field does not exists.", name));
             return field;

@@ -1,6 +1,4 @@
-// Stand-in for the CRM engine's custom record manager: the records of one custom entity are rows of
-// its table; a filter may test the ids of their linked companies, contacts, groups and
-// opportunities (COMPANYID, CONTACTID, GROUPID, OPPORTUNITYID).
+// Stand-in for the CRM engine's custom record manager: the rows of one custom entity's table, filtered also by their linked record ids.
 using System;
 using System.Collections.Generic;
 using System.Linq;

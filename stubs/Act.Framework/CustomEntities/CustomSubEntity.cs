@@ -1,6 +1,4 @@
-// Stand-in for the CRM engine's custom record: a row of a custom entity's table, its fields, its
-// audit values (CREATEDATE, EDITDATE, CREATEUSERNAME, EDITUSERNAME, MANAGERUSERNAME) and the
-// companies, contacts, groups and opportunities it is linked to.
+// Stand-in for the CRM engine's custom record: a row of a custom entity's table, its fields, audit values and linked records.
 using System;
 using System.Collections;
 using System.Linq;
@@ -57,10 +55,10 @@ namespace Act.Framework.CustomEntities
             {
                 var user = Manager.Framework.CurrentUser;
                 if (Row["CREATEUSERNAME"] == null)
-                    Row["CREATEUSERNAME"] = user.DisplayName ?? user.UserName;
+                    Row["CREATEUSERNAME"] = user.Name;
                 if (Row["MANAGERUSERNAME"] == null)
-                    Row["MANAGERUSERNAME"] = user.DisplayName ?? user.UserName;
-                Row["EDITUSERNAME"] = user.DisplayName ?? user.UserName;
+                    Row["MANAGERUSERNAME"] = user.Name;
+                Row["EDITUSERNAME"] = user.Name;
                 base.Update();
             }
         }

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's database object: the number of contacts it holds and may hold,
-// and the address of its search service.
+// Stand-in for the CRM engine's database object: the number of contacts it holds and may hold, and its search service address.
 using System;
 using System.Linq;
 

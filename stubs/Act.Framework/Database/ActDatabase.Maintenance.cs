@@ -1,4 +1,4 @@
-// Stand-in for the CRM engine's database object: its lock, its open sessions and the names of its backup files.
+// Stand-in for the CRM engine's database object: its lock and its open sessions.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,17 +21,5 @@ namespace Act.Framework
             }).ToList();
 
         public bool IsUserLoggedOn(User user) => GetSessionUsers().Any(s => s.UserId == user.ID);
-
-        /// <summary>
-        /// A file name for the database made of its name and the time: "Demo-20240501100000.zip".
-        /// A span named Unique adds the milliseconds, so that two names never match; any other span
-        /// keeps the name for the day.
-        /// </summary>
-        public string TimestampFileName(string extension, Enum span, out DateTime timestamp)
-        {
-            timestamp = DateTime.UtcNow;
-            var format = span.ToString() == "Unique" ? "yyyyMMddHHmmssfff" : "yyyyMMdd";
-            return string.Format("{0}-{1}.{2}", Name, timestamp.ToLocalTime().ToString(format, System.Globalization.CultureInfo.InvariantCulture), extension);
-        }
     }
 }

@@ -27,12 +27,7 @@ namespace Act.Framework
             return root;
         }
 
-        /// <summary>The pricing tier the session was opened for.</summary>
-        internal string Tier { get; private set; }
-
-        void setGateManagerInstance(string tier)
-        {
-            Tier = tier;
-        }
+        /// <summary>Found by the site by its name: sets the pricing tier of the session, which the in-memory store does not limit.</summary>
+        void setGateManagerInstance(string tier) { }
     }
 }

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's kinds of API event that the database's event log records.
-// Internal: the site has its own enum of the same name and finds this one by reflection.
+// Stand-in for the CRM engine's kinds of logged API event; internal, as the site finds it by reflection beside its own enum.
 namespace Act.Framework.Database
 {
     internal enum ApiEventLogEntryType

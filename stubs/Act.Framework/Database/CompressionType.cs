@@ -3,7 +3,6 @@ namespace Act.Framework.Database
 {
     public enum CompressionType
     {
-        None,
         ZipFile
     }
 }

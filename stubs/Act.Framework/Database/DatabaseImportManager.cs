@@ -1,4 +1,4 @@
-// Stand-in for the CRM engine's import manager: adds demo contacts to the database, and removes them again.
+// Stand-in for the CRM engine's import manager: adds the seed data's demo contacts to the database, and removes them again.
 using System;
 using System.Linq;
 
@@ -25,15 +25,6 @@ namespace Act.Framework.Database
 
         public DDStatusType DemoDataStatus => StatusRow["STATUS"] as DDStatusType? ?? DDStatusType.Nothing;
 
-        static readonly string[][] DemoContacts =
-        {
-            new[] { "Ada", "Novak", "Northgate Tools" },
-            new[] { "Ben", "Okafor", "Northgate Tools" },
-            new[] { "Clara", "Lindqvist", "Harbor Bakery" },
-            new[] { "Dev", "Raman", "Harbor Bakery" },
-            new[] { "Eva", "Moreau", "Summit Print Shop" }
-        };
-
         /// <summary>
         /// Adds the demo contacts, created at the given time, and marks them as demo data. False
         /// when demo data is already there.
@@ -43,14 +34,14 @@ namespace Act.Framework.Database
             if (DemoDataStatus == DDStatusType.Created)
                 return false;
             var when = created ?? DateTime.UtcNow;
-            foreach (var demo in DemoContacts)
+            foreach (var demo in framework.Store.Seed.DemoContacts)
             {
                 var contact = framework.Contacts.CreateContact();
-                contact.Row["FIRSTNAME"] = demo[0];
-                contact.Row["LASTNAME"] = demo[1];
-                contact.Row["FULLNAME"] = demo[0] + " " + demo[1];
-                contact.Row["COMPANYNAME"] = demo[2];
-                contact.Row["EMAIL"] = (demo[0] + "." + demo[1] + "@example.com").ToLowerInvariant();
+                contact.Row["FIRSTNAME"] = demo.FirstName;
+                contact.Row["LASTNAME"] = demo.LastName;
+                contact.Row["FULLNAME"] = demo.FirstName + " " + demo.LastName;
+                contact.Row["COMPANYNAME"] = demo.Company;
+                contact.Row["EMAIL"] = (demo.FirstName + "." + demo.LastName + "@example.com").ToLowerInvariant();
                 contact.Row["CREATEDATE"] = when;
                 contact.Row["EDITDATE"] = when;
                 contact.Row["ISDEMODATA"] = true;

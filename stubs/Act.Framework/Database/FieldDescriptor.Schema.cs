@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's field descriptor as the schema designer sees it: a copy of the
-// field's definition that FieldDescriptorCollection.Save writes back.
+// Stand-in for the CRM engine's field descriptor as the schema designer sees it: a copy of the field's definition that Save writes back.
 using System;
 using System.Linq;
 using Act.Framework.PickLists;
@@ -71,7 +70,7 @@ namespace Act.Framework.Database
         public MetaData.Column Column => MetaData.Column.Of(this);
 
         /// <summary>Fills the descriptor from the schema's definition of the field.</summary>
-        internal void Load(Store.Database store, string entityName, Store.FieldSeed seed)
+        internal void Load(string entityName, Store.FieldSeed seed)
         {
             if (seed.ID == Guid.Empty)
                 seed.ID = Guid.NewGuid();
@@ -88,13 +87,6 @@ namespace Act.Framework.Database
             TemplateKind = seed.TemplateKind;
             IsVirtual = seed.Template != null;
             Attributes = new FieldAttributeCollection(seed.Attributes);
-            if (!Attributes.Contains(FieldProperty.PickList) && seed.PickList != null)
-            {
-                PickListManager.EnsureSeeded(store);
-                var list = store.Table("PICKLIST").Rows.FirstOrDefault(r => string.Equals((string)r["NAME"], seed.PickList, StringComparison.OrdinalIgnoreCase));
-                if (list != null)
-                    Attributes[FieldProperty.PickList] = new PickListAttribute(list.ID, seed.PickList, false, false, false, false);
-            }
         }
 
         /// <summary>Writes the descriptor's definition into the schema's.</summary>

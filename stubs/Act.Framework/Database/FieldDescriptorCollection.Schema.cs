@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's schema designer: lists a record type's fields, and adds, changes
-// and removes fields of the logged-on database's schema.
+// Stand-in for the CRM engine's schema designer: lists, adds, changes and removes the fields of a record type.
 using System;
 using System.Linq;
 using Act.Framework.CustomEntities;

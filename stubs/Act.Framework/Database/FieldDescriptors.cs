@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's field schema: each record type's fields, read from the seed data
-// and kept per database, with descriptors that read and write an entity's field values.
+// Stand-in for the CRM engine's field schema: each record type's fields from the seed data, with descriptors that read and write values.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -147,7 +146,7 @@ namespace Act.Framework.Database
                     d.IsCustomField = f.Custom;
                     d.PickListName = f.PickList;
                     d.RecordType = recordType;
-                    d.Load(store, schema.Name, f);
+                    d.Load(schema.Name, f);
                     return d;
                 }).ToArray();
             }

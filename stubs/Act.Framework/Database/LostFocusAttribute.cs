@@ -1,19 +1,8 @@
-// Stand-in for the CRM engine's lost-focus trigger of a field: what it starts, with its parameter.
+// Stand-in for the CRM engine's lost-focus trigger of a field.
 namespace Act.Framework.Database
 {
-    public partial class LostFocusAttribute
+    public partial class LostFocusAttribute : TriggerAttribute
     {
-        public LostFocusAttribute(TriggerType type, string parameter)
-        {
-            Type = type;
-            Parameter = parameter;
-        }
-
-        public TriggerType Type { get; }
-
-        public string Parameter { get; }
-
-        /// <summary>The trigger as the site writes it, e.g. "ActivitySeries://id".</summary>
-        public override string ToString() => Type + "://" + Parameter;
+        public LostFocusAttribute(TriggerType type, string parameter) : base(type, parameter) { }
     }
 }

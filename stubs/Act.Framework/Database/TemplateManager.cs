@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's field groups of the logged-on database: saving a group adds its
-// fields (columns "<name>_<part>", display names "<name> <Part>") to the record type.
+// Stand-in for the CRM engine's field groups: saving a group adds its fields (columns "<name>_<part>") to the record type.
 using System;
 using System.Linq;
 

@@ -1,6 +1,4 @@
-// Stand-in for the CRM engine's group: a row of the GROUPS table, its parent group (PARENTID), its
-// static contacts (link table GROUP_CONTACT: GROUPID and CONTACTID), its criteria (CRITERIA: the
-// contacts that meet them are members too) and its links to opportunities.
+// Stand-in for the CRM engine's group: a GROUPS row, its parent, its static contacts (GROUP_CONTACT), its criteria and its opportunity links.
 using System;
 using System.Linq;
 using Act.Framework.Contacts;
@@ -10,7 +8,7 @@ using Act.Shared.Collections;
 
 namespace Act.Framework.Groups
 {
-    public partial class Group : MutableEntity, IData
+    public partial class Group : RecordEntity, IData
     {
         internal Group(GroupManager manager, Store.Row row) : base(manager, row) { }
 
@@ -28,20 +26,10 @@ namespace Act.Framework.Groups
 
         public void ClearParent() => Row["PARENTID"] = null;
 
-        public string RecordManager => (string)Row["RECORDMANAGER"];
-
-        public Guid RecordManagerID => (Guid?)Row["MANAGEUSERID"] ?? Guid.Empty;
-
         /// <summary>The record manager may hand the record on, and so may an administrator.</summary>
         public bool CanChangeRecordManager
             => RecordManagerID == Guid.Empty || RecordManagerID == Manager.Framework.CurrentUser.ID
                || Manager.Framework.CurrentUser.Role == Manager.Framework.Roles.Role_Administrator;
-
-        public void SetRecordManager(Users.User user)
-        {
-            Row["MANAGEUSERID"] = user.ID;
-            Row["RECORDMANAGER"] = user.DisplayName;
-        }
 
         /// <summary>The group's criteria; none makes a static group.</summary>
         public Criteria[] GetCriteria() => Row["CRITERIA"] as Criteria[] ?? new Criteria[0];
@@ -90,21 +78,6 @@ namespace Act.Framework.Groups
                 opportunities.UpdateLinks(id, "GROUP", new[] { ID }, null);
             foreach (var id in removed ?? new Guid[0])
                 opportunities.UpdateLinks(id, "GROUP", null, new[] { ID });
-        }
-
-        public override void Update()
-        {
-            lock (Manager.Framework.Store.Sync)
-            {
-                if (IsNew && Row["CREATEUSERID"] == null)
-                {
-                    Row["CREATEUSERID"] = Manager.Framework.CurrentUser.ID;
-                    if (Row["MANAGEUSERID"] == null)
-                        SetRecordManager(Manager.Framework.CurrentUser);
-                }
-                Row["EDITUSERID"] = Manager.Framework.CurrentUser.ID;
-                base.Update();
-            }
         }
     }
 }

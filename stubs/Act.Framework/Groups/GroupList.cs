@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's group list: the groups a query found, in its order, and the fields
-// the list shows.
+// Stand-in for the CRM engine's group list: the groups a query found, in its order, and the fields the list shows.
 using System.Collections.Generic;
 using Act.Framework.MutableEntities;
 

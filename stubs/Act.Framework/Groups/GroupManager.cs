@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's group manager: creates, finds, lists and deletes the rows of the
-// GROUPS table and keeps their static contacts.
+// Stand-in for the CRM engine's group manager: creates, finds, lists and deletes GROUPS rows and keeps their static contacts.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's description of a history type that a custom activity type records:
-// name, description, clear kind and whether it is the type's default.
+// Stand-in for the CRM engine's history type of a custom activity type: name, description, clear kind and whether it is the default.
 namespace Act.Framework.Histories
 {
     public partial class BareCustomHistoryType

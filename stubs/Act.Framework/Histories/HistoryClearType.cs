@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's clear kinds of a history type: what clearing an activity with it
-// records (completed, not completed, another result, or a customized activity's own).
+// Stand-in for the CRM engine's clear kinds of a history type: what clearing an activity with it records.
 namespace Act.Framework.Histories
 {
     public enum HistoryClearType

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's history fields: the fixed fields of a history, each a column of
-// the HISTORY table named after the field.
+// Stand-in for the CRM engine's history fields: the fixed fields of a history, each a HISTORY column named after the field.
 namespace Act.Framework.Histories
 {
     public enum HistoryField

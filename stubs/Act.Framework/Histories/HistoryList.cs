@@ -1,20 +1,11 @@
-// Stand-in for the CRM engine's history list: the histories a query found, in its order, with their
-// ids at the same positions in Keys.
-using System;
+// Stand-in for the CRM engine's history list: the histories a query found, in its order, with their ids at the same positions in Keys.
 using System.Collections.Generic;
-using System.Linq;
-using Act.Shared.Collections;
+using Act.Framework.MutableEntities;
 
 namespace Act.Framework.Histories
 {
-    public partial class HistoryList : List<IData>
+    public partial class HistoryList : LinkedEntityList<History>
     {
-        public HistoryList() { }
-
         public HistoryList(IEnumerable<History> histories) : base(histories) { }
-
-        public Guid[] Keys => this.Cast<History>().Select(h => h.ID).ToArray();
-
-        public new History this[int index] => (History)base[index];
     }
 }

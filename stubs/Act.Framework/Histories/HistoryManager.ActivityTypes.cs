@@ -1,6 +1,4 @@
-// Stand-in for the CRM engine's history manager, continued: the history types of custom activity
-// types, kept as rows of the HISTORYTYPE table (seeded types keep their seed ids; these are
-// numbered after them).
+// Stand-in for the CRM engine's history manager, continued: the history types of custom activity types, kept as HISTORYTYPE rows.
 using System;
 using System.Collections.Generic;
 using System.Linq;

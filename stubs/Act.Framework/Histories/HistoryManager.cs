@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's history manager: history items are rows of the HISTORY table, and
-// the history types come from the seed data.
+// Stand-in for the CRM engine's history manager: history items are rows of the HISTORY table; the history types come from the seed data.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,16 +53,16 @@ namespace Act.Framework.Histories
         }
 
         public HistoryList GetHistories(SortCriteria[] sort, Company company, AggregationType aggregation, IFilterCriteria[] filters)
-            => Scope(sort, LinkColumns.Companies, company.ID, aggregation, filters);
+            => Scope(sort, LinkColumns.Companies, company.ID, filters);
 
         public HistoryList GetHistories(SortCriteria[] sort, Contact contact, IFilterCriteria[] filters)
-            => Scope(sort, LinkColumns.Contacts, contact.ID, AggregationType.And, filters);
+            => Scope(sort, LinkColumns.Contacts, contact.ID, filters);
 
         public HistoryList GetHistories(SortCriteria[] sort, Group group, AggregationType aggregation, IFilterCriteria[] filters)
-            => Scope(sort, LinkColumns.Groups, group.ID, aggregation, filters);
+            => Scope(sort, LinkColumns.Groups, group.ID, filters);
 
         public HistoryList GetHistories(SortCriteria[] sort, Opportunity opportunity, IFilterCriteria[] filters)
-            => Scope(sort, LinkColumns.Opportunities, opportunity.ID, AggregationType.And, filters);
+            => Scope(sort, LinkColumns.Opportunities, opportunity.ID, filters);
 
         /// <summary>The histories that clearing the activity recorded.</summary>
         public HistoryList GetHistories(Activities.Activity activity)
@@ -72,22 +71,19 @@ namespace Act.Framework.Histories
                 return List(Table.Rows.Where(r => (Guid?)r["ACTIVITYID"] == activity.ActivityId));
         }
 
-        HistoryList Scope(SortCriteria[] sort, string column, Guid id, AggregationType aggregation, IFilterCriteria[] filters)
+        HistoryList Scope(SortCriteria[] sort, string column, Guid id, IFilterCriteria[] filters)
         {
             lock (Framework.Store.Sync)
-                return List(LinkColumns.Scope(Table.Rows, column, id, aggregation, filters, sort));
+                return List(LinkColumns.Scope(Table.Rows, column, id, filters, sort));
         }
 
         /// <summary>Every history type of the database.</summary>
         public HistoryType[] GetHistoryTypes()
-            => Framework.Store.Seed.HistoryTypes.Select(t => new HistoryType(t.ID, t.Name, t.ActivityTypeID) { Description = t.Description, ClearType = t.ClearType, IsDefault = t.IsDefault }).Concat(StoredHistoryTypes()).ToArray();
+            => Framework.Store.Seed.HistoryTypes.Select(t => new HistoryType(t.ID, t.Name, t.ActivityTypeID) { ClearType = t.ClearType, IsDefault = t.IsDefault }).Concat(StoredHistoryTypes()).ToArray();
 
-        /// <summary>
-        /// The history types; without includeAttachment the document type (Attachment, -1) is left
-        /// out, and with activityLinkedOnly only the types that an activity type records are given.
-        /// </summary>
+        /// <summary>The history types; without includeAttachment the document type (Attachment, -1) is left out. The site never asks for activity-linked types only.</summary>
         public HistoryType[] GetHistoryTypes(bool includeAttachment, bool activityLinkedOnly)
-            => GetHistoryTypes().Where(t => (includeAttachment || t.HistoryTypeId != (int)SystemHistoryType.Attachment) && (!activityLinkedOnly || t.ActivityTypeID > 0)).ToArray();
+            => GetHistoryTypes().Where(t => includeAttachment || t.HistoryTypeId != (int)SystemHistoryType.Attachment).ToArray();
 
         /// <summary>
         /// The history types that the activity type records; with includeGeneral also the types

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's history type, continued: what clearing an activity with the type
-// records (its description, clear kind, and whether it is its activity type's default).
+// Stand-in for the CRM engine's history type, continued: its description, clear kind and whether it is its activity type's default.
 namespace Act.Framework.Histories
 {
     public partial class HistoryType

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's history type: one of the seed data's history types, with the
-// activity type it records (-1 for a type that no activity records, as documents).
+// Stand-in for the CRM engine's history type: a seeded history type and the activity type it records (-1 for none).
 namespace Act.Framework.Histories
 {
     public partial class HistoryType

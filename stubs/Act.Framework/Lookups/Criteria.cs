@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's lookup criteria: rows of (column, operator, value) joined by
-// logical operators, which Store.Query evaluates over a table's records.
+// Stand-in for the CRM engine's lookup criteria: (column, operator, value) rows joined by logical operators, evaluated by Store.Query.
 using System;
 using Act.Framework.Database;
 using Act.Framework.MetaData;

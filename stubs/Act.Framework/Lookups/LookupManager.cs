@@ -1,6 +1,4 @@
-// Stand-in for the CRM engine's lookups: runs criteria rows over the contacts, companies, groups or
-// opportunities (a new lookup, or widening or narrowing an earlier one), and describes the columns
-// that criteria can test and the operators each kind of column takes.
+// Stand-in for the CRM engine's lookups: criteria rows run over a record type, and the columns and operators criteria can use.
 using System;
 using System.Collections.Generic;
 using System.Linq;

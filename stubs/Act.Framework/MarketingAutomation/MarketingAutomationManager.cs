@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's marketing automation manager: campaign e-mail results (CAMPAIGN_RESULT
-// rows) and the contacts each is recorded for (CAMPAIGN_RESULT_CONTACT: CAMPAIGN_RESULTSID, CONTACTID).
+// Stand-in for the CRM engine's marketing automation manager: CAMPAIGN_RESULT rows and the contacts each is recorded for (CAMPAIGN_RESULT_CONTACT).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's campaign result row: one e-mail campaign's result for one
-// recipient, with the table's column names.
+// Stand-in for the CRM engine's campaign result row: one campaign e-mail's result for one recipient.
 using System;
 
 namespace Act.Framework.MarketingAutomation

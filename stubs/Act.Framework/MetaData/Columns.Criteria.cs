@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's schema metadata: what lookups show of tables and columns (whether a
-// table is shown, a column's storage kind and its pick list).
+// Stand-in for the CRM engine's schema metadata as lookups see it: whether a table is shown, a column's storage kind and pick list.
 using System;
 using Act.Framework.Database;
 

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's schema metadata as the schema designer reads it: a column's id,
-// names, flags, attributes and drop-down list, taken from its field's definition.
+// Stand-in for the CRM engine's schema metadata as the schema designer reads it: a column's id, names, flags, attributes and list.
 using System;
 using System.Collections;
 using System.Collections.Specialized;

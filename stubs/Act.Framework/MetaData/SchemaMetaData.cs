@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's schema metadata of a database: its tables with their columns, and
-// its entities (one per record type), read from the store's schema when asked for.
+// Stand-in for the CRM engine's schema metadata: the tables with their columns and the entities, read from the store's schema.
 using System;
 using System.Collections;
 using System.Collections.Specialized;

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's accessors: the users and teams that may see a record, and the
-// access types a record can have.
+// Stand-in for the CRM engine's accessors: the users and teams that may see a record, and a record's access types.
 using System;
 
 namespace Act.Framework.MutableEntities

@@ -1,10 +1,8 @@
-// Stand-in for the CRM engine's field naming: whether a field is named by its SQL alias or by its
-// display name.
+// Stand-in for the CRM engine's field naming: a field is named by its SQL alias.
 namespace Act.Framework.MutableEntities
 {
     public enum FieldNameType
     {
-        Sql,
-        Display
+        Sql
     }
 }

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's record access: a record's access type and the users and teams
-// (its accessors) that may see it, kept in its row.
+// Stand-in for the CRM engine's record access: a record's access type and the users and teams that may see it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,7 +37,7 @@ namespace Act.Framework.MutableEntities
             {
                 var accessors = new List<Accessor> { GetAccessorAdminTeam(), GetAccessorAllUsersTeam() };
                 accessors.AddRange(Framework.Store.Table("TEAM").Rows.Select(r => new Accessor(r.ID, AccessorType.Team, (string)r["NAME"])));
-                accessors.AddRange(Framework.Store.Table("USERS").Rows.Select(r => new Accessor(r.ID, AccessorType.User, (string)r["DISPLAYNAME"] ?? (string)r["USERNAME"])));
+                accessors.AddRange(Framework.Store.Table("USERS").Rows.Select(r => new Accessor(r.ID, AccessorType.User, Users.User.NameOf(r))));
                 return accessors.ToArray();
             }
         }
@@ -67,7 +66,7 @@ namespace Act.Framework.MutableEntities
             lock (Framework.Store.Sync)
             {
                 var row = Framework.Store.Table("USERS").Rows.FirstOrDefault(r => string.Equals((string)r["ROLE"], "Administrator", StringComparison.OrdinalIgnoreCase));
-                return row == null ? null : new Accessor(row.ID, AccessorType.User, (string)row["DISPLAYNAME"] ?? (string)row["USERNAME"]);
+                return row == null ? null : new Accessor(row.ID, AccessorType.User, Users.User.NameOf(row));
             }
         }
 

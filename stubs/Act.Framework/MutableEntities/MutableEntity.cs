@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's editable records: an entity is one Store row of its manager's
-// table; Update writes it back.
+// Stand-in for the CRM engine's editable records: an entity is one row of its manager's table; Update writes it back.
 using System;
 using System.Linq;
 using Act.Framework.Database;
@@ -8,7 +7,7 @@ namespace Act.Framework.MutableEntities
 {
     public abstract partial class MutableEntity
     {
-        protected MutableEntity(MutableEntityManager manager, Store.Row row)
+        private protected MutableEntity(MutableEntityManager manager, Store.Row row)
         {
             Manager = manager;
             Row = row;
@@ -19,7 +18,7 @@ namespace Act.Framework.MutableEntities
 
         public Guid ID => Row.ID;
 
-        public bool IsNew => Manager.Table.Get(Row.ID) != Row;
+        internal bool IsNew => Manager.Table.Get(Row.ID) != Row;
 
         public object this[string columnName]
         {

@@ -1,6 +1,4 @@
-// Stand-in for the CRM engine's web info: named groups of links kept for a record type (rows of
-// WEBINFO: ENTITY, GROUPNAME, NAME, URL, EDITABLE), read when made and written back by
-// SaveToDBPreference.
+// Stand-in for the CRM engine's web info: named groups of links of a record type, kept as WEBINFO rows.
 using System;
 using System.Collections.Generic;
 using System.Linq;

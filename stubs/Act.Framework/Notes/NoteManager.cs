@@ -1,4 +1,4 @@
-// Stand-in for the CRM engine's note manager: notes are rows of the NOTE table.
+// Stand-in for the CRM engine's note manager: notes are rows of the NOTE table; the note types come from the seed data.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,8 +14,6 @@ namespace Act.Framework.Notes
 {
     public partial class NoteManager : Entities.EntityManager
     {
-        static readonly NoteType[] noteTypes = { new NoteType(0, "Note") };
-
         internal NoteManager(ActFramework framework) : base(framework, RecordType.Note, "NOTE") { }
 
         internal NoteList List(IEnumerable<Row> rows) => new NoteList(rows.Select(r => new Note(this, r)));
@@ -41,7 +39,7 @@ namespace Act.Framework.Notes
             }
         }
 
-        public NoteType[] GetNoteTypes() => noteTypes;
+        public NoteType[] GetNoteTypes() => Framework.Store.Seed.NoteTypes.Select(t => new NoteType(t.ID, t.Name)).ToArray();
 
         public new NoteFieldDescriptor[] GetFieldDescriptors()
             => Database.FieldDescriptorCollection.GetFields<NoteFieldDescriptor>(Framework.Store, RecordType);
@@ -49,28 +47,22 @@ namespace Act.Framework.Notes
         public NoteList GetNotes(SortCriteria[] sort, Contact contact) => GetNotes(sort, contact, null);
 
         public NoteList GetNotes(SortCriteria[] sort, Contact contact, IFilterCriteria[] filters)
-            => Scope(sort, LinkColumns.Contacts, contact.ID, AggregationType.And, filters);
+            => Scope(sort, LinkColumns.Contacts, contact.ID, filters);
 
-        /// <summary>The company's notes; with includeContactNotes also the notes of its contacts.</summary>
+        /// <summary>The company's notes; the site never asks for its contacts' notes too.</summary>
         public NoteList GetNotes(SortCriteria[] sort, Company company, AggregationType aggregation, IFilterCriteria[] filters, bool includeContactNotes)
-            => Scope(sort, LinkColumns.Companies, company.ID, aggregation, filters, includeContactNotes ? company.GetContacts(null) : null);
+            => Scope(sort, LinkColumns.Companies, company.ID, filters);
 
         public NoteList GetNotes(SortCriteria[] sort, Group group, AggregationType aggregation, IFilterCriteria[] filters, bool includeContactNotes)
-            => Scope(sort, LinkColumns.Groups, group.ID, aggregation, filters, includeContactNotes ? group.GetContacts(null) : null);
+            => Scope(sort, LinkColumns.Groups, group.ID, filters);
 
         public NoteList GetNotes(SortCriteria[] sort, Opportunity opportunity, IFilterCriteria[] filters, bool includeContactNotes)
-            => Scope(sort, LinkColumns.Opportunities, opportunity.ID, AggregationType.And, filters, includeContactNotes ? opportunity.GetContacts(null) : null);
+            => Scope(sort, LinkColumns.Opportunities, opportunity.ID, filters);
 
-        NoteList Scope(SortCriteria[] sort, string column, Guid id, AggregationType aggregation, IFilterCriteria[] filters, ContactList contacts = null)
+        NoteList Scope(SortCriteria[] sort, string column, Guid id, IFilterCriteria[] filters)
         {
-            var rows = new List<Row>();
             lock (Framework.Store.Sync)
-            {
-                rows.AddRange(LinkColumns.Scope(Table.Rows, column, id, aggregation, filters, null));
-                foreach (var contact in contacts ?? new ContactList())
-                    rows.AddRange(LinkColumns.Scope(Table.Rows, LinkColumns.Contacts, contact.ID, AggregationType.And, filters, null));
-                return List(Query.Apply(rows.Distinct(), null, sort));
-            }
+                return List(LinkColumns.Scope(Table.Rows, column, id, filters, sort));
         }
     }
 }

@@ -8,12 +8,12 @@ namespace Act.Framework.Opportunities
 {
     public partial class Opportunity
     {
-        /// <summary>The linked contacts that meet the filters, in the order of the sort keys.</summary>
-        public ContactList GetContacts(SortCriteria[] sort, IFilterCriteria[] filters = null)
+        /// <summary>The linked contacts, in the order of the sort keys.</summary>
+        public ContactList GetContacts(SortCriteria[] sort)
         {
             var contacts = Manager.Framework.Contacts;
             lock (Manager.Framework.Store.Sync)
-                return contacts.List(Store.Query.Apply(Linked("CONTACT").Select(contacts.Table.Get).Where(r => r != null), filters, sort));
+                return contacts.List(Store.Query.Apply(Linked("CONTACT").Select(contacts.Table.Get).Where(r => r != null), null, sort));
         }
 
         /// <summary>The linked groups, in the order of the sort keys.</summary>

@@ -1,6 +1,4 @@
-// Stand-in for the CRM engine's opportunity: its fields over the OPPORTUNITY row, its stage, and its
-// links to contacts, companies and groups (link tables OPPORTUNITY_CONTACT, OPPORTUNITY_COMPANY and
-// OPPORTUNITY_GROUP: OPPORTUNITYID and the other record's id) and to its products.
+// Stand-in for the CRM engine's opportunity: an OPPORTUNITY row, its stage, and its links to contacts, companies, groups and products.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -73,28 +71,10 @@ namespace Act.Framework.Opportunities
             }
         }
 
-        public Guid RecordManagerID => (Guid?)Row["MANAGEUSERID"] ?? Guid.Empty;
-
-        public string RecordManager => (string)Row["RECORDMANAGER"];
-
-        public void SetRecordManager(Users.User user)
-        {
-            Row["MANAGEUSERID"] = user.ID;
-            Row["RECORDMANAGER"] = user.DisplayName;
-        }
-
         public override void Update()
         {
             lock (Manager.Framework.Store.Sync)
             {
-                var isNew = IsNew;
-                if (isNew && Row["CREATEUSERID"] == null)
-                {
-                    Row["CREATEUSERID"] = Manager.Framework.CurrentUser.ID;
-                    if (Row["MANAGEUSERID"] == null)
-                        SetRecordManager(Manager.Framework.CurrentUser);
-                }
-                Row["EDITUSERID"] = Manager.Framework.CurrentUser.ID;
                 var stageNow = (Guid?)Row["STAGEID"];
                 if (stageBefore != null && stageNow != null && stageBefore != stageNow)
                 {

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's opportunities: records of the OPPORTUNITY table, which holds each
-// opportunity's stage and process (id and name) in its own columns.
+// Stand-in for the CRM engine's opportunities: OPPORTUNITY rows, each holding its stage and process (id and name).
 using Act.Framework.Database;
 using Act.Framework.MutableEntities;
 
@@ -13,7 +12,7 @@ namespace Act.Framework.Opportunities
         Inactive
     }
 
-    public partial class Opportunity : MutableEntity
+    public partial class Opportunity : RecordEntity
     {
         internal Opportunity(OpportunityManager manager, Store.Row row) : base(manager, row) { }
     }

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's opportunity manager: creates, finds, lists and deletes the rows of
-// the OPPORTUNITY table and keeps their links to contacts, companies and groups.
+// Stand-in for the CRM engine's opportunity manager: creates, finds, lists and deletes OPPORTUNITY rows and keeps their links.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's opportunity product: one row of the OPPORTUNITY_PRODUCT table, a
-// product line of one opportunity (OPPORTUNITYID), taken from the catalogue product PRODUCTID.
+// Stand-in for the CRM engine's opportunity product: an OPPORTUNITY_PRODUCT row, a product line of one opportunity.
 using System;
 using System.Linq;
 using Act.Shared.Collections;

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's sales process: one row of the PROCESS table and its stages (rows
-// of STAGE) in stage order, read as a detached copy; StageManager.UpdateProcess writes it back.
+// Stand-in for the CRM engine's sales process: a detached copy of a PROCESS row and its STAGE rows, written back by StageManager.
 using System;
 using System.Linq;
 

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's catalogue product: one row of the PRODUCT table; its setters write
-// the stored row at once.
+// Stand-in for the CRM engine's catalogue product: a PRODUCT row, whose setters write the stored row at once.
 using Act.Shared.Collections;
 
 namespace Act.Framework.Opportunities

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's sales stage: one row of the STAGE table, read as a detached copy;
-// StageManager.UpdateProcess writes a changed copy back.
+// Stand-in for the CRM engine's sales stage: a detached copy of a STAGE row, written back by StageManager.UpdateProcess.
 using System;
 
 namespace Act.Framework.Opportunities

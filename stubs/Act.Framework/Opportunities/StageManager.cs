@@ -1,6 +1,4 @@
-// Stand-in for the CRM engine's stage manager: sales processes (PROCESS table) and their stages
-// (STAGE table); a stage that stage history still names (every stage an opportunity has been at)
-// cannot be removed.
+// Stand-in for the CRM engine's stage manager: sales processes and their stages; a stage the stage history names cannot be removed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,7 +24,7 @@ namespace Act.Framework.Opportunities
                     return;
                 foreach (var process in framework.Store.Seed.Processes)
                     CreateProcess(process.Name, process.Description, ProcessStatus.Active,
-                                  process.Stages.Select((s, i) => new StageInfo { Name = s.Name, Description = s.Description, Probability = s.Probability, Ordinal = i }).ToArray());
+                                  process.Stages.Select((s, i) => new StageInfo { Name = s.Name, Probability = s.Probability, Ordinal = i }).ToArray());
             }
         }
 

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's phone masks: a row of PHONE_MASK (MASKTEXT, COUNTRYID, ISDEFAULT,
-// ISACTIVE); '%' marks a digit of the number.
+// Stand-in for the CRM engine's phone masks: a PHONE_MASK row, '%' marking a digit of the number.
 using System;
 
 namespace Act.Framework.Phones

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's phone manager: the phone fields of contacts, and the countries and
-// masks (tables PHONE_COUNTRY and PHONE_MASK) that phone numbers are shown with.
+// Stand-in for the CRM engine's phone manager: the contacts' phone fields, and the countries and masks numbers are shown with.
 using System;
 using System.Linq;
 using Act.Framework.Contacts;

@@ -1,6 +1,4 @@
-// Stand-in for the CRM engine's phone numbers: a number with its digits, its country code and the
-// mask it is shown with; its field keeps the number's text in the column and the whole number
-// beside it.
+// Stand-in for the CRM engine's phone numbers: a number with its country code and mask; its field keeps the text in the column and the number beside it.
 using Act.Framework.MutableEntities;
 
 namespace Act.Framework.Phones
@@ -10,14 +8,11 @@ namespace Act.Framework.Phones
         public PhoneNumber(string number, string digits, Mask mask, int countryCode)
         {
             Number = number;
-            Digits = digits;
             Mask = mask;
             CountryCode = countryCode;
         }
 
         public string Number { get; }
-
-        public string Digits { get; }
 
         public Mask Mask { get; }
 
@@ -39,7 +34,7 @@ namespace Act.Framework.Phones
             var number = row[NumberColumn] as PhoneNumber;
             if (number != null && number.Number == text)
                 return number;
-            return string.IsNullOrEmpty(text) ? null : new PhoneNumber(text, System.Text.RegularExpressions.Regex.Replace(text, "[^0-9]", ""), null, 1);
+            return string.IsNullOrEmpty(text) ? null : new PhoneNumber(text, null, null, 1);
         }
 
         public override void SetValue(object component, object value)

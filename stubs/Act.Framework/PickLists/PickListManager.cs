@@ -1,45 +1,20 @@
-// Stand-in for the CRM engine's drop-down lists: PICKLIST rows and their PICKLIST_ITEM rows, seeded
-// from the seed data's PickLists (name to values) when a database is first used.
+// Stand-in for the CRM engine's drop-down lists: PICKLIST rows and their PICKLIST_ITEM rows.
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 
 namespace Act.Framework.PickLists
 {
     public partial class PickListManager : IPickListControlSupport
     {
-        static readonly ConditionalWeakTable<Store.Database, object> seeded = new ConditionalWeakTable<Store.Database, object>();
         readonly ActFramework framework;
 
         internal PickListManager(ActFramework framework)
         {
             this.framework = framework;
-            EnsureSeeded(framework.Store);
-        }
-
-        /// <summary>Stores the seed data's lists the first time a database is used.</summary>
-        internal static void EnsureSeeded(Store.Database store)
-        {
-            lock (store.Sync)
-            {
-                if (seeded.TryGetValue(store, out _))
-                    return;
-                seeded.Add(store, new object());
-                foreach (var list in store.Seed.PickLists ?? new Dictionary<string, List<string>>())
-                {
-                    var pickList = new PickList(Guid.NewGuid(), PickListType.String, list.Key) { IsEditable = true };
-                    foreach (var value in list.Value)
-                        pickList.Items.Add(new PickListItem(value, string.Empty));
-                    Write(store, pickList);
-                }
-            }
         }
 
         Store.Table Lists => framework.Store.Table("PICKLIST");
         Store.Table Items => framework.Store.Table("PICKLIST_ITEM");
-
-        void Write(PickList list) => Write(framework.Store, list);
 
         PickList Read(Store.Row row)
         {
@@ -55,11 +30,10 @@ namespace Act.Framework.PickLists
             return list;
         }
 
-        static void Write(Store.Database store, PickList list)
+        void Write(PickList list)
         {
-            var lists = store.Table("PICKLIST");
-            var items = store.Table("PICKLIST_ITEM");
-            var row = lists.Get(list.ID) ?? lists.Insert(list.ID);
+            var items = Items;
+            var row = Lists.Get(list.ID) ?? Lists.Insert(list.ID);
             row["NAME"] = list.Name;
             row["DESCRIPTION"] = list.Description;
             row["TYPE"] = list.Type;

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's preferences of the logged-on user, and the administrator's
-// database-wide preferences.
+// Stand-in for the CRM engine's preferences of the logged-on user and the database-wide ones.
 using System;
 
 namespace Act.Framework.Preferences

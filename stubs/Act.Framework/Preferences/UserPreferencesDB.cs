@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's stored preferences: rows of the PREFERENCES table, each a name and
-// value of one user or, with an empty user id, of the whole database.
+// Stand-in for the CRM engine's stored preferences: PREFERENCES rows, each a name and value of one user or, with an empty user id, of the database.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -59,23 +58,19 @@ namespace Act.Framework.Preferences
             return string.Concat(Enumerable.Range(0, count).Select(i => GetUserPreference(key + i, CurrentUserId)?.Content));
         }
 
-        /// <summary>
-        /// The preferences whose names start with key: for USER the database's overlaid with the
-        /// user's own, for DATABASE only the database's. Name to value.
-        /// </summary>
+        /// <summary>The preferences whose names start with key: the database's overlaid with the user's own, then with the session's. Name to value.</summary>
         Hashtable GetUserPreference(string key, Guid userId, DBAccessLevel level)
         {
             var result = new Hashtable(StringComparer.OrdinalIgnoreCase);
             var rows = Table.Rows.Where(r => ((string)r["NAME"]).StartsWith(key ?? string.Empty, StringComparison.OrdinalIgnoreCase)).ToList();
             foreach (var row in rows.Where(r => (Guid)r["USERID"] == Guid.Empty))
                 result[row["NAME"]] = row["VALUE"];
-            if (level == DBAccessLevel.USER)
-                foreach (var row in rows.Where(r => (Guid)r["USERID"] == userId && userId != Guid.Empty))
-                {
-                    result.Remove(row["NAME"]);
-                    result[row["NAME"]] = row["VALUE"];
-                }
-            if (level == DBAccessLevel.USER && userId == CurrentUserId)
+            foreach (var row in rows.Where(r => (Guid)r["USERID"] == userId && userId != Guid.Empty))
+            {
+                result.Remove(row["NAME"]);
+                result[row["NAME"]] = row["VALUE"];
+            }
+            if (userId == CurrentUserId)
                 foreach (var value in Session.Where(v => v.Key.StartsWith(key ?? string.Empty, StringComparison.OrdinalIgnoreCase)))
                 {
                     result.Remove(value.Key);

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's product manager: the catalogue (PRODUCT rows) and the product lines
-// of opportunities (OPPORTUNITY_PRODUCT rows).
+// Stand-in for the CRM engine's product manager: the catalogue (PRODUCT rows) and the opportunities' product lines (OPPORTUNITY_PRODUCT rows).
 using System;
 using System.Collections.Generic;
 using System.Linq;

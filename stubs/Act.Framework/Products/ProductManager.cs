@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's product manager: the product catalogue (PRODUCT table) and the
-// products placed on opportunities (OPPORTUNITY_PRODUCT table).
+// Stand-in for the CRM engine's product manager: the product catalogue and the products placed on opportunities.
 namespace Act.Framework.Products
 {
     public partial class ProductManager : Entities.EntityManager

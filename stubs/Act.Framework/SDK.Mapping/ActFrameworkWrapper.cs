@@ -1,5 +1,4 @@
-// Small working replacement of the engine SDK's framework wrapper: the session as the lookup
-// binder sees it, resolving a mapped field to the column that lookup criteria test.
+// Small working replacement of the engine SDK's framework wrapper: resolves a mapped field to the column lookup criteria test.
 using Act.Framework;
 using Act.Framework.Database;
 using Act.Framework.Lookups;

@@ -1,5 +1,4 @@
-// Small working replacement of the engine SDK's mapping exceptions: the validation failure that
-// carries the model state to report, and the refused delete.
+// Small working replacement of the engine SDK's mapping exceptions: the validation failure with its model state, and the refused delete.
 using System;
 using System.Web.Http.ModelBinding;
 

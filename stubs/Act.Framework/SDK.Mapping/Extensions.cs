@@ -1,5 +1,4 @@
-// Small working replacement of the engine SDK's extensions: Unix time of a date, and the
-// capitalized form of a name.
+// Small working replacement of the engine SDK's extensions: Unix time of a date, and the capitalized form of a name.
 using System;
 
 namespace Act.SDK.Mapping.Extensions

@@ -1,5 +1,4 @@
-// Small working replacement of the engine SDK's name patching: the property name a model uses for
-// a field's alias or display name.
+// Small working replacement of the engine SDK's name patching: the property name a model uses for a field's alias or display name.
 using System.Linq;
 
 namespace Act.SDK.Mapping

@@ -1,5 +1,4 @@
-// Small working replacement of the engine SDK's change tracking: a model that names the properties
-// a request set, so a partial update writes only those.
+// Small working replacement of the engine SDK's change tracking: the properties a request set, so a partial update writes only those.
 using System.Collections.Generic;
 
 namespace Act.SDK.Mapping

@@ -1,6 +1,4 @@
-// Small working replacement of the engine SDK's mapper: model properties that carry a FieldMap
-// read and write that field of a record; other properties match the engine object's properties
-// by name; a model's CustomFields dictionary holds the user-defined fields.
+// Small working replacement of the engine SDK's mapper: copies model properties to and from records, by FieldMap column, by name or through CustomFields.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -22,22 +20,16 @@ namespace Act.SDK.Mapping
 {
     public class Mapper : IFieldSource
     {
-        readonly MapHint hint;
-
         public Mapper(MapHint hint, List<ICustomFieldInfo> customFields, List<string> schemaDescriptors, double frameworkVersion)
         {
-            this.hint = hint;
             TypeMappedTo = hint?.ModelType;
             CustomFields = customFields ?? new List<ICustomFieldInfo>();
-            SchemaDescriptors = schemaDescriptors ?? new List<string>();
         }
 
         /// <summary>The model type this map serves.</summary>
         public Type TypeMappedTo { get; }
 
         public List<ICustomFieldInfo> CustomFields { get; }
-
-        public List<string> SchemaDescriptors { get; }
 
         public ICustomFieldInfo Get(string name)
         {

@@ -1,5 +1,4 @@
-// Small working replacement of the engine SDK's mapping library: it finds the site's model types,
-// and maps model properties to entity fields (by the field names the models carry) and back.
+// Small working replacement of the engine SDK's mapping library: finds the site's model types and maps their properties to entity fields and back.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -80,7 +79,6 @@ namespace Act.SDK.Mapping
         string DisplayName { get; }
         Type PropertyType { get; }
         PropertyDescriptor Descriptor { get; }
-        bool AcceptsNull { get; set; }
         bool IsCustom { get; }
     }
 
@@ -89,7 +87,6 @@ namespace Act.SDK.Mapping
         public CustomFieldInfo(PropertyDescriptor descriptor)
         {
             Descriptor = descriptor;
-            AcceptsNull = (descriptor as DBFieldDescriptor)?.AllowEmpty ?? true;
         }
 
         public virtual string UniqueName => (Descriptor as DBFieldDescriptor)?.ColumnName ?? Descriptor.Name;
@@ -103,12 +100,7 @@ namespace Act.SDK.Mapping
 
     public class ActSdkCustomFieldInfo : CustomFieldInfo
     {
-        public ActSdkCustomFieldInfo(PropertyDescriptor descriptor, List<string> tableAliasNames, double frameworkVersion) : base(descriptor)
-        {
-            var table = (descriptor as DBFieldDescriptor)?.TableName;
-            if (table != null && tableAliasNames != null && !tableAliasNames.Contains(table))
-                tableAliasNames.Add(table);
-        }
+        public ActSdkCustomFieldInfo(PropertyDescriptor descriptor, List<string> tableAliasNames, double frameworkVersion) : base(descriptor) { }
     }
 
     public class ActSDKHistoryFieldInfo : CustomFieldInfo

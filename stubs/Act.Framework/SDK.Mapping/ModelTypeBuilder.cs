@@ -1,6 +1,4 @@
-// Small working replacement of the engine SDK's model type builder: makes, at run time, a class with
-// one public property per (name, type) pair, the names patched into identifiers, and gives an
-// instance of it. The same name and properties give the same class.
+// Small working replacement of the engine SDK's model type builder: makes at run time a class with one property per (name, type) pair.
 using System;
 using System.Collections.Concurrent;
 using System.Linq;

@@ -1,5 +1,4 @@
-// Small working replacement of the engine SDK's text conversion: a text as a value of the type of
-// the given default, or the default when the text does not read as one.
+// Small working replacement of the engine SDK's text conversion: a text as a value of the default's type, or the default.
 using System;
 using System.ComponentModel;
 using System.Globalization;

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's Act.Framework.Serialization namespace, which the site imports without using
-// any of its types: it keeps the namespace present.
+// Stand-in for the CRM engine's Act.Framework.Serialization namespace, which the site imports without using its types.
 namespace Act.Framework.Serialization
 {
     internal static class SerializationNamespace

@@ -7,19 +7,13 @@ namespace Act.Shared.Collections
     {
         public SortCriteria(PropertyDescriptor field, ListSortDirection direction)
         {
-            Field = field;
-            Direction = direction;
+            Property = field;
+            Order = direction;
         }
 
         /// <summary>The field to sort on; a null field leaves the order as it is.</summary>
-        internal PropertyDescriptor Field { get; }
+        public PropertyDescriptor Property { get; }
 
-        internal ListSortDirection Direction { get; }
-
-        /// <summary>The field to sort on, as the site reads it.</summary>
-        public PropertyDescriptor Property => Field;
-
-        /// <summary>The direction, as the site reads it.</summary>
-        public ListSortDirection Order => Direction;
+        public ListSortDirection Order { get; }
     }
 }

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's database: one in-memory store per (server, database), shared by
-// every session of the process and seeded from seed.json in the install folder.
+// Stand-in for the CRM engine's database: one in-memory store per (server, database), shared by the process and seeded from seed.json.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -10,7 +9,7 @@ using Newtonsoft.Json;
 
 namespace Act.Framework.Store
 {
-    public sealed class Database
+    internal sealed class Database
     {
         static readonly ConcurrentDictionary<string, Database> open = new ConcurrentDictionary<string, Database>(StringComparer.OrdinalIgnoreCase);
         readonly ConcurrentDictionary<string, Table> tables = new ConcurrentDictionary<string, Table>(StringComparer.OrdinalIgnoreCase);
@@ -63,7 +62,6 @@ namespace Act.Framework.Store
                 row["GROUPNAME"] = link.Group;
                 row["NAME"] = link.Name;
                 row["URL"] = link.Url;
-                row["EDITABLE"] = link.Editable;
             }
         }
 
@@ -102,7 +100,7 @@ namespace Act.Framework.Store
         }
     }
 
-    public sealed class Table
+    internal sealed class Table
     {
         readonly ConcurrentDictionary<Guid, Row> rows = new ConcurrentDictionary<Guid, Row>();
 
@@ -124,7 +122,7 @@ namespace Act.Framework.Store
     }
 
     /// <summary>A record: its field values keyed by column name.</summary>
-    public sealed class Row
+    internal sealed class Row
     {
         static long sequence;
 
@@ -152,7 +150,7 @@ namespace Act.Framework.Store
         }
     }
 
-    public class SeedData
+    internal class SeedData
     {
         public List<UserSeed> Users { get; set; } = new List<UserSeed>();
         public List<RoleSeed> Roles { get; set; } = new List<RoleSeed>();
@@ -162,9 +160,12 @@ namespace Act.Framework.Store
 
         /// <summary>The user-defined record types (custom entities), each with the record types it links to (Parents).</summary>
         public List<RecordTypeSeed> CustomEntities { get; set; } = new List<RecordTypeSeed>();
-        public Dictionary<string, List<string>> PickLists { get; set; } = new Dictionary<string, List<string>>();
         public List<TypeSeed> ActivityTypes { get; set; } = new List<TypeSeed>();
         public List<TypeSeed> HistoryTypes { get; set; } = new List<TypeSeed>();
+        public List<TypeSeed> NoteTypes { get; set; } = new List<TypeSeed>();
+
+        /// <summary>The contacts that demo data adds.</summary>
+        public List<DemoContactSeed> DemoContacts { get; set; } = new List<DemoContactSeed>();
 
         /// <summary>The sales processes a new database has, each with its stages in order.</summary>
         public List<ProcessSeed> Processes { get; set; } = new List<ProcessSeed>();
@@ -189,7 +190,7 @@ namespace Act.Framework.Store
         }
     }
 
-    public class UserSeed
+    internal class UserSeed
     {
         public Guid ID { get; set; }
         public string Name { get; set; }
@@ -198,29 +199,35 @@ namespace Act.Framework.Store
         public string Role { get; set; }
     }
 
-    public class PhoneCountrySeed
+    internal class DemoContactSeed
+    {
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public string Company { get; set; }
+    }
+
+    internal class PhoneCountrySeed
     {
         public string Name { get; set; }
         public int CountryCode { get; set; }
         public List<string> Masks { get; set; } = new List<string>();
     }
 
-    public class WebInfoSeed
+    internal class WebInfoSeed
     {
         public string Entity { get; set; }
         public string Group { get; set; }
         public string Name { get; set; }
         public string Url { get; set; }
-        public bool Editable { get; set; } = true;
     }
 
-    public class RoleSeed
+    internal class RoleSeed
     {
         public string Name { get; set; }
         public List<Guid> Features { get; set; } = new List<Guid>();
     }
 
-    public class RecordTypeSeed
+    internal class RecordTypeSeed
     {
         public string Name { get; set; }
         public string Table { get; set; }
@@ -230,7 +237,7 @@ namespace Act.Framework.Store
         public List<string> Parents { get; set; } = new List<string>();
     }
 
-    public partial class FieldSeed
+    internal partial class FieldSeed
     {
         public string Column { get; set; }
         public string Name { get; set; }
@@ -240,7 +247,7 @@ namespace Act.Framework.Store
         public string PickList { get; set; }
     }
 
-    public class TypeSeed
+    internal class TypeSeed
     {
         public int ID { get; set; }
         public string Name { get; set; }
@@ -248,8 +255,7 @@ namespace Act.Framework.Store
         /// <summary>For a history type: the activity type it records, or -1 for none.</summary>
         public int ActivityTypeID { get; set; }
 
-        /// <summary>For a history type: its description, what clearing with it records, and whether it is its activity type's default.</summary>
-        public string Description { get; set; }
+        /// <summary>For a history type: what clearing with it records, and whether it is its activity type's default.</summary>
         public Histories.HistoryClearType ClearType { get; set; }
         public bool IsDefault { get; set; }
     }

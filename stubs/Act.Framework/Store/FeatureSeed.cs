@@ -3,7 +3,7 @@ using System;
 
 namespace Act.Framework.Store
 {
-    public class FeatureSeed
+    internal class FeatureSeed
     {
         public Guid ID { get; set; }
         public string Name { get; set; }

@@ -3,7 +3,7 @@ using System;
 
 namespace Act.Framework.Store
 {
-    public class FeatureSetSeed
+    internal class FeatureSetSeed
     {
         public Guid ID { get; set; }
         public string Name { get; set; }

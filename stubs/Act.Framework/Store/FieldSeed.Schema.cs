@@ -1,12 +1,11 @@
-// Stand-in for the CRM engine's field definitions: what the schema keeps of a field besides its
-// column, name and type (its id, flags, formula, template group and attributes).
+// Stand-in for the CRM engine's field definitions: what the schema keeps of a field besides its column, name and type.
 using System;
 using System.Collections.Generic;
 using Act.Framework.Database;
 
 namespace Act.Framework.Store
 {
-    public partial class FieldSeed
+    internal partial class FieldSeed
     {
         /// <summary>The field's id; given on first use when the seed has none.</summary>
         public Guid ID { get; set; }

@@ -1,9 +1,7 @@
-// Stand-in for the CRM engine's record links of histories, notes and custom records: the ids of
-// the linked companies, contacts, groups and opportunities, each list kept in a column of the row.
+// Stand-in for the CRM engine's record links of histories, notes and custom records: the linked record ids, one column per record type.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Act.Framework.ComponentModel;
 
 namespace Act.Framework.Store
 {
@@ -18,20 +16,8 @@ namespace Act.Framework.Store
 
         internal static void Set(Row row, string column, IEnumerable<Guid> ids) => row[column] = (ids ?? new Guid[0]).Distinct().ToArray();
 
-        /// <summary>
-        /// The rows linked to the record (And: and meeting every filter; Or: or meeting every
-        /// filter), in the order of the sort keys.
-        /// </summary>
-        internal static IEnumerable<Row> Scope(IEnumerable<Row> rows, string column, Guid id, AggregationType aggregation, IFilterCriteria[] filters, Shared.Collections.SortCriteria[] sort)
-        {
-            var present = (filters ?? new IFilterCriteria[0]).Where(f => f != null).ToArray();
-            var found = rows.Where(r =>
-            {
-                var linked = Get(r, column).Contains(id);
-                var matches = present.All(f => Query.Matches(r, f));
-                return aggregation == AggregationType.Or && present.Length > 0 ? linked || matches : linked && matches;
-            });
-            return Query.Apply(found, null, sort);
-        }
+        /// <summary>The rows linked to the record and meeting every filter, in the order of the sort keys.</summary>
+        internal static IEnumerable<Row> Scope(IEnumerable<Row> rows, string column, Guid id, IFilterCriteria[] filters, Shared.Collections.SortCriteria[] sort)
+            => Query.Apply(rows.Where(r => Get(r, column).Contains(id)), filters, sort);
     }
 }

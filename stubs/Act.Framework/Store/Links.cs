@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's link tables: a table of rows that each pair the id of one record
-// with the id of another (COMPANY_CONTACT: COMPANYID and CONTACTID, say).
+// Stand-in for the CRM engine's link tables: rows that each pair the id of one record with the id of another.
 using System;
 using System.Linq;
 

@@ -1,6 +1,4 @@
-// Stand-in for the CRM engine's query processor: filters a table's rows by a tree of filter
-// criteria or by a lookup's criteria rows, and orders them by sort criteria. Record managers call
-// Query.Apply; values compare as the database would (text ignoring case, numbers, dates, ids).
+// Stand-in for the CRM engine's query processor: filters rows by filter criteria or lookup criteria and orders them by sort criteria.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -31,11 +29,11 @@ namespace Act.Framework.Store
         {
             var list = rows.Where(r => filters == null || filters.All(f => Matches(r, f))).ToList();
             IOrderedEnumerable<Row> ordered = null;
-            foreach (var key in (sort ?? new SortCriteria[0]).Where(s => s?.Field != null))
+            foreach (var key in (sort ?? new SortCriteria[0]).Where(s => s?.Property != null))
             {
-                var column = ColumnOf(key.Field);
+                var column = ColumnOf(key.Property);
                 Func<Row, object> value = r => r[column];
-                var descending = key.Direction == ListSortDirection.Descending;
+                var descending = key.Order == ListSortDirection.Descending;
                 if (ordered == null)
                     ordered = descending ? list.OrderByDescending(value, SortComparer.Instance) : list.OrderBy(value, SortComparer.Instance);
                 else
@@ -131,9 +129,9 @@ namespace Act.Framework.Store
                 case OperatorEnum.IsNotEqual:
                     return target == null ? !IsNull(value) : !AreEqual(value, target);
                 case OperatorEnum.IsGreaterThan:
-                case OperatorEnum.GreaterThanDate:
                     return Compare(value, target) > 0;
                 case OperatorEnum.IsGreaterThanOrEqual:
+                case OperatorEnum.GreaterThanDate:
                     return Compare(value, target) >= 0;
                 case OperatorEnum.IsLessThan:
                 case OperatorEnum.LessThanDate:

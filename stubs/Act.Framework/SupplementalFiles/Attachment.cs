@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's attachment: a file kept under the database's attachments folder,
-// and the record (activity, history or note) it is attached to.
+// Stand-in for the CRM engine's attachment: a file under the database's attachments folder and the record it is attached to.
 using System;
 using System.IO;
 

@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's layout definition: a layout file under the install folder's
-// Layouts/<record type> folder.
+// Stand-in for the CRM engine's layout definition: a layout file under the install folder's Layouts/<record type> folder.
 using System;
 using System.IO;
 

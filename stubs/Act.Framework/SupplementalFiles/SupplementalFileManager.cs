@@ -1,6 +1,4 @@
-// Stand-in for the CRM engine's supplemental file manager: files attached to activities, histories
-// and notes, kept under the database's data root (attachments folder), and the layout files under
-// the install folder (Layouts/<record type>/).
+// Stand-in for the CRM engine's supplemental file manager: attachments under the database's data root and layouts under the install folder.
 using System;
 using System.Collections.Generic;
 using System.IO;

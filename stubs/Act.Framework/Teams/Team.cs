@@ -1,5 +1,4 @@
-// Stand-in for the CRM engine's team: a row of the TEAM table, whose roster is the link table
-// TEAM_USER (TEAMID, USERID). Changes are saved at once.
+// Stand-in for the CRM engine's team: a TEAM row whose roster is the link table TEAM_USER; changes are saved at once.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,4 @@
-// Stand-in for the CRM engine's search service client: searches the contacts, companies, groups
-// and opportunities of the database its endpoint (act-search://machine/database) names for
-// records with a text field that holds the query.
+// Stand-in for the CRM engine's search service client: finds records of the endpoint's database with a text field that holds the query.
 using System;
 using System.Collections.Generic;
 using System.Linq;

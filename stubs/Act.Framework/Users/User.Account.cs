@@ -1,4 +1,4 @@
-// Stand-in for the CRM engine's user, continued: its contact, its own extra permissions, and equality by id.
+// Stand-in for the CRM engine's user, continued: its contact and equality by id.
 using System;
 using System.Linq;
 using Act.Framework.Contacts;
@@ -11,14 +11,8 @@ namespace Act.Framework.Users
         /// <summary>The contact record of the user; null when it has none.</summary>
         public Contact Contact => Row["CONTACTID"] is Guid id ? framework.Contacts.GetContactsByID(null, id).FirstOrDefault() : null;
 
-        /// <summary>The features given to the user beyond those of its role.</summary>
-        internal Guid[] ExtraPermissions => Row["PERMISSIONS"] as Guid[] ?? new Guid[0];
-
-        void AddPermission(Feature feature)
-        {
-            lock (framework.Store.Sync)
-                Row["PERMISSIONS"] = ExtraPermissions.Union(new[] { feature.ID }).ToArray();
-        }
+        /// <summary>Found by the site by its name: the site adds only features the user's role holds, which the user has already.</summary>
+        void AddPermission(Feature feature) { }
 
         public override bool Equals(object obj) => obj is User other && other.ID == ID;
 

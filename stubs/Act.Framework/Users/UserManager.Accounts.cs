@@ -1,6 +1,4 @@
-// Stand-in for the CRM engine's user manager, continued: lists the users, creates a user (with a
-// role and password, over an existing or a new contact) so that it can log on, reassigns a user's
-// records and removes a user.
+// Stand-in for the CRM engine's user manager, continued: lists, creates, reassigns and removes users.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,7 +24,7 @@ namespace Act.Framework.Users
         /// <summary>The users whose role holds the feature.</summary>
         public IEnumerable<User> GetUsers(Feature feature) => Users.Where(u => u.Role.Holds(feature.ID)).ToList();
 
-        /// <summary>Makes the contact a user. The user name must be new.</summary>
+        /// <summary>Makes the contact a user. The user name must be new; the account options past the status are not kept.</summary>
         public User CreateUser(string userName, string password, Role role, Contact contact, Status status, bool syncHandhelds, bool useAccountingLink,
             bool subscriberDatabaseAdministrator, bool allowDelete, bool exportToExcel, bool manageSyncSubscriptionList,
             bool mustChangePassword, bool canChangePassword, DateTime? passwordExpires)
@@ -53,15 +51,6 @@ namespace Act.Framework.Users
                 row["DISPLAYNAME"] = string.IsNullOrWhiteSpace(contact.FullName) ? userName : contact.FullName;
                 row["ISACTIVE"] = status == Status.Active;
                 row["CONTACTID"] = contact.ID;
-                row["SYNCHANDHELDS"] = syncHandhelds;
-                row["USEACCOUNTINGLINK"] = useAccountingLink;
-                row["SUBSCRIBERDATABASEADMINISTRATOR"] = subscriberDatabaseAdministrator;
-                row["ALLOWDELETE"] = allowDelete;
-                row["EXPORTTOEXCEL"] = exportToExcel;
-                row["MANAGESYNCSUBSCRIPTIONLIST"] = manageSyncSubscriptionList;
-                row["MUSTCHANGEPASSWORD"] = mustChangePassword;
-                row["CANCHANGEPASSWORD"] = canChangePassword;
-                row["PASSWORDEXPIRES"] = passwordExpires;
                 return new User(framework, row);
             }
         }

@@ -19,6 +19,11 @@ namespace Act.Framework.Users
         public Guid ID => Row.ID;
         public string UserName => (string)Row["USERNAME"];
         public string DisplayName => (string)Row["DISPLAYNAME"];
+
+        /// <summary>The name the user is shown by: the display name, or else the user name.</summary>
+        internal string Name => NameOf(Row);
+
+        internal static string NameOf(Store.Row row) => (string)row["DISPLAYNAME"] ?? (string)row["USERNAME"];
         public Role Role => framework.Roles.Get((string)Row["ROLE"]);
     }
 
@@ -70,11 +75,7 @@ namespace Act.Framework.Users
 
         public Feature GetFeature(Guid id) => new Feature(id);
 
-        public bool IsAllowed(Feature feature)
-        {
-            var role = framework.Store.Seed.Roles.FirstOrDefault(r => string.Equals(r.Name, framework.CurrentUser.Role.Name, StringComparison.OrdinalIgnoreCase));
-            return role != null && role.Features.Contains(feature.ID);
-        }
+        public bool IsAllowed(Feature feature) => framework.CurrentUser.Role.Holds(feature.ID);
     }
 }
 

@@ -1,9 +1,8 @@
-// Stand-in for the CRM engine's preference scopes: a preference is kept for one user or for the database.
+// Stand-in for the CRM engine's preference scopes: the site reads a user's preferences.
 namespace Act.Shared.Config
 {
     public enum DBAccessLevel
     {
-        USER,
-        DATABASE
+        USER
     }
 }

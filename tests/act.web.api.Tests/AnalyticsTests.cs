@@ -1,10 +1,9 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
-using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static act.web.api.Tests.Shared;
 
 namespace act.web.api.Tests
 {
@@ -17,13 +16,9 @@ namespace act.web.api.Tests
             this.site = site;
         }
 
-        static StringContent Json(object body) => new StringContent(JToken.FromObject(body).ToString(), Encoding.UTF8, "application/json");
-
-        static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-
         JToken Ok(string method, string url, object body = null)
         {
-            var response = site.Client.SendAsync(new HttpRequestMessage(new HttpMethod(method), url) { Content = body == null ? null : Json(body) }).Result;
+            var response = site.Send(method, url, body);
             var text = response.Content.ReadAsStringAsync().Result;
             Assert.True(response.IsSuccessStatusCode, response.StatusCode + " " + text);
             return JToken.Parse(text);
@@ -80,13 +75,11 @@ namespace act.web.api.Tests
         [Fact]
         public void TheEmailsOfACampaignAreCountedInThePeriod()
         {
-            var contact = site.Framework.Contacts.CreateContact();
-            contact["FULLNAME"] = Unique("Recipient");
-            contact.Update();
+            var contact = site.NewContact();
             var campaign = Guid.NewGuid();
             foreach (var opens in new[] { true, false })
             {
-                Ok("POST", "api/marketingautomations", new { emailId = Guid.NewGuid(), campaignId = campaign, campaignName = "Spring", contacts = new[] { contact.ID }, sendDate = DateTime.UtcNow, opens });
+                Ok("POST", "api/marketingautomations", new { emailId = Guid.NewGuid(), campaignId = campaign, campaignName = "Spring", contacts = new[] { contact }, sendDate = DateTime.UtcNow, opens });
             }
             var period = "start=" + DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd") + "&end=" + DateTime.UtcNow.AddDays(2).ToString("yyyy-MM-dd");
 
@@ -100,12 +93,10 @@ namespace act.web.api.Tests
         [Fact]
         public void TheActivitiesOfAPeriodAreListedAndCountedByUser()
         {
-            var contact = site.Framework.Contacts.CreateContact();
-            contact["FULLNAME"] = Unique("Attendee");
-            contact.Update();
+            var contact = site.NewContact();
             var start = new DateTime(2045, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMinutes(new Random().Next(5000000));
             var subject = Unique("Meet");
-            Ok("POST", "api/tasks", new { subject, startTime = start, endTime = start.AddHours(1), activityTypeName = "Meeting", activityPriorityName = "High", contacts = new[] { new { id = contact.ID } } });
+            Ok("POST", "api/tasks", new { subject, startTime = start, endTime = start.AddHours(1), activityTypeName = "Meeting", activityPriorityName = "High", contacts = new[] { new { id = contact } } });
             var period = "start=" + start.AddMinutes(-1).ToString("o") + "&end=" + start.AddHours(1).ToString("o");
 
             Assert.Equal(subject, (string)Ok("GET", "api/activities/analytics/task-list?" + period).Single()["regarding"]);

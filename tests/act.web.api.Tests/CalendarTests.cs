@@ -1,11 +1,8 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
-using System.Text;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Xunit;
+using static act.web.api.Tests.Shared;
 
 namespace act.web.api.Tests
 {
@@ -18,28 +15,16 @@ namespace act.web.api.Tests
             this.site = site;
         }
 
-        HttpResponseMessage Send(string method, string uri, object body = null)
-        {
-            var request = new HttpRequestMessage(new HttpMethod(method), uri.Replace(" ", "%20"));
-            if (body != null)
-                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            return site.Client.SendAsync(request).Result;
-        }
-
-        static JToken Read(HttpResponseMessage response) => JToken.Parse(response.Content.ReadAsStringAsync().Result);
-
         [Fact]
         public void TheCalendarGroupsActivitiesAndHistoriesOfTheRangeByDay()
         {
-            var contact = site.Framework.Contacts.CreateContact();
-            contact.FullName = "Calendar " + Guid.NewGuid().ToString("N");
-            contact.Update();
+            var contact = site.NewContact();
             var day = new DateTime(2029, 9, 4, 9, 0, 0, DateTimeKind.Utc);
             foreach (var start in new[] { day, day.AddHours(3), day.AddDays(1), day.AddDays(5) })
-                Assert.Equal(HttpStatusCode.Created, Send("POST", "api/tasks", new { Subject = "Calendar " + start, StartTime = start, EndTime = start.AddHours(1), Contacts = new[] { new { ID = contact.ID } } }).StatusCode);
-            Assert.Equal(HttpStatusCode.OK, Send("POST", "api/history-sync", new { Regarding = "Calendar history", HistoryTypeID = 1, CreateUserID = site.Framework.CurrentUser.ID, StartTime = day.AddHours(5), EndTime = day.AddHours(6), Contacts = new[] { new { ID = contact.ID } } }).StatusCode);
+                Assert.Equal(HttpStatusCode.Created, site.Send("POST", "api/tasks", new { Subject = "Calendar " + start, StartTime = start, EndTime = start.AddHours(1), Contacts = new[] { new { ID = contact } } }).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, site.Send("POST", "api/history-sync", new { Regarding = "Calendar history", HistoryTypeID = 1, CreateUserID = site.Framework.CurrentUser.ID, StartTime = day.AddHours(5), EndTime = day.AddHours(6), Contacts = new[] { new { ID = contact } } }).StatusCode);
 
-            var calendar = Read(Send("GET", "api/calendar?$filter=StartTime ge 2029-09-04T00:00:00Z and StartTime le 2029-09-05T23:59:59Z"));
+            var calendar = Read(site.Send("GET", "api/calendar?$filter=StartTime ge 2029-09-04T00:00:00Z and StartTime le 2029-09-05T23:59:59Z"));
 
             Assert.Equal(new[] { 3, 1 }, calendar.Select(d => (int)d["total"]));
             Assert.Equal(new[] { 2, 1 }, calendar.Select(d => (int)d["totalActivities"]));
@@ -50,11 +35,11 @@ namespace act.web.api.Tests
         [Fact]
         public void PreferencesAreSavedByPostAndPutAndReadBack()
         {
-            Assert.Equal(HttpStatusCode.OK, Send("POST", "api/calendar/preferences", new { FirsDayOfWeek = "Monday", NumberOfWorkWeekDays = 5, DailyCalendarIncrement = 15, CalendarShowOn = "Day" }).StatusCode);
-            Assert.Equal(15, (int)Read(Send("GET", "api/calendar/preferences"))["dailyCalendarIncrement"]);
+            Assert.Equal(HttpStatusCode.OK, site.Send("POST", "api/calendar/preferences", new { FirsDayOfWeek = "Monday", NumberOfWorkWeekDays = 5, DailyCalendarIncrement = 15, CalendarShowOn = "Day" }).StatusCode);
+            Assert.Equal(15, (int)Read(site.Send("GET", "api/calendar/preferences"))["dailyCalendarIncrement"]);
 
-            Assert.Equal(HttpStatusCode.OK, Send("PUT", "api/calendar/preferences", new { FirsDayOfWeek = "Sunday", NumberOfWorkWeekDays = 4, DailyCalendarIncrement = 30, CalendarShowOn = "Week" }).StatusCode);
-            var preferences = Read(Send("GET", "api/calendar/preferences"));
+            Assert.Equal(HttpStatusCode.OK, site.Send("PUT", "api/calendar/preferences", new { FirsDayOfWeek = "Sunday", NumberOfWorkWeekDays = 4, DailyCalendarIncrement = 30, CalendarShowOn = "Week" }).StatusCode);
+            var preferences = Read(site.Send("GET", "api/calendar/preferences"));
             Assert.Equal(new object[] { 0, 4, 30, "Week" }, new object[] { (int)preferences["firsDayOfWeek"], (int)preferences["numberOfWorkWeekDays"], (int)preferences["dailyCalendarIncrement"], (string)preferences["calendarShowOn"] });
         }
     }

@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
-using System.Text;
-using Newtonsoft.Json.Linq;
 using Xunit;
+using static act.web.api.Tests.Shared;
 
 namespace act.web.api.Tests
 {
@@ -17,18 +15,9 @@ namespace act.web.api.Tests
             this.site = site;
         }
 
-        static StringContent Json(object body) => new StringContent(JToken.FromObject(body).ToString(), Encoding.UTF8, "application/json");
-
-        static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-
-        HttpResponseMessage Send(string method, string url, object body = null) =>
-            site.Client.SendAsync(new HttpRequestMessage(new HttpMethod(method), url) { Content = body == null ? null : Json(body) }).Result;
-
-        static JToken Read(HttpResponseMessage response) => JToken.Parse(response.Content.ReadAsStringAsync().Result);
-
         string New(string url, object body)
         {
-            var created = Send("POST", url, body);
+            var created = site.Send("POST", url, body);
             Assert.Equal(HttpStatusCode.Created, created.StatusCode);
             return (string)Read(created)["id"];
         }
@@ -40,18 +29,18 @@ namespace act.web.api.Tests
             var first = New("api/companies", new { name = name + " A", phone = "555-0201", address = new { city = "Leeds" } });
             New("api/companies", new { name = name + " B", phone = "555-0202" });
 
-            var read = Read(site.Client.GetAsync("api/companies/" + first).Result);
+            var read = site.Get("api/companies/" + first);
             Assert.Equal("555-0201", (string)read["phone"]);
             Assert.Equal("Leeds", (string)read["address"]["city"]);
-            var list = Read(site.Client.GetAsync("api/companies?$filter=startswith(name, '" + name + "')&$orderby=name desc").Result);
+            var list = site.Get("api/companies?$filter=startswith(name, '" + name + "')&$orderby=name desc");
             Assert.Equal(new[] { name + " B", name + " A" }, list.Select(c => (string)c["name"]));
 
-            Assert.Equal(HttpStatusCode.OK, Send("PATCH", "api/companies/" + first, new { id = first, phone = "555-0299" }).StatusCode);
-            read = Read(site.Client.GetAsync("api/companies/" + first).Result);
+            Assert.Equal(HttpStatusCode.OK, site.Send("PATCH", "api/companies/" + first, new { id = first, phone = "555-0299" }).StatusCode);
+            read = site.Get("api/companies/" + first);
             Assert.Equal("555-0299", (string)read["phone"]);
             Assert.Equal("Leeds", (string)read["address"]["city"]);
-            Assert.Equal(HttpStatusCode.OK, Send("PUT", "api/companies/" + first, new { id = first, name = name + " C" }).StatusCode);
-            read = Read(site.Client.GetAsync("api/companies/" + first).Result);
+            Assert.Equal(HttpStatusCode.OK, site.Send("PUT", "api/companies/" + first, new { id = first, name = name + " C" }).StatusCode);
+            read = site.Get("api/companies/" + first);
             Assert.Equal(name + " C", (string)read["name"]);
             Assert.Null((string)read["phone"]);
 
@@ -65,10 +54,10 @@ namespace act.web.api.Tests
             var parent = New("api/companies", new { name = Unique("Parent ") });
             var division = New("api/companies", new { name = Unique("Division "), parentID = parent });
 
-            var divisions = Read(site.Client.GetAsync("api/companies/" + parent + "/divisions").Result);
+            var divisions = site.Get("api/companies/" + parent + "/divisions");
 
             Assert.Equal(new[] { division }, divisions.Select(d => (string)d["id"]));
-            Assert.Empty(Read(site.Client.GetAsync("api/companies/" + division + "/divisions").Result));
+            Assert.Empty(site.Get("api/companies/" + division + "/divisions"));
         }
 
         [Fact]
@@ -78,19 +67,19 @@ namespace act.web.api.Tests
             var one = New("api/contacts", new { firstName = "One", lastName = Unique("L") });
             var two = New("api/contacts", new { firstName = "Two", lastName = Unique("L") });
 
-            Assert.True(Send("PUT", "api/companies/" + company + "/associated-contacts/" + one).IsSuccessStatusCode);
-            Assert.True(Send("PUT", "api/contacts/" + two + "/associated-companies", new { companies = new[] { company } }).IsSuccessStatusCode);
+            Assert.True(site.Send("PUT", "api/companies/" + company + "/associated-contacts/" + one).IsSuccessStatusCode);
+            Assert.True(site.Send("PUT", "api/contacts/" + two + "/associated-companies", new { companies = new[] { company } }).IsSuccessStatusCode);
 
-            var contacts = Read(site.Client.GetAsync("api/companies/" + company + "/associated-contacts").Result).Select(c => (string)c["id"]).ToList();
+            var contacts = site.Get("api/companies/" + company + "/associated-contacts").Select(c => (string)c["id"]).ToList();
             Assert.Equal(new[] { one, two }.OrderBy(i => i), contacts.OrderBy(i => i));
-            Assert.Equal(new[] { company }, Read(site.Client.GetAsync("api/contacts/" + one + "/associated-companies").Result).Select(c => (string)c["id"]));
-            Assert.Equal(new[] { company }, Read(site.Client.GetAsync("api/contacts/" + two + "/companies").Result).Select(c => (string)c["id"]));
-            Assert.Equal(2, Read(site.Client.GetAsync("api/companies/" + company + "/contacts").Result).Count());
+            Assert.Equal(new[] { company }, site.Get("api/contacts/" + one + "/associated-companies").Select(c => (string)c["id"]));
+            Assert.Equal(new[] { company }, site.Get("api/contacts/" + two + "/companies").Select(c => (string)c["id"]));
+            Assert.Equal(2, site.Get("api/companies/" + company + "/contacts").Count());
 
-            Assert.True(Send("DELETE", "api/contacts/" + one + "/associated-companies/" + company).IsSuccessStatusCode);
-            Assert.True(Send("DELETE", "api/companies/" + company + "/associated-contacts", new { contacts = new[] { two } }).IsSuccessStatusCode);
-            Assert.Empty(Read(site.Client.GetAsync("api/companies/" + company + "/associated-contacts").Result));
-            Assert.Empty(Read(site.Client.GetAsync("api/contacts/" + two + "/associated-companies").Result));
+            Assert.True(site.Send("DELETE", "api/contacts/" + one + "/associated-companies/" + company).IsSuccessStatusCode);
+            Assert.True(site.Send("DELETE", "api/companies/" + company + "/associated-contacts", new { contacts = new[] { two } }).IsSuccessStatusCode);
+            Assert.Empty(site.Get("api/companies/" + company + "/associated-contacts"));
+            Assert.Empty(site.Get("api/contacts/" + two + "/associated-companies"));
         }
 
         [Fact]
@@ -99,10 +88,10 @@ namespace act.web.api.Tests
             var company = New("api/companies", new { name = Unique("Old ") });
             var contact = New("api/contacts", new { firstName = "Old", lastName = Unique("L") });
 
-            Assert.True(Send("PUT", "api/companies/" + company + "/contacts/" + contact).IsSuccessStatusCode);
-            Assert.Equal(new[] { contact }, Read(site.Client.GetAsync("api/companies/" + company + "/associated-contacts").Result).Select(c => (string)c["id"]));
-            Assert.True(Send("DELETE", "api/companies/" + company + "/contacts/" + contact).IsSuccessStatusCode);
-            Assert.Empty(Read(site.Client.GetAsync("api/contacts/" + contact + "/associated-companies").Result));
+            Assert.True(site.Send("PUT", "api/companies/" + company + "/contacts/" + contact).IsSuccessStatusCode);
+            Assert.Equal(new[] { contact }, site.Get("api/companies/" + company + "/associated-contacts").Select(c => (string)c["id"]));
+            Assert.True(site.Send("DELETE", "api/companies/" + company + "/contacts/" + contact).IsSuccessStatusCode);
+            Assert.Empty(site.Get("api/contacts/" + contact + "/associated-companies"));
         }
 
         [Fact]
@@ -111,10 +100,10 @@ namespace act.web.api.Tests
             var id = New("api/companies", new { name = Unique("Co ") });
             var unknown = Guid.NewGuid();
 
-            Assert.Equal(HttpStatusCode.BadRequest, Send("PATCH", "api/companies/" + id, new { id = Guid.NewGuid(), name = "x" }).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, site.Send("PATCH", "api/companies/" + id, new { id = Guid.NewGuid(), name = "x" }).StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, site.Client.GetAsync("api/companies/" + Guid.Empty).Result.StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, site.Client.GetAsync("api/companies/" + unknown).Result.StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, Send("PUT", "api/companies/" + unknown, new { id = unknown, name = "x" }).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, site.Send("PUT", "api/companies/" + unknown, new { id = unknown, name = "x" }).StatusCode);
         }
     }
 }

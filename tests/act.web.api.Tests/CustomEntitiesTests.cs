@@ -2,9 +2,9 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static act.web.api.Tests.Shared;
 
 namespace act.web.api.Tests
 {
@@ -17,26 +17,14 @@ namespace act.web.api.Tests
             this.site = site;
         }
 
-        static StringContent Json(JObject body) => new StringContent(body.ToString(), Encoding.UTF8, "application/json");
-
-        static string Unique(string what) => what + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-
         static JArray Ids(params Guid[] ids) => new JArray(ids.Select(id => new JObject { ["id"] = id }));
-
-        Guid NewContact()
-        {
-            var contact = site.Framework.Contacts.CreateContact();
-            contact["FULLNAME"] = Unique("Contact");
-            contact.Update();
-            return contact.ID;
-        }
 
         HttpResponseMessage Post(string entity, JObject body) => site.Client.PostAsync("api/custom/entities/" + entity, Json(body)).Result;
 
         [Fact]
         public void AnInvoiceOfAContactIsPostedListedChangedAndDeleted()
         {
-            var contact = NewContact();
+            var contact = site.NewContact();
             var number = Unique("INV");
             var posted = Post("Invoice", new JObject { ["Invoice Number"] = number, ["Amount"] = 12.5m, ["contacts"] = Ids(contact) });
             var body = posted.Content.ReadAsStringAsync().Result;
@@ -88,7 +76,7 @@ namespace act.web.api.Tests
         public void ARecordWithoutAParentOrWithAParentKindItsEntityLacksIsRefused()
         {
             var alone = Post("Invoice", new JObject { ["Invoice Number"] = Unique("INV") });
-            var grouped = Post("Invoice", new JObject { ["Invoice Number"] = Unique("INV"), ["contacts"] = Ids(NewContact()), ["groups"] = Ids(Guid.NewGuid()) });
+            var grouped = Post("Invoice", new JObject { ["Invoice Number"] = Unique("INV"), ["contacts"] = Ids(site.NewContact()), ["groups"] = Ids(Guid.NewGuid()) });
 
             Assert.Equal(HttpStatusCode.BadRequest, alone.StatusCode);
             Assert.Contains("At least one linked table is required.", alone.Content.ReadAsStringAsync().Result);

@@ -13,6 +13,7 @@ using Act.SDK.Mapping;
 using log4net;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static act.web.api.Tests.Shared;
 
 namespace act.web.api.Tests
 {
@@ -25,12 +26,10 @@ namespace act.web.api.Tests
             this.site = site;
         }
 
-        static StringContent Json(string body) => new StringContent(body, Encoding.UTF8, "application/json");
-
         [Fact]
         public void ABackupIsWrittenListedReadAndDeleted()
         {
-            var accepted = site.Client.PostAsync("api/database/backups", Json("{}")).Result;
+            var accepted = site.Client.PostAsync("api/database/backups", Json(new { })).Result;
             Assert.Equal(HttpStatusCode.Accepted, accepted.StatusCode);
             var name = (string)JObject.Parse(accepted.Content.ReadAsStringAsync().Result)["fileName"];
             Assert.EndsWith(".zip", name);
@@ -65,7 +64,7 @@ namespace act.web.api.Tests
         [Fact]
         public void ALockThenAnUnlockShowInTheLockState()
         {
-            var locked = site.Client.PostAsync("api/database/maintenance/lock", Json("{\"reason\":\"Maintenance\",\"comments\":\"tests\"}")).Result;
+            var locked = site.Client.PostAsync("api/database/maintenance/lock", Json(new { reason = "Maintenance", comments = "tests" })).Result;
             Assert.Equal(HttpStatusCode.OK, locked.StatusCode);
             Assert.Equal("Locked", (string)JObject.Parse(site.Client.GetStringAsync("api/database/maintenance/lock").Result)["lockType"]);
 
@@ -109,7 +108,7 @@ namespace act.web.api.Tests
         {
             var name = "Db" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
-            var created = site.Client.PostAsync("api/database", new StringContent("{\"databaseName\":\"" + name + "\",\"username\":\"Boss\",\"password\":\"boss\"}", Encoding.UTF8, "application/json")).Result;
+            var created = site.Client.PostAsync("api/database", Json(new { databaseName = name, username = "Boss", password = "boss" })).Result;
 
             Assert.Equal(HttpStatusCode.Created, created.StatusCode);
             Assert.True(File.Exists(Path.Combine(Install.Folder, "PadFiles", name + ".pad")));

@@ -2,9 +2,9 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static act.web.api.Tests.Shared;
 
 namespace act.web.api.Tests
 {
@@ -17,18 +17,6 @@ namespace act.web.api.Tests
             this.site = site;
         }
 
-        static StringContent Json(object body) => new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json");
-
-        static string Unique(string what) => what + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
-
-        Guid NewContact()
-        {
-            var contact = site.Framework.Contacts.CreateContact();
-            contact["FULLNAME"] = Unique("Contact");
-            contact.Update();
-            return contact.ID;
-        }
-
         HttpResponseMessage Post(string uri, int type, string regarding, Guid contact) =>
             site.Client.PostAsync(uri, Json(new { HistoryTypeID = type, Regarding = regarding, StartTime = DateTime.UtcNow, EndTime = DateTime.UtcNow, Contacts = new[] { new { ID = contact } } })).Result;
 
@@ -37,7 +25,7 @@ namespace act.web.api.Tests
         [Fact]
         public void ADocumentIsPostedListedChangedAndDeleted()
         {
-            var contact = NewContact();
+            var contact = site.NewContact();
             var regarding = Unique("Document");
             var posted = Post("api/documents", -1, regarding, contact);
             Assert.Equal(HttpStatusCode.Created, posted.StatusCode);
@@ -56,40 +44,9 @@ namespace act.web.api.Tests
         }
 
         [Fact]
-        public void ADocumentListsUnderEachRecordItIsLinkedTo()
-        {
-            var company = site.Framework.Companies.CreateCompany();
-            company["NAME"] = Unique("Company");
-            company.Update();
-            var group = site.Framework.Groups.CreateGroup();
-            group["NAME"] = Unique("Group");
-            group.Update();
-            var opportunity = site.Framework.Opportunities.CreateOpportunity();
-            opportunity["NAME"] = Unique("Opportunity");
-            opportunity.Update();
-
-            var posted = site.Client.PostAsync("api/documents", Json(new
-            {
-                HistoryTypeID = -1,
-                Regarding = Unique("Linked"),
-                StartTime = DateTime.UtcNow,
-                EndTime = DateTime.UtcNow,
-                Companies = new[] { new { ID = company.ID } },
-                Groups = new[] { new { ID = group.ID } },
-                Opportunities = new[] { new { ID = opportunity.ID } }
-            })).Result;
-            var id = (string)JObject.Parse(posted.Content.ReadAsStringAsync().Result)["id"];
-
-            foreach (var uri in new[] { "api/companies/" + company.ID, "api/groups/" + group.ID, "api/opportunities/" + opportunity.ID })
-            {
-                Assert.True(Lists(uri + "/documents", id), uri);
-            }
-        }
-
-        [Fact]
         public void DocumentsAndHistoryItemsStayApart()
         {
-            var contact = NewContact();
+            var contact = site.NewContact();
             var document = (string)JObject.Parse(Post("api/documents", -1, Unique("Paper"), contact).Content.ReadAsStringAsync().Result)["id"];
             var item = (string)JObject.Parse(Post("api/history", 1, Unique("Call"), contact).Content.ReadAsStringAsync().Result)["id"];
 

@@ -1,10 +1,9 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
-using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static act.web.api.Tests.Shared;
 
 namespace act.web.api.Tests
 {
@@ -17,25 +16,11 @@ namespace act.web.api.Tests
             this.site = site;
         }
 
-        static StringContent Json(object body) => new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json");
-
-        static string Unique(string what) => what + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
-
-        HttpResponseMessage Patch(string uri, object body) => site.Client.SendAsync(new HttpRequestMessage(new HttpMethod("PATCH"), uri) { Content = Json(body) }).Result;
-
-        Guid NewContact()
-        {
-            var contact = site.Framework.Contacts.CreateContact();
-            contact["FULLNAME"] = Unique("Contact");
-            contact.Update();
-            return contact.ID;
-        }
-
         JObject Post(object history)
         {
             var body = JObject.FromObject(history);
             body["StartTime"] = body["EndTime"] = DateTime.UtcNow;
-            var response = site.Client.PostAsync("api/history", new StringContent(body.ToString(), Encoding.UTF8, "application/json")).Result;
+            var response = site.Client.PostAsync("api/history", Json(body)).Result;
             Assert.Equal(HttpStatusCode.Created, response.StatusCode);
             return JObject.Parse(response.Content.ReadAsStringAsync().Result);
         }
@@ -43,7 +28,7 @@ namespace act.web.api.Tests
         [Fact]
         public void AHistoryItemPostedForAContactIsReadChangedAndDeleted()
         {
-            var contact = NewContact();
+            var contact = site.NewContact();
             var regarding = Unique("Call");
             var id = (string)Post(new { HistoryTypeID = 1, Regarding = regarding, Details = "talked", Contacts = new[] { new { ID = contact } } })["id"];
 
@@ -54,7 +39,7 @@ namespace act.web.api.Tests
 
             var put = site.Client.PutAsync("api/history/" + id, Json(new { ID = id, HistoryTypeID = 1, Regarding = regarding + " put", Details = "put", StartTime = DateTime.UtcNow, EndTime = DateTime.UtcNow, Contacts = new[] { new { ID = contact } } })).Result;
             Assert.Equal(HttpStatusCode.OK, put.StatusCode);
-            Assert.Equal(HttpStatusCode.OK, Patch("api/history/" + id, new { ID = id, Details = "patched" }).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, site.Send("PATCH", "api/history/" + id, new { ID = id, Details = "patched" }).StatusCode);
             read = JObject.Parse(site.Client.GetStringAsync("api/history/" + id).Result);
             Assert.Equal(regarding + " put", (string)read["regarding"]);
             Assert.Equal("patched", (string)read["details"]);
@@ -68,7 +53,7 @@ namespace act.web.api.Tests
         public void TheListIsFilteredSortedAndPaged()
         {
             var prefix = Unique("Listed");
-            var contact = NewContact();
+            var contact = site.NewContact();
             foreach (var n in new[] { "b", "c", "a" })
             {
                 Post(new { HistoryTypeID = 1, Regarding = prefix + n, Contacts = new[] { new { ID = contact } } });
@@ -105,14 +90,14 @@ namespace act.web.api.Tests
             {
                 Assert.Contains(JArray.Parse(site.Client.GetStringAsync(uri + "/history").Result), h => (string)h["id"] == id);
             }
-            Assert.Empty(JArray.Parse(site.Client.GetStringAsync("api/contacts/" + NewContact() + "/history").Result));
+            Assert.Empty(JArray.Parse(site.Client.GetStringAsync("api/contacts/" + site.NewContact() + "/history").Result));
         }
 
         [Fact]
         public void AContactIsAddedToAndRemovedFromAHistoryItem()
         {
-            var contact = NewContact();
-            var id = (string)Post(new { HistoryTypeID = 1, Regarding = Unique("Shared"), Contacts = new[] { new { ID = NewContact() } } })["id"];
+            var contact = site.NewContact();
+            var id = (string)Post(new { HistoryTypeID = 1, Regarding = Unique("Shared"), Contacts = new[] { new { ID = site.NewContact() } } })["id"];
 
             var added = site.Client.PutAsync("api/history/" + id + "/contacts/" + contact, null).Result;
             Assert.Equal(HttpStatusCode.OK, added.StatusCode);
@@ -126,15 +111,15 @@ namespace act.web.api.Tests
         [Fact]
         public void ABodyThatDoesNotFitTheRouteIsRefused()
         {
-            var id = (string)Post(new { HistoryTypeID = 1, Regarding = Unique("Kept"), Contacts = new[] { new { ID = NewContact() } } })["id"];
+            var id = (string)Post(new { HistoryTypeID = 1, Regarding = Unique("Kept"), Contacts = new[] { new { ID = site.NewContact() } } })["id"];
             var unlinked = site.Client.PostAsync("api/history", Json(new { HistoryTypeID = 1, Regarding = "alone", StartTime = DateTime.UtcNow, EndTime = DateTime.UtcNow })).Result;
             Assert.Equal(HttpStatusCode.BadRequest, unlinked.StatusCode);
             Assert.Contains("At least one of these (Companies, Contacts, Groups, or Opportunities) requires an item", unlinked.Content.ReadAsStringAsync().Result);
 
             Assert.Equal(HttpStatusCode.BadRequest, site.Client.PostAsync("api/history", Json(new { ID = Guid.NewGuid(), HistoryTypeID = 1 })).Result.StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, site.Client.PostAsync("api/history", Json(new { HistoryTypeID = -1, Regarding = "a document" })).Result.StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, Patch("api/history/" + id, new { ID = Guid.NewGuid(), Details = "other" }).StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, site.Client.PutAsync("api/history/" + Guid.NewGuid() + "/contacts/" + NewContact(), null).Result.StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, site.Send("PATCH", "api/history/" + id, new { ID = Guid.NewGuid(), Details = "other" }).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, site.Client.PutAsync("api/history/" + Guid.NewGuid() + "/contacts/" + site.NewContact(), null).Result.StatusCode);
         }
 
         [Fact]
@@ -142,7 +127,7 @@ namespace act.web.api.Tests
         {
             var subject = Unique("Task");
             var start = DateTime.UtcNow.Date.AddDays(1).AddHours(9);
-            var task = site.Client.PostAsync("api/tasks", Json(new { Subject = subject, StartTime = start, EndTime = start.AddHours(1), ActivityTypeName = "Call", Contacts = new[] { new { ID = NewContact() } } })).Result;
+            var task = site.Client.PostAsync("api/tasks", Json(new { Subject = subject, StartTime = start, EndTime = start.AddHours(1), ActivityTypeName = "Call", Contacts = new[] { new { ID = site.NewContact() } } })).Result;
             Assert.Equal(HttpStatusCode.Created, task.StatusCode);
             var id = (string)JObject.Parse(task.Content.ReadAsStringAsync().Result).GetValue("id", StringComparison.OrdinalIgnoreCase);
             Assert.Empty(JArray.Parse(site.Client.GetStringAsync("api/activities/" + id + "/history").Result));

@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static act.web.api.Tests.Shared;
 
 namespace act.web.api.Tests
 {
@@ -15,17 +16,6 @@ namespace act.web.api.Tests
         public MetadataTests(Site site)
         {
             this.site = site;
-        }
-
-        static StringContent Json(object body) => new StringContent(JToken.FromObject(body).ToString(), Encoding.UTF8, "application/json");
-
-        static string Unique(string name) => name + Guid.NewGuid().ToString("N").Substring(0, 8);
-
-        JToken Get(string url)
-        {
-            var response = site.Client.GetAsync(url).Result;
-            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            return JToken.Parse(response.Content.ReadAsStringAsync().Result);
         }
 
         JObject Created(string url, object body)
@@ -43,21 +33,21 @@ namespace act.web.api.Tests
             var id = (string)field["id"];
             Assert.Equal("CONTACT", (string)field["tableName"]);
 
-            Assert.Contains(Get("api/metadata/contact/fields"), f => (string)f["id"] == id);
-            Assert.Contains(Get("api/metadata/fields"), f => (string)f["id"] == id);
-            Assert.Equal(name, (string)Get("api/metadata/contact/fields/" + id)["columnName"]);
-            Assert.Equal(name, (string)Get("api/metadata/fields/" + id)["columnName"]);
-            Assert.Contains(Get("api/metadata/fields?recordType=contact"), f => (string)f["id"] == id);
-            Assert.Equal(name, (string)Get("api/metadata/fields/" + id + "?recordType=contact")["columnName"]);
+            Assert.Contains(site.Get("api/metadata/contact/fields"), f => (string)f["id"] == id);
+            Assert.Contains(site.Get("api/metadata/fields"), f => (string)f["id"] == id);
+            Assert.Equal(name, (string)site.Get("api/metadata/contact/fields/" + id)["columnName"]);
+            Assert.Equal(name, (string)site.Get("api/metadata/fields/" + id)["columnName"]);
+            Assert.Contains(site.Get("api/metadata/fields?recordType=contact"), f => (string)f["id"] == id);
+            Assert.Equal(name, (string)site.Get("api/metadata/fields/" + id + "?recordType=contact")["columnName"]);
 
             field["displayName"] = name + " renamed";
             var put = site.Client.PutAsync("api/metadata/contact/fields/" + id, Json(field)).Result;
             Assert.Equal(HttpStatusCode.OK, put.StatusCode);
-            Assert.Equal(name + " renamed", (string)Get("api/metadata/contact/fields/" + id)["displayName"]);
+            Assert.Equal(name + " renamed", (string)site.Get("api/metadata/contact/fields/" + id)["displayName"]);
 
             Assert.Equal(HttpStatusCode.NoContent, site.Client.DeleteAsync("api/metadata/contact/fields/" + id).Result.StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, site.Client.GetAsync("api/metadata/contact/fields/" + id).Result.StatusCode);
-            Assert.DoesNotContain(Get("api/metadata/contact/fields"), f => (string)f["id"] == id);
+            Assert.DoesNotContain(site.Get("api/metadata/contact/fields"), f => (string)f["id"] == id);
         }
 
         [Fact]
@@ -90,7 +80,7 @@ namespace act.web.api.Tests
             Assert.Equal(HttpStatusCode.Created, addresses.StatusCode);
             Assert.Equal(7, JArray.Parse(addresses.Content.ReadAsStringAsync().Result).Count);
 
-            var listed = Get("api/metadata/company/fields").Select(f => ((string)f["columnName"]).ToLowerInvariant()).ToList();
+            var listed = site.Get("api/metadata/company/fields").Select(f => ((string)f["columnName"]).ToLowerInvariant()).ToList();
             Assert.Contains((address + "_city").ToLowerInvariant(), listed);
             Assert.Contains((phone + "_suffix").ToLowerInvariant(), listed);
         }
@@ -98,13 +88,13 @@ namespace act.web.api.Tests
         [Fact]
         public void TheDataTypesAndTheEntitiesAreListed()
         {
-            var all = Get("api/metadata/datatypes").Select(t => (string)t["name"]).ToList();
-            var forContacts = Get("api/metadata/datatypes?recordType=Contact").Select(t => (string)t["name"]).ToList();
+            var all = site.Get("api/metadata/datatypes").Select(t => (string)t["name"]).ToList();
+            var forContacts = site.Get("api/metadata/datatypes?recordType=Contact").Select(t => (string)t["name"]).ToList();
             Assert.Contains("Picture", all);
             Assert.DoesNotContain("Picture", forContacts);
             Assert.Contains("String", forContacts);
 
-            Assert.Contains(Get("api/metadata/entities"), e => (string)e["name"] == "Contact");
+            Assert.Contains(site.Get("api/metadata/entities"), e => (string)e["name"] == "Contact");
         }
 
         [Fact]
@@ -125,18 +115,18 @@ namespace act.web.api.Tests
             var list = Created("api/metadata/drop-down/lists", new { name, items = new[] { new { value = "Red" }, new { value = "Blue" } } });
             var id = (string)list["id"];
 
-            Assert.Contains(Get("api/metadata/drop-down/lists"), l => (string)l["id"] == id);
-            Assert.Equal(name, (string)Get("api/metadata/drop-down/lists/" + id)["name"]);
-            var items = Get("api/metadata/drop-down/lists/" + id + "/items");
+            Assert.Contains(site.Get("api/metadata/drop-down/lists"), l => (string)l["id"] == id);
+            Assert.Equal(name, (string)site.Get("api/metadata/drop-down/lists/" + id)["name"]);
+            var items = site.Get("api/metadata/drop-down/lists/" + id + "/items");
             Assert.Equal(new[] { "Blue", "Red" }, items.Select(i => (string)i["value"]).OrderBy(v => v));
             var item = (string)items[0]["id"];
-            Assert.Equal((string)items[0]["value"], (string)Get("api/metadata/drop-down/lists/" + id + "/items/" + item)["value"]);
-            Assert.Equal(2, Get("api/metadata/picklists/" + id + "/items").Count());
-            Assert.Equal((string)items[0]["value"], (string)Get("api/metadata/picklists/" + id + "/items/" + item)["value"]);
+            Assert.Equal((string)items[0]["value"], (string)site.Get("api/metadata/drop-down/lists/" + id + "/items/" + item)["value"]);
+            Assert.Equal(2, site.Get("api/metadata/picklists/" + id + "/items").Count());
+            Assert.Equal((string)items[0]["value"], (string)site.Get("api/metadata/picklists/" + id + "/items/" + item)["value"]);
 
             list["description"] = "changed";
             Assert.Equal(HttpStatusCode.OK, site.Client.PutAsync("api/metadata/drop-down/lists/" + id, Json(list)).Result.StatusCode);
-            Assert.Equal("changed", (string)Get("api/metadata/drop-down/lists/" + id)["description"]);
+            Assert.Equal("changed", (string)site.Get("api/metadata/drop-down/lists/" + id)["description"]);
 
             Assert.Equal(HttpStatusCode.NoContent, site.Client.DeleteAsync("api/metadata/drop-down/lists/" + id).Result.StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, site.Client.GetAsync("api/metadata/drop-down/lists/" + id).Result.StatusCode);
@@ -150,11 +140,11 @@ namespace act.web.api.Tests
             var field = Unique("Size");
             Created("api/metadata/contact/fields", new { name = field, type = "PickListString", picklist = new { id } });
 
-            var bindings = Get("api/metadata/contact/picklists/" + id);
+            var bindings = site.Get("api/metadata/contact/picklists/" + id);
             Assert.Contains(bindings["fields"], f => (string)f["aliasName"] == field);
-            Assert.Contains(Get("api/metadata/contact/picklists"), p => (string)p["id"] == id);
-            Assert.Contains(Get("api/metadata/picklists?recordType=contact"), p => (string)p["id"] == id);
-            Assert.Equal(id, (string)Get("api/metadata/picklists/" + id + "?recordType=contact")["id"]);
+            Assert.Contains(site.Get("api/metadata/contact/picklists"), p => (string)p["id"] == id);
+            Assert.Contains(site.Get("api/metadata/picklists?recordType=contact"), p => (string)p["id"] == id);
+            Assert.Equal(id, (string)site.Get("api/metadata/picklists/" + id + "?recordType=contact")["id"]);
         }
 
         [Fact]

@@ -1,10 +1,9 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
-using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static act.web.api.Tests.Shared;
 
 namespace act.web.api.Tests
 {
@@ -15,18 +14,6 @@ namespace act.web.api.Tests
         public NotesTests(Site site)
         {
             this.site = site;
-        }
-
-        static StringContent Json(object body) => new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json");
-
-        static string Unique(string what) => what + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
-
-        Guid NewContact()
-        {
-            var contact = site.Framework.Contacts.CreateContact();
-            contact["FULLNAME"] = Unique("Contact");
-            contact.Update();
-            return contact.ID;
         }
 
         string Post(object note)
@@ -41,7 +28,7 @@ namespace act.web.api.Tests
         [Fact]
         public void ANotePostedForAContactIsReadChangedAndDeleted()
         {
-            var contact = NewContact();
+            var contact = site.NewContact();
             var text = Unique("Note");
             var id = Post(new { NoteText = text, Contacts = new[] { new { ID = contact } } });
 
@@ -50,7 +37,7 @@ namespace act.web.api.Tests
 
             var put = site.Client.PutAsync("api/notes/" + id, Json(new { ID = id, NoteText = text + " put", IsPrivate = false, Contacts = new[] { new { ID = contact } } })).Result;
             Assert.Equal(HttpStatusCode.OK, put.StatusCode);
-            var patch = site.Client.SendAsync(new HttpRequestMessage(new HttpMethod("PATCH"), "api/notes/" + id) { Content = Json(new { ID = id, IsPrivate = true }) }).Result;
+            var patch = site.Send("PATCH", "api/notes/" + id, new { ID = id, IsPrivate = true });
             Assert.Equal(HttpStatusCode.OK, patch.StatusCode);
             var read = JObject.Parse(site.Client.GetStringAsync("api/notes/" + id).Result);
             Assert.Equal(text + " put", (string)read["noteText"]);
@@ -86,14 +73,14 @@ namespace act.web.api.Tests
             {
                 Assert.True(Lists(uri + "/notes", id), uri);
             }
-            Assert.False(Lists("api/contacts/" + NewContact() + "/notes", id));
+            Assert.False(Lists("api/contacts/" + site.NewContact() + "/notes", id));
         }
 
         [Fact]
         public void ANoteGainsAndLosesAContact()
         {
-            var first = NewContact();
-            var second = NewContact();
+            var first = site.NewContact();
+            var second = site.NewContact();
             var id = Post(new { NoteText = Unique("Shared"), Contacts = new[] { new { ID = first } } });
 
             Assert.Equal(HttpStatusCode.OK, site.Client.PutAsync("api/notes/" + id + "/contacts/" + second, null).Result.StatusCode);
@@ -108,10 +95,10 @@ namespace act.web.api.Tests
         [Fact]
         public void AContactsNoteIsDeletedThroughThatContactOnly()
         {
-            var owner = NewContact();
+            var owner = site.NewContact();
             var id = Post(new { NoteText = Unique("Owned"), Contacts = new[] { new { ID = owner } } });
 
-            Assert.Equal(HttpStatusCode.NotFound, site.Client.DeleteAsync("api/contacts/" + NewContact() + "/notes/" + id).Result.StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, site.Client.DeleteAsync("api/contacts/" + site.NewContact() + "/notes/" + id).Result.StatusCode);
             Assert.Equal(HttpStatusCode.OK, site.Client.GetAsync("api/notes/" + id).Result.StatusCode);
 
             Assert.Equal(HttpStatusCode.NoContent, site.Client.DeleteAsync("api/contacts/" + owner + "/notes/" + id).Result.StatusCode);
@@ -124,8 +111,8 @@ namespace act.web.api.Tests
             var alone = site.Client.PostAsync("api/notes", Json(new { NoteText = "alone" })).Result;
             Assert.Equal(HttpStatusCode.BadRequest, alone.StatusCode);
             Assert.Contains("At least one of these (Companies, Contacts, Groups, or Opportunities) requires an item", alone.Content.ReadAsStringAsync().Result);
-            Assert.Equal(HttpStatusCode.BadRequest, site.Client.PostAsync("api/notes", Json(new { ID = Guid.NewGuid(), NoteText = "named", Contacts = new[] { new { ID = NewContact() } } })).Result.StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, site.Client.PutAsync("api/notes/" + Guid.NewGuid() + "/contacts/" + NewContact(), null).Result.StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, site.Client.PostAsync("api/notes", Json(new { ID = Guid.NewGuid(), NoteText = "named", Contacts = new[] { new { ID = site.NewContact() } } })).Result.StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, site.Client.PutAsync("api/notes/" + Guid.NewGuid() + "/contacts/" + site.NewContact(), null).Result.StatusCode);
         }
     }
 }

@@ -2,10 +2,10 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Text;
 using Microsoft.Owin;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static act.web.api.Tests.Shared;
 
 namespace act.web.api.Tests
 {
@@ -18,18 +18,9 @@ namespace act.web.api.Tests
             this.site = site;
         }
 
-        static StringContent Json(object body) => new StringContent(JToken.FromObject(body).ToString(), Encoding.UTF8, "application/json");
-
-        static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-
-        HttpResponseMessage Send(string method, string url, object body = null) =>
-            site.Client.SendAsync(new HttpRequestMessage(new HttpMethod(method), url) { Content = body == null ? null : Json(body) }).Result;
-
-        static JToken Read(HttpResponseMessage response) => JToken.Parse(response.Content.ReadAsStringAsync().Result);
-
         JToken Ok(string method, string url, object body = null)
         {
-            var response = Send(method, url, body);
+            var response = site.Send(method, url, body);
             Assert.True(response.IsSuccessStatusCode, response.StatusCode + " " + response.Content?.ReadAsStringAsync().Result);
             return response.StatusCode == HttpStatusCode.NoContent ? null : Read(response);
         }
@@ -48,17 +39,15 @@ namespace act.web.api.Tests
         public void AnOpportunityPostedWithAStageAContactAndAProductComesBackWithThem()
         {
             var stage = (string)NewProcess(Unique("P"))["stages"][1]["id"];
-            var contact = site.Framework.Contacts.CreateContact();
-            contact["FULLNAME"] = Unique("Opp Contact ");
-            contact.Update();
+            var contact = site.NewContact();
 
-            var id = NewOpportunity(Unique("Deal"), stage, new[] { new { id = contact.ID } });
+            var id = NewOpportunity(Unique("Deal"), stage, new[] { new { id = contact } });
             Ok("POST", "api/opportunities/" + id + "/products", new { name = "Widget", quantity = 4, price = 12.5, discountPrice = 12.5 });
 
             var read = Ok("GET", "api/opportunities/" + id);
             Assert.Equal(stage, (string)read["stage"]["id"]);
             Assert.Equal(90, (int)read["probability"]);
-            Assert.Equal(contact.ID.ToString(), (string)read["contacts"].Single()["id"]);
+            Assert.Equal(contact, (Guid)read["contacts"].Single()["id"]);
             Assert.Equal(50m, (decimal)read["productTotal"]);
         }
 
@@ -103,8 +92,8 @@ namespace act.web.api.Tests
             Assert.Null((string)put["description"]);
             Assert.Equal(0, (int)put["probability"]);
 
-            Assert.Equal(HttpStatusCode.NoContent, Send("DELETE", "api/opportunities/" + id).StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, Send("GET", "api/opportunities/" + id).StatusCode);
+            Assert.Equal(HttpStatusCode.NoContent, site.Send("DELETE", "api/opportunities/" + id).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, site.Send("GET", "api/opportunities/" + id).StatusCode);
         }
 
         [Fact]
@@ -114,11 +103,11 @@ namespace act.web.api.Tests
             var id = NewOpportunity(Unique("Bad"), stage);
             var unknown = Guid.NewGuid().ToString();
 
-            Assert.Equal(HttpStatusCode.BadRequest, Send("PATCH", "api/opportunities/" + id, new { id = unknown, name = "x" }).StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, Send("PUT", "api/opportunities/" + id, new { id, name = "no close date" }).StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, Send("GET", "api/opportunities/" + unknown).StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, Send("PATCH", "api/opportunities/" + unknown, new { id = unknown, name = "x" }).StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, Send("DELETE", "api/opportunities/" + unknown).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, site.Send("PATCH", "api/opportunities/" + id, new { id = unknown, name = "x" }).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, site.Send("PUT", "api/opportunities/" + id, new { id, name = "no close date" }).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, site.Send("GET", "api/opportunities/" + unknown).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, site.Send("PATCH", "api/opportunities/" + unknown, new { id = unknown, name = "x" }).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, site.Send("DELETE", "api/opportunities/" + unknown).StatusCode);
         }
 
         [Fact]
@@ -128,15 +117,13 @@ namespace act.web.api.Tests
             var company = site.Framework.Companies.CreateCompany();
             company["NAME"] = Unique("Co");
             company.Update();
-            var contact = site.Framework.Contacts.CreateContact();
-            contact["FULLNAME"] = Unique("Ct");
-            contact.Update();
+            var contact = site.NewContact();
             var group = site.Framework.Groups.CreateGroup();
             group["NAME"] = Unique("Gr");
             group.Update();
-            var id = NewOpportunity(Unique("Rel"), stage, new[] { new { id = contact.ID } }, new[] { new { id = company.ID } }, new[] { new { id = group.ID } });
+            var id = NewOpportunity(Unique("Rel"), stage, new[] { new { id = contact } }, new[] { new { id = company.ID } }, new[] { new { id = group.ID } });
 
-            foreach (var owner in new[] { "companies/" + company.ID, "contacts/" + contact.ID, "groups/" + group.ID })
+            foreach (var owner in new[] { "companies/" + company.ID, "contacts/" + contact, "groups/" + group.ID })
             {
                 Assert.Equal(new[] { id }, Ok("GET", "api/" + owner + "/associated-opportunities").Select(o => (string)o["id"]));
                 Assert.Equal(new[] { id }, Ok("GET", "api/" + owner + "/opportunities").Select(o => (string)o["id"]));
@@ -154,7 +141,7 @@ namespace act.web.api.Tests
             Assert.Equal(set, Ok("GET", "api/opportunities/" + id + "/access"));
             Assert.Equal(1, (int)set["type"]);
             Assert.Equal(0, (int)Ok("PUT", "api/opportunities/" + id + "/access", new { type = "AllUsers" })["type"]);
-            Assert.Equal(HttpStatusCode.Forbidden, Send("GET", "api/opportunities/" + Guid.NewGuid() + "/access").StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, site.Send("GET", "api/opportunities/" + Guid.NewGuid() + "/access").StatusCode);
         }
 
         [Fact]
@@ -175,9 +162,9 @@ namespace act.web.api.Tests
             Assert.Equal(name + "x", (string)put["name"]);
             Assert.Null((string)put["description"]);
 
-            Assert.Equal(HttpStatusCode.NoContent, Send("DELETE", "api/opportunities/processes/" + id).StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, Send("GET", "api/opportunities/processes/" + id).StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, Send("DELETE", "api/opportunities/processes/" + id).StatusCode);
+            Assert.Equal(HttpStatusCode.NoContent, site.Send("DELETE", "api/opportunities/processes/" + id).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, site.Send("GET", "api/opportunities/processes/" + id).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, site.Send("DELETE", "api/opportunities/processes/" + id).StatusCode);
         }
 
         [Fact]
@@ -195,8 +182,8 @@ namespace act.web.api.Tests
             Assert.Equal(60, (int)Ok("GET", "api/opportunities/stages/" + id)["probability"]);
             Assert.Equal("Renamed", (string)Ok("PUT", "api/opportunities/stages/" + id, new { id, name = "Renamed", number = 1, probability = 55 })["name"]);
 
-            Assert.Equal(HttpStatusCode.NoContent, Send("DELETE", "api/opportunities/stages/" + id).StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, Send("GET", "api/opportunities/stages/" + id).StatusCode);
+            Assert.Equal(HttpStatusCode.NoContent, site.Send("DELETE", "api/opportunities/stages/" + id).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, site.Send("GET", "api/opportunities/stages/" + id).StatusCode);
             Assert.Equal(2, Ok("GET", "api/opportunities/processes/" + process + "/stages").Count());
         }
 
@@ -216,9 +203,9 @@ namespace act.web.api.Tests
             Assert.Equal(40m, (decimal)Ok("GET", "api/opportunities/" + id + "/products/" + productId)["total"]);
             Assert.Equal("Cog", (string)Ok("PUT", "api/opportunities/" + id + "/products/" + productId, new { id = productId, name = "Cog", quantity = 1, discountPrice = 2 })["name"]);
 
-            Assert.Equal(HttpStatusCode.NoContent, Send("DELETE", "api/opportunities/" + id + "/products/" + productId).StatusCode);
+            Assert.Equal(HttpStatusCode.NoContent, site.Send("DELETE", "api/opportunities/" + id + "/products/" + productId).StatusCode);
             Assert.Empty(Ok("GET", "api/opportunities/" + id + "/products"));
-            Assert.Equal(HttpStatusCode.NotFound, Send("POST", "api/opportunities/" + Guid.NewGuid() + "/products", new { name = "Lost" }).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, site.Send("POST", "api/opportunities/" + Guid.NewGuid() + "/products", new { name = "Lost" }).StatusCode);
         }
     }
 }

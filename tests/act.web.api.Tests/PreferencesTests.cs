@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static act.web.api.Tests.Shared;
 
 namespace act.web.api.Tests
 {
@@ -15,15 +15,6 @@ namespace act.web.api.Tests
         public PreferencesTests(Site site)
         {
             this.site = site;
-        }
-
-        static StringContent Json(object body) => new StringContent(JToken.FromObject(body).ToString(), Encoding.UTF8, "application/json");
-
-        JToken Get(string url)
-        {
-            var response = site.Client.GetAsync(url).Result;
-            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            return JToken.Parse(response.Content.ReadAsStringAsync().Result);
         }
 
         JToken Put(string url, object body)
@@ -42,13 +33,13 @@ namespace act.web.api.Tests
             var id = (string)JObject.Parse(posted.Content.ReadAsStringAsync().Result)["id"];
             Assert.Equal(name, Encoding.UTF8.GetString(Convert.FromBase64String(id)));
 
-            Assert.Contains(Get("api/preferences"), p => (string)p["name"] == name && (string)p["value"] == "one");
+            Assert.Contains(site.Get("api/preferences"), p => (string)p["name"] == name && (string)p["value"] == "one");
             Put("api/preferences/" + id, new { id, value = "two" });
-            var found = Get("api/preferences?search=" + Uri.EscapeDataString(id));
+            var found = site.Get("api/preferences?search=" + Uri.EscapeDataString(id));
             Assert.Equal("two", (string)found.Single()["value"]);
 
             Assert.Equal(HttpStatusCode.NoContent, site.Client.DeleteAsync("api/preferences/" + Uri.EscapeDataString(id)).Result.StatusCode);
-            Assert.DoesNotContain(Get("api/preferences"), p => (string)p["name"] == name);
+            Assert.DoesNotContain(site.Get("api/preferences"), p => (string)p["name"] == name);
             Assert.Equal(HttpStatusCode.BadRequest, site.Client.GetAsync("api/preferences?search=" + Uri.EscapeDataString(id)).Result.StatusCode);
         }
 
@@ -65,19 +56,19 @@ namespace act.web.api.Tests
         {
             const string name = "CALENDARS/PREFERENCES/WORKDAYEND";
             var id = Convert.ToBase64String(Encoding.UTF8.GetBytes(name));
-            Assert.Equal("17:00", (string)Get("api/preferences").Single(p => (string)p["name"] == name)["value"]);
+            Assert.Equal("17:00", (string)site.Get("api/preferences").Single(p => (string)p["name"] == name)["value"]);
 
             Put("api/preferences/" + id, new { id, value = "18:30" });
-            Assert.Equal("18:30", (string)Get("api/preferences?search=" + Uri.EscapeDataString(id)).Single()["value"]);
+            Assert.Equal("18:30", (string)site.Get("api/preferences?search=" + Uri.EscapeDataString(id)).Single()["value"]);
 
             Assert.Equal(HttpStatusCode.NoContent, site.Client.DeleteAsync("api/preferences/" + Uri.EscapeDataString(id)).Result.StatusCode);
-            Assert.Equal("17:00", (string)Get("api/preferences?search=" + Uri.EscapeDataString(id)).Single()["value"]);
+            Assert.Equal("17:00", (string)site.Get("api/preferences?search=" + Uri.EscapeDataString(id)).Single()["value"]);
         }
 
         [Fact]
         public void SalutationSettingsAndNameAffixesAreReadAndChanged()
         {
-            var read = Get("api/preferences/contact/salutation-and-names");
+            var read = site.Get("api/preferences/contact/salutation-and-names");
             var useFirstName = read["salutationSettings"].Single(s => (string)s["code"] == "USEFIRSTNAME");
             var flipped = !(bool)useFirstName["value"];
             useFirstName["value"] = flipped;
@@ -86,7 +77,7 @@ namespace act.web.api.Tests
 
             Put("api/preferences/contact/salutation-and-names", read);
 
-            var again = Get("api/preferences/contact/salutation-and-names");
+            var again = site.Get("api/preferences/contact/salutation-and-names");
             Assert.Equal(flipped, (bool)again["salutationSettings"].Single(s => (string)s["code"] == "USEFIRSTNAME")["value"]);
             Assert.Contains(title, again["nameAffixSettings"].Single(s => (string)s["name"] == "Prefix")["items"].Select(i => (string)i));
             Assert.Equal(HttpStatusCode.BadRequest, site.Client.PutAsync("api/preferences/contact/salutation-and-names", Json(new { salutationSettings = new object[0] })).Result.StatusCode);
@@ -95,19 +86,19 @@ namespace act.web.api.Tests
         [Fact]
         public void TaskPreferencesAreReadAndChangedAndThePaletteIsListed()
         {
-            var tasks = Get("api/preferences/tasks");
+            var tasks = site.Get("api/preferences/tasks");
             var conflicts = !(bool)tasks["taskConflictChecking"];
             tasks["taskConflictChecking"] = conflicts;
             Put("api/preferences/tasks", tasks);
-            Assert.Equal(conflicts, (bool)Get("api/preferences/tasks")["taskConflictChecking"]);
+            Assert.Equal(conflicts, (bool)site.Get("api/preferences/tasks")["taskConflictChecking"]);
             tasks["taskConflictChecking"] = !conflicts;
             Put("api/preferences/tasks", tasks);
-            Assert.Equal(!conflicts, (bool)Get("api/preferences/tasks")["taskConflictChecking"]);
+            Assert.Equal(!conflicts, (bool)site.Get("api/preferences/tasks")["taskConflictChecking"]);
 
-            var palette = Get("api/preferences/tasks/color-palette");
+            var palette = site.Get("api/preferences/tasks/color-palette");
             Assert.NotEmpty(palette);
             Assert.All(palette, c => Assert.StartsWith("#", (string)c["hex"]));
-            Assert.Equal(2, Get("api/preferences/tasks/color-palette?$top=2").Count());
+            Assert.Equal(2, site.Get("api/preferences/tasks/color-palette?$top=2").Count());
         }
     }
 }

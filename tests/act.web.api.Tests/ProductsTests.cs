@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
-using System.Text;
-using Newtonsoft.Json.Linq;
 using Xunit;
+using static act.web.api.Tests.Shared;
 
 namespace act.web.api.Tests
 {
@@ -17,53 +15,44 @@ namespace act.web.api.Tests
             this.site = site;
         }
 
-        static StringContent Json(object body) => new StringContent(JToken.FromObject(body).ToString(), Encoding.UTF8, "application/json");
-
-        static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-
-        HttpResponseMessage Send(string method, string url, object body = null) =>
-            site.Client.SendAsync(new HttpRequestMessage(new HttpMethod(method), url) { Content = body == null ? null : Json(body) }).Result;
-
-        static JToken Read(HttpResponseMessage response) => JToken.Parse(response.Content.ReadAsStringAsync().Result);
-
         [Fact]
         public void AProductIsPostedReadListedChangedAndDeleted()
         {
             var name = Unique("Prod");
-            var created = Send("POST", "api/products", new { name, itemNumber = "I-1", price = 12.5, cost = 3 });
+            var created = site.Send("POST", "api/products", new { name, itemNumber = "I-1", price = 12.5, cost = 3 });
             Assert.Equal(HttpStatusCode.Created, created.StatusCode);
             var id = (string)Read(created)["id"];
-            Assert.Equal(name, (string)Read(Send("GET", "api/products/" + id))["name"]);
-            Assert.Contains(id, Read(Send("GET", "api/products")).Select(p => (string)p["id"]));
+            Assert.Equal(name, (string)Read(site.Send("GET", "api/products/" + id))["name"]);
+            Assert.Contains(id, Read(site.Send("GET", "api/products")).Select(p => (string)p["id"]));
 
-            Assert.Equal(HttpStatusCode.OK, Send("PATCH", "api/products/" + id, new { id, price = 14 }).StatusCode);
-            var patched = Read(Send("GET", "api/products/" + id));
+            Assert.Equal(HttpStatusCode.OK, site.Send("PATCH", "api/products/" + id, new { id, price = 14 }).StatusCode);
+            var patched = Read(site.Send("GET", "api/products/" + id));
             Assert.Equal(14m, (decimal)patched["price"]);
             Assert.Equal("I-1", (string)patched["itemNumber"]);
             Assert.Equal(3m, (decimal)patched["cost"]);
 
-            Assert.Equal(HttpStatusCode.OK, Send("PUT", "api/products/" + id, new { id, name, price = 20 }).StatusCode);
-            var put = Read(Send("GET", "api/products/" + id));
+            Assert.Equal(HttpStatusCode.OK, site.Send("PUT", "api/products/" + id, new { id, name, price = 20 }).StatusCode);
+            var put = Read(site.Send("GET", "api/products/" + id));
             Assert.Null((string)put["itemNumber"]);
             Assert.Equal(0m, (decimal)put["cost"]);
 
-            Assert.Equal(HttpStatusCode.NoContent, Send("DELETE", "api/products/" + id).StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, Send("GET", "api/products/" + id).StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, Send("DELETE", "api/products/" + id).StatusCode);
+            Assert.Equal(HttpStatusCode.NoContent, site.Send("DELETE", "api/products/" + id).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, site.Send("GET", "api/products/" + id).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, site.Send("DELETE", "api/products/" + id).StatusCode);
         }
 
         [Fact]
         public void BadProductRequestsAreRefused()
         {
             var name = Unique("Dup");
-            var id = (string)Read(Send("POST", "api/products", new { name, price = 1 }))["id"];
+            var id = (string)Read(site.Send("POST", "api/products", new { name, price = 1 }))["id"];
 
-            Assert.Equal(HttpStatusCode.BadRequest, Send("POST", "api/products", new { name, price = 2 }).StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, Send("POST", "api/products", new { id = Guid.NewGuid(), name = Unique("Id") }).StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, Send("PATCH", "api/products/" + id, new { id = Guid.NewGuid(), price = 3 }).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, site.Send("POST", "api/products", new { name, price = 2 }).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, site.Send("POST", "api/products", new { id = Guid.NewGuid(), name = Unique("Id") }).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, site.Send("PATCH", "api/products/" + id, new { id = Guid.NewGuid(), price = 3 }).StatusCode);
             var unknown = Guid.NewGuid();
-            Assert.Equal(HttpStatusCode.NotFound, Send("PUT", "api/products/" + unknown, new { id = unknown, name = "x" }).StatusCode);
-            Assert.Equal(1m, (decimal)Read(Send("GET", "api/products/" + id))["price"]);
+            Assert.Equal(HttpStatusCode.NotFound, site.Send("PUT", "api/products/" + unknown, new { id = unknown, name = "x" }).StatusCode);
+            Assert.Equal(1m, (decimal)Read(site.Send("GET", "api/products/" + id))["price"]);
         }
     }
 }

@@ -7,8 +7,8 @@ using System.Security.Cryptography;
 using System.Text;
 using act.web.api.Security;
 using act.web.http.Services;
-using Newtonsoft.Json.Linq;
 using Xunit;
+using static act.web.api.Tests.Shared;
 
 namespace act.web.api.Tests
 {
@@ -49,13 +49,13 @@ namespace act.web.api.Tests
         public void ASearchFindsContactsCompaniesAndGroupsByName()
         {
             var word = "Zq" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            site.Client.PostAsync("api/contacts", new StringContent("{\"firstName\":\"Ann\",\"lastName\":\"" + word + "\"}", Encoding.UTF8, "application/json")).Wait();
-            site.Client.PostAsync("api/companies", new StringContent("{\"name\":\"" + word + " Ltd\"}", Encoding.UTF8, "application/json")).Wait();
+            site.Send("POST", "api/contacts", new { firstName = "Ann", lastName = word });
+            site.Send("POST", "api/companies", new { name = word + " Ltd" });
 
             var response = Search(word.ToLowerInvariant());
 
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            var results = JToken.Parse(response.Content.ReadAsStringAsync().Result);
+            var results = Read(response);
             Assert.Equal(new[] { "Ann " + word, word + " Ltd" }.OrderBy(n => n), results.Select(r => (string)r["name"]).OrderBy(n => n));
         }
 

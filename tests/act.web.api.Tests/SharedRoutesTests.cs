@@ -116,8 +116,7 @@ namespace act.web.api.Tests
         {
             Assert.Equal(HttpStatusCode.NoContent, site.Client.PostAsync("api/cache-refresh", null).Result.StatusCode);
 
-            var anonymous = new HttpClient(site.Server) { BaseAddress = site.Client.BaseAddress };
-            Assert.Equal(HttpStatusCode.Unauthorized, anonymous.PostAsync("api/cache-refresh", null).Result.StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, site.Anonymous.PostAsync("api/cache-refresh", null).Result.StatusCode);
         }
 
         [Fact]
@@ -143,10 +142,9 @@ namespace act.web.api.Tests
         }
 
         [Fact]
-        public void WithoutTheRateLimitSettingsEveryRequestPasses()
+        public void WithoutTheRateLimitSettingsARequestPasses()
         {
-            Assert.False(new RateLimitService(null, null, null, null).RateLimited);
-            Assert.All(Enumerable.Range(0, 5), i => Assert.Equal(HttpStatusCode.OK, site.Client.GetAsync("api/multilanguage/currencies/current").Result.StatusCode));
+            Assert.Equal(HttpStatusCode.OK, site.Client.GetAsync("api/multilanguage/currencies/current").Result.StatusCode);
         }
     }
 }

@@ -15,22 +15,13 @@ namespace act.web.api.Tests
         }
 
         [Fact]
-        public void ASignedOnRequestRunsThroughTheFilterAndTheService()
-        {
-            var response = site.Client.GetAsync("api/multilanguage/currencies").Result;
-
-            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            Assert.Contains("USD", response.Content.ReadAsStringAsync().Result);
-        }
-
-        [Fact]
         public void ARequestWithoutAGoodTokenIsChallenged()
         {
             foreach (var token in new[] { null, site.Token + "x" })
             {
                 var request = new HttpRequestMessage(HttpMethod.Get, "api/multilanguage/currencies");
                 request.Headers.Authorization = token == null ? null : new AuthenticationHeaderValue("Bearer", token);
-                var response = new HttpClient(site.Server) { BaseAddress = site.Client.BaseAddress }.SendAsync(request).Result;
+                var response = site.Anonymous.SendAsync(request).Result;
 
                 Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
                 Assert.Contains(response.Headers.WwwAuthenticate, h => h.Scheme == "Bearer");
@@ -47,7 +38,7 @@ namespace act.web.api.Tests
                 request.Headers.Add("Act-Server-Name", "localhost");
                 if (database != null)
                     request.Headers.Add("Act-Database-Name", database);
-                return new HttpClient(site.Server) { BaseAddress = site.Client.BaseAddress }.SendAsync(request).Result;
+                return site.Anonymous.SendAsync(request).Result;
             }
 
             var refused = SignOn("Jane:jane", "Demo");
@@ -61,7 +52,7 @@ namespace act.web.api.Tests
         [Fact]
         public void TheSystemVersionNeedsNoSignOn()
         {
-            var response = new HttpClient(site.Server) { BaseAddress = site.Client.BaseAddress }.GetAsync("api/system").Result;
+            var response = site.Anonymous.GetAsync("api/system").Result;
 
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         }

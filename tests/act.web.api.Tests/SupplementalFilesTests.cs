@@ -9,6 +9,7 @@ using System.Web;
 using System.Web.Hosting;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static act.web.api.Tests.Shared;
 
 namespace act.web.api.Tests
 {
@@ -21,18 +22,11 @@ namespace act.web.api.Tests
             this.site = site;
         }
 
-        static StringContent Json(object body) => new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json");
-
-        static string Unique(string what) => what + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-
         string NewRecord(string uri, object body)
         {
-            var contact = site.Framework.Contacts.CreateContact();
-            contact["FULLNAME"] = Unique("Contact");
-            contact.Update();
             var json = JObject.FromObject(body);
-            json["Contacts"] = new JArray(new JObject { ["ID"] = contact.ID });
-            var response = site.Client.PostAsync(uri, new StringContent(json.ToString(), Encoding.UTF8, "application/json")).Result;
+            json["Contacts"] = new JArray(new JObject { ["ID"] = site.NewContact() });
+            var response = site.Client.PostAsync(uri, Json(json)).Result;
             Assert.Equal(HttpStatusCode.Created, response.StatusCode);
             return (string)JObject.Parse(response.Content.ReadAsStringAsync().Result)["id"];
         }
@@ -83,11 +77,9 @@ namespace act.web.api.Tests
         [Fact]
         public void AFileAttachedToATaskDownloadsIdentical()
         {
-            var contact = site.Framework.Contacts.CreateContact();
-            contact["FULLNAME"] = Unique("Contact");
-            contact.Update();
+            var contact = site.NewContact();
             var start = DateTime.UtcNow.Date.AddDays(1).AddHours(9);
-            var task = site.Client.PostAsync("api/tasks", Json(new { Subject = Unique("Task"), StartTime = start, EndTime = start.AddHours(1), ActivityTypeName = "Call", Contacts = new[] { new { ID = contact.ID } } })).Result;
+            var task = site.Client.PostAsync("api/tasks", Json(new { Subject = Unique("Task"), StartTime = start, EndTime = start.AddHours(1), ActivityTypeName = "Call", Contacts = new[] { new { ID = contact } } })).Result;
             var id = (string)JObject.Parse(task.Content.ReadAsStringAsync().Result).GetValue("id", StringComparison.OrdinalIgnoreCase);
             var agenda = Encoding.UTF8.GetBytes("1. budget\n2. dates\n");
 

@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
-using System.Text;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static act.web.api.Tests.Shared;
 
 namespace act.web.api.Tests
 {
@@ -17,13 +15,6 @@ namespace act.web.api.Tests
         {
             this.site = site;
         }
-
-        HttpResponseMessage Post(string uri, object body)
-        {
-            return site.Client.PostAsync(uri, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json")).Result;
-        }
-
-        static JToken Read(HttpResponseMessage response) => JToken.Parse(response.Content.ReadAsStringAsync().Result);
 
         Guid NewContact(string email)
         {
@@ -40,7 +31,7 @@ namespace act.web.api.Tests
             var email = Guid.NewGuid().ToString("N") + "@example.com";
             var id = NewContact(email);
 
-            var found = (JObject)Read(Post("api/sync-data/search-contacts-by-business-email", new[] { email, "nobody-" + email }));
+            var found = (JObject)Read(site.Send("POST", "api/sync-data/search-contacts-by-business-email", new[] { email, "nobody-" + email }));
 
             Assert.Equal(id, Guid.Parse(Assert.Single(found.Properties()).Name));
         }
@@ -48,14 +39,12 @@ namespace act.web.api.Tests
         [Fact]
         public void OnlyExternalIdsAlreadySyncedAreAnswered()
         {
-            var contact = site.Framework.Contacts.CreateContact();
-            contact.FullName = "External";
-            contact.Update();
+            var contact = site.NewContact();
             var start = new DateTime(2028, 11, 1, 9, 0, 0, DateTimeKind.Utc);
             var externalId = "ext-" + Guid.NewGuid().ToString("N");
-            Assert.Equal(HttpStatusCode.Created, Post("api/tasks", new { Subject = "Synced", StartTime = start, EndTime = start.AddHours(1), ExternalId = externalId, Contacts = new[] { new { ID = contact.ID } } }).StatusCode);
+            Assert.Equal(HttpStatusCode.Created, site.Send("POST", "api/tasks", new { Subject = "Synced", StartTime = start, EndTime = start.AddHours(1), ExternalId = externalId, Contacts = new[] { new { ID = contact } } }).StatusCode);
 
-            Assert.Equal(new[] { externalId }, Read(Post("api/sync-data/search-synced-external-ids", new[] { externalId, "ext-unknown" })).Select(i => (string)i));
+            Assert.Equal(new[] { externalId }, Read(site.Send("POST", "api/sync-data/search-synced-external-ids", new[] { externalId, "ext-unknown" })).Select(i => (string)i));
         }
 
         [Fact]
@@ -64,15 +53,14 @@ namespace act.web.api.Tests
             var contact = site.Framework.Contacts.CreateContact();
             contact.FullName = "History";
             contact.Update();
-            var jane = Guid.Parse("6a2c7b63-4d2f-4054-8e1b-2c3d4e5f6071");
-            var body = new { Regarding = "Synced call", HistoryTypeID = 1, CreateUserID = jane, StartTime = DateTime.UtcNow, EndTime = DateTime.UtcNow, Contacts = new[] { new { ID = contact.ID } } };
+            var body = new { Regarding = "Synced call", HistoryTypeID = 1, CreateUserID = Jane, StartTime = DateTime.UtcNow, EndTime = DateTime.UtcNow, Contacts = new[] { new { ID = contact.ID } } };
 
-            var history = Read(Post("api/history-sync", body));
+            var history = Read(site.Send("POST", "api/history-sync", body));
 
             var saved = site.Framework.Histories.GetHistories(null, contact, null).Cast<Act.Framework.Histories.History>().Single();
-            Assert.Equal(new object[] { (Guid)history["id"], "Synced call", jane }, new object[] { saved.ID, saved.Regarding, saved.CreateUserID });
-            Assert.Equal(HttpStatusCode.BadRequest, Post("api/history-sync", new { Regarding = "x", HistoryTypeID = 1 }).StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, Post("api/history-sync", new { ID = Guid.NewGuid(), Regarding = "x", HistoryTypeID = 1, CreateUserID = jane }).StatusCode);
+            Assert.Equal(new object[] { (Guid)history["id"], "Synced call", Jane }, new object[] { saved.ID, saved.Regarding, saved.CreateUserID });
+            Assert.Equal(HttpStatusCode.BadRequest, site.Send("POST", "api/history-sync", new { Regarding = "x", HistoryTypeID = 1 }).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, site.Send("POST", "api/history-sync", new { ID = Guid.NewGuid(), Regarding = "x", HistoryTypeID = 1, CreateUserID = Jane }).StatusCode);
         }
     }
 }

@@ -5,12 +5,11 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Reflection;
-using System.Text;
 using System.Xml.Linq;
 using act.web.api.Services.SNS;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static act.web.api.Tests.Shared;
 
 namespace act.web.api.Tests
 {
@@ -22,7 +21,6 @@ namespace act.web.api.Tests
     public class TaskEventsTests
     {
         const string Moto = "http://127.0.0.1:5000/";
-        const string Jane = "6a2c7b63-4d2f-4054-8e1b-2c3d4e5f6071";
         static readonly HttpClient moto = new HttpClient();
 
         static XDocument Call(string service, params (string, string)[] parameters)
@@ -63,26 +61,19 @@ namespace act.web.api.Tests
             {
                 using (var site = EnabledSite())
                 {
-                    HttpResponseMessage Send(string method, string uri, object body = null) => site.Client.SendAsync(new HttpRequestMessage(new HttpMethod(method), uri)
-                    {
-                        Content = body == null ? null : new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json")
-                    }).Result;
-
-                    var contact = site.Framework.Contacts.CreateContact();
-                    contact.FullName = "Events";
-                    contact.Update();
+                    var contact = site.NewContact();
                     var start = new DateTime(2028, 12, 4, 9, 0, 0, DateTimeKind.Utc);
-                    var task = new { Subject = "Evented", StartTime = start, EndTime = start.AddHours(1), Contacts = new[] { new { ID = contact.ID } } };
-                    var id = (string)JObject.Parse(Send("POST", "api/tasks", task).Content.ReadAsStringAsync().Result)["id"];
-                    Assert.Equal(HttpStatusCode.OK, Send("PATCH", "api/tasks/" + id, new { Details = "changed" }).StatusCode);
-                    Assert.Equal(HttpStatusCode.NoContent, Send("PUT", $"api/organizers/{Jane}/tasks/{id}").StatusCode);
-                    Assert.Equal(HttpStatusCode.NoContent, Send("DELETE", "api/tasks/" + id).StatusCode);
-                    var series = (string)JObject.Parse(Send("POST", "api/recurring-tasks", new
+                    var task = new { Subject = "Evented", StartTime = start, EndTime = start.AddHours(1), Contacts = new[] { new { ID = contact } } };
+                    var id = (string)JObject.Parse(site.Send("POST", "api/tasks", task).Content.ReadAsStringAsync().Result)["id"];
+                    Assert.Equal(HttpStatusCode.OK, site.Send("PATCH", "api/tasks/" + id, new { Details = "changed" }).StatusCode);
+                    Assert.Equal(HttpStatusCode.NoContent, site.Send("PUT", $"api/organizers/{Jane}/tasks/{id}").StatusCode);
+                    Assert.Equal(HttpStatusCode.NoContent, site.Send("DELETE", "api/tasks/" + id).StatusCode);
+                    var series = (string)JObject.Parse(site.Send("POST", "api/recurring-tasks", new
                     {
                         task.Subject, task.StartTime, task.EndTime, task.Contacts,
                         RecurSpec = new { SeriesStart = start, SeriesEnd = start.AddDays(2), Frequency = 1, RecurType = "Daily", Day = new { } }
                     }).Content.ReadAsStringAsync().Result)["id"];
-                    Assert.Equal(HttpStatusCode.NoContent, Send("DELETE", "api/recurring-tasks/" + series).StatusCode);
+                    Assert.Equal(HttpStatusCode.NoContent, site.Send("DELETE", "api/recurring-tasks/" + series).StatusCode);
 
                     var events = new List<JObject>();
                     for (var tries = 0; tries < 10 && events.Count < 6; tries++)

@@ -1,50 +1,20 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
-using System.Text;
 using act.web.api.Services;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static act.web.api.Tests.Shared;
 
 namespace act.web.api.Tests
 {
     public class TasksTests : IClassFixture<Site>
     {
-        const string Jane = "6a2c7b63-4d2f-4054-8e1b-2c3d4e5f6071";
         readonly Site site;
 
         public TasksTests(Site site)
         {
             this.site = site;
-        }
-
-        HttpResponseMessage Send(string method, string uri, object body = null)
-        {
-            var request = new HttpRequestMessage(new HttpMethod(method), uri.Replace(" ", "%20"));
-            if (body != null)
-                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            return site.Client.SendAsync(request).Result;
-        }
-
-        JToken Get(string uri)
-        {
-            var response = Send("GET", uri);
-            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            return Read(response);
-        }
-
-        static JToken Read(HttpResponseMessage response) => JToken.Parse(response.Content.ReadAsStringAsync().Result);
-
-        static string Unique(string name) => name + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
-
-        Guid NewContact()
-        {
-            var contact = site.Framework.Contacts.CreateContact();
-            contact.FullName = Unique("Contact");
-            contact.Update();
-            return contact.ID;
         }
 
         JObject PostTask(DateTime start, string type = "Meeting", object extra = null, string uri = "api/tasks", params Guid[] contacts)
@@ -56,11 +26,11 @@ namespace act.web.api.Tests
                 EndTime = start.AddHours(1),
                 ActivityTypeName = type,
                 ActivityPriorityName = "High",
-                Contacts = (contacts.Any() ? contacts : new[] { NewContact() }).Select(c => new { ID = c }).ToArray()
+                Contacts = (contacts.Any() ? contacts : new[] { site.NewContact() }).Select(c => new { ID = c }).ToArray()
             });
             if (extra != null)
                 body.Merge(JObject.FromObject(extra));
-            var response = Send("POST", uri, body);
+            var response = site.Send("POST", uri, body);
             Assert.Equal(HttpStatusCode.Created, response.StatusCode);
             return (JObject)Read(response);
         }
@@ -70,19 +40,19 @@ namespace act.web.api.Tests
         [Fact]
         public void ATaskPostedWithTypePriorityTimeAndContactsComesBackWithThemInTheCalendarAndUnderEachContact()
         {
-            var contacts = new[] { NewContact(), NewContact() };
+            var contacts = new[] { site.NewContact(), site.NewContact() };
             var start = new DateTime(2027, 3, 10, 9, 0, 0, DateTimeKind.Utc);
             var id = (string)PostTask(start, contacts: contacts)["id"];
 
-            var task = Get("api/tasks/" + id);
+            var task = site.Get("api/tasks/" + id);
             Assert.Equal("Meeting", (string)task["activityTypeName"]);
             Assert.Equal("High", (string)task["activityPriorityName"]);
             Assert.Equal(start, ((DateTime)task["startTime"]).ToUniversalTime());
             Assert.Equal(contacts.OrderBy(c => c), task["contacts"].Select(c => (Guid)c["id"]).OrderBy(c => c));
             foreach (var contact in contacts)
-                Assert.Contains(id, Ids(Get($"api/contacts/{contact}/associated-tasks")));
+                Assert.Contains(id, Ids(site.Get($"api/contacts/{contact}/associated-tasks")));
 
-            var calendar = Get("api/calendar?$filter=StartTime ge 2027-03-10T00:00:00Z and StartTime le 2027-03-11T00:00:00Z");
+            var calendar = site.Get("api/calendar?$filter=StartTime ge 2027-03-10T00:00:00Z and StartTime le 2027-03-11T00:00:00Z");
             var day = Assert.Single(calendar);
             Assert.Contains(day["items"], i => (string)i["title"] == (string)task["subject"] && (string)i["id"] == id);
         }
@@ -92,12 +62,12 @@ namespace act.web.api.Tests
         {
             var calls = new[] { 1, 2, 3 }.Select(d => (string)PostTask(new DateTime(2028, 2, d, 9, 0, 0, DateTimeKind.Utc), "Call")["id"]).ToArray();
             var meeting = (string)PostTask(new DateTime(2028, 2, 4, 9, 0, 0, DateTimeKind.Utc))["id"];
-            Assert.Equal(HttpStatusCode.NoContent, Send("PUT", $"api/tasks/{calls[0]}/clear", new { }).StatusCode);
+            Assert.Equal(HttpStatusCode.NoContent, site.Send("PUT", $"api/tasks/{calls[0]}/clear", new { }).StatusCode);
 
             var range = "StartTime ge 2028-02-01T00:00:00Z and StartTime lt 2028-03-01T00:00:00Z";
-            Assert.Equal(new[] { calls[2], calls[1] }, Ids(Get($"api/tasks?$filter={range} and ActivityTypeId eq 1 and IsCleared eq false&$orderby=StartTime desc")));
-            Assert.Equal(new[] { calls[1] }, Ids(Get($"api/tasks?$filter={range}&$orderby=StartTime&$skip=1&$top=1")));
-            Assert.Equal(new[] { meeting, calls[1] }.OrderBy(i => i), Ids(Get($"api/tasks-lists?taskIds={meeting},{calls[1]}")).OrderBy(i => i));
+            Assert.Equal(new[] { calls[2], calls[1] }, Ids(site.Get($"api/tasks?$filter={range} and ActivityTypeId eq 1 and IsCleared eq false&$orderby=StartTime desc")));
+            Assert.Equal(new[] { calls[1] }, Ids(site.Get($"api/tasks?$filter={range}&$orderby=StartTime&$skip=1&$top=1")));
+            Assert.Equal(new[] { meeting, calls[1] }.OrderBy(i => i), Ids(site.Get($"api/tasks-lists?taskIds={meeting},{calls[1]}")).OrderBy(i => i));
         }
 
         [Fact]
@@ -108,18 +78,18 @@ namespace act.web.api.Tests
 
             task["subject"] = "Replaced " + id;
             task["activityTypeId"] = 1;
-            Assert.Equal(HttpStatusCode.OK, Send("PUT", "api/tasks/" + id, task).StatusCode);
-            Assert.Equal(HttpStatusCode.OK, Send("PATCH", "api/tasks/" + id, new { Details = "patched" }).StatusCode);
-            var changed = Get("api/tasks/" + id);
+            Assert.Equal(HttpStatusCode.OK, site.Send("PUT", "api/tasks/" + id, task).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, site.Send("PATCH", "api/tasks/" + id, new { Details = "patched" }).StatusCode);
+            var changed = site.Get("api/tasks/" + id);
             Assert.Equal(new[] { "Replaced " + id, "Call", "patched" }, new[] { (string)changed["subject"], (string)changed["activityTypeName"], (string)changed["details"] });
 
             var other = (string)PostTask(new DateTime(2028, 3, 2, 9, 0, 0, DateTimeKind.Utc), uri: $"api/organizers/{Jane}/tasks")["id"];
-            Assert.Equal(Jane, (string)Get("api/tasks/" + other)["organizerId"]);
+            Assert.Equal(Jane, (Guid)site.Get("api/tasks/" + other)["organizerId"]);
 
-            Assert.Equal(HttpStatusCode.NoContent, Send("DELETE", "api/tasks/" + id).StatusCode);
-            Assert.Equal(HttpStatusCode.NoContent, Send("DELETE", "api/tasks", new { Tasks = new[] { other } }).StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, Send("GET", "api/tasks/" + id).StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, Send("GET", "api/tasks/" + other).StatusCode);
+            Assert.Equal(HttpStatusCode.NoContent, site.Send("DELETE", "api/tasks/" + id).StatusCode);
+            Assert.Equal(HttpStatusCode.NoContent, site.Send("DELETE", "api/tasks", new { Tasks = new[] { other } }).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, site.Send("GET", "api/tasks/" + id).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, site.Send("GET", "api/tasks/" + other).StatusCode);
         }
 
         [Fact]
@@ -137,8 +107,8 @@ namespace act.web.api.Tests
                 Opportunities = new[] { new { ID = opportunity.ID } }
             })["id"];
 
-            Assert.Equal(new[] { id }, Ids(Get($"api/companies/{company.ID}/associated-tasks?showFor=Company")));
-            Assert.Equal(new[] { id }, Ids(Get($"api/opportunities/{opportunity.ID}/associated-tasks")));
+            Assert.Equal(new[] { id }, Ids(site.Get($"api/companies/{company.ID}/associated-tasks?showFor=Company")));
+            Assert.Equal(new[] { id }, Ids(site.Get($"api/opportunities/{opportunity.ID}/associated-tasks")));
         }
 
         [Fact]
@@ -148,23 +118,23 @@ namespace act.web.api.Tests
             var other = (string)PostTask(new DateTime(2028, 5, 4, 9, 0, 0, DateTimeKind.Utc))["id"];
             var subject = Unique("Held");
 
-            Assert.Equal(HttpStatusCode.NoContent, Send("PUT", $"api/tasks/{id}/clear", new
+            Assert.Equal(HttpStatusCode.NoContent, site.Send("PUT", $"api/tasks/{id}/clear", new
             {
                 Result = "Completed",
                 History = new { Subject = subject, StartTime = new DateTime(2028, 5, 3, 9, 0, 0, DateTimeKind.Utc), EndTime = new DateTime(2028, 5, 3, 10, 0, 0, DateTimeKind.Utc) }
             }).StatusCode);
-            Assert.True((bool)Get("api/tasks/" + id)["isCleared"]);
-            var day = Get("api/calendar?$filter=StartTime ge 2028-05-03T00:00:00Z and StartTime lt 2028-05-04T00:00:00Z").Single();
+            Assert.True((bool)site.Get("api/tasks/" + id)["isCleared"]);
+            var day = site.Get("api/calendar?$filter=StartTime ge 2028-05-03T00:00:00Z and StartTime lt 2028-05-04T00:00:00Z").Single();
             Assert.Contains(day["items"], i => (string)i["title"] == subject && (string)i["recordType"] != (string)day["items"].First(t => (string)t["id"] == id)["recordType"]);
 
-            Assert.Equal(HttpStatusCode.NoContent, Send("DELETE", $"api/tasks/{id}/clear").StatusCode);
-            Assert.False((bool)Get("api/tasks/" + id)["isCleared"]);
-            Assert.Equal(HttpStatusCode.NoContent, Send("PUT", "api/tasks/clear", new { Tasks = new[] { id, other } }).StatusCode);
-            Assert.True((bool)Get("api/tasks/" + other)["isCleared"]);
-            Assert.Equal(HttpStatusCode.NoContent, Send("DELETE", "api/tasks/clear", new { Tasks = new[] { id, other } }).StatusCode);
-            Assert.False((bool)Get("api/tasks/" + other)["isCleared"]);
+            Assert.Equal(HttpStatusCode.NoContent, site.Send("DELETE", $"api/tasks/{id}/clear").StatusCode);
+            Assert.False((bool)site.Get("api/tasks/" + id)["isCleared"]);
+            Assert.Equal(HttpStatusCode.NoContent, site.Send("PUT", "api/tasks/clear", new { Tasks = new[] { id, other } }).StatusCode);
+            Assert.True((bool)site.Get("api/tasks/" + other)["isCleared"]);
+            Assert.Equal(HttpStatusCode.NoContent, site.Send("DELETE", "api/tasks/clear", new { Tasks = new[] { id, other } }).StatusCode);
+            Assert.False((bool)site.Get("api/tasks/" + other)["isCleared"]);
 
-            Assert.Equal(HttpStatusCode.NoContent, Send("PUT", $"api/tasks/{id}/clear-alarms").StatusCode);
+            Assert.Equal(HttpStatusCode.NoContent, site.Send("PUT", $"api/tasks/{id}/clear-alarms").StatusCode);
             Assert.True(ActivityService.Find(Guid.Parse(id), DateTime.MinValue, site.Framework)[0].IsAlarmCleared);
         }
 
@@ -174,11 +144,11 @@ namespace act.web.api.Tests
             var first = PostTask(new DateTime(2028, 6, 1, 9, 0, 0, DateTimeKind.Utc));
             var second = PostTask(new DateTime(2028, 6, 2, 9, 0, 0, DateTimeKind.Utc));
 
-            var copy = Read(Send("PUT", $"api/tasks/{first["id"]}/duplicate")).Single();
+            var copy = Read(site.Send("PUT", $"api/tasks/{first["id"]}/duplicate")).Single();
             Assert.NotEqual((string)first["id"], (string)copy["id"]);
-            Assert.Equal((string)first["subject"], (string)Get("api/tasks/" + copy["id"])["subject"]);
+            Assert.Equal((string)first["subject"], (string)site.Get("api/tasks/" + copy["id"])["subject"]);
 
-            var copies = Read(Send("PUT", "api/tasks/duplicate", new { Tasks = new[] { first["id"], second["id"] } }));
+            var copies = Read(site.Send("PUT", "api/tasks/duplicate", new { Tasks = new[] { first["id"], second["id"] } }));
             Assert.Equal(new[] { first["subject"], second["subject"] }.Select(s => (string)s).OrderBy(s => s), copies.Select(c => (string)c["subject"]).OrderBy(s => s));
             Assert.DoesNotContain((string)second["id"], Ids(copies));
         }
@@ -187,12 +157,12 @@ namespace act.web.api.Tests
         public void AContactIsAddedToATaskAndRemoved()
         {
             var id = (string)PostTask(new DateTime(2028, 7, 1, 9, 0, 0, DateTimeKind.Utc))["id"];
-            var contact = NewContact();
+            var contact = site.NewContact();
 
-            Assert.Equal(contact, (Guid)Read(Send("PUT", $"api/contacts/{contact}/associated-tasks/{id}"))["id"]);
-            Assert.Contains(id, Ids(Get($"api/contacts/{contact}/associated-tasks")));
-            Assert.Equal(HttpStatusCode.NoContent, Send("DELETE", $"api/contacts/{contact}/associated-tasks/{id}").StatusCode);
-            Assert.DoesNotContain(contact, Get("api/tasks/" + id)["contacts"].Select(c => (Guid)c["id"]));
+            Assert.Equal(contact, (Guid)Read(site.Send("PUT", $"api/contacts/{contact}/associated-tasks/{id}"))["id"]);
+            Assert.Contains(id, Ids(site.Get($"api/contacts/{contact}/associated-tasks")));
+            Assert.Equal(HttpStatusCode.NoContent, site.Send("DELETE", $"api/contacts/{contact}/associated-tasks/{id}").StatusCode);
+            Assert.DoesNotContain(contact, site.Get("api/tasks/" + id)["contacts"].Select(c => (Guid)c["id"]));
         }
 
         [Fact]
@@ -200,16 +170,16 @@ namespace act.web.api.Tests
         {
             var id = (string)PostTask(new DateTime(2028, 8, 1, 9, 0, 0, DateTimeKind.Utc))["id"];
 
-            Assert.Equal(HttpStatusCode.NoContent, Send("PUT", $"api/organizers/{Jane}/tasks/{id}").StatusCode);
-            Assert.Equal(Jane, (string)Get("api/tasks/" + id)["organizerId"]);
+            Assert.Equal(HttpStatusCode.NoContent, site.Send("PUT", $"api/organizers/{Jane}/tasks/{id}").StatusCode);
+            Assert.Equal(Jane, (Guid)site.Get("api/tasks/" + id)["organizerId"]);
         }
 
         [Fact]
         public void AWeeklySeriesOfThreeShowsThreeOccurrencesAndIsChangedAndDeleted()
         {
             var start = new DateTime(2029, 1, 3, 9, 0, 0, DateTimeKind.Utc);
-            var contact = NewContact();
-            var response = Send("POST", "api/recurring-tasks", new
+            var contact = site.NewContact();
+            var response = site.Send("POST", "api/recurring-tasks", new
             {
                 Subject = Unique("Weekly"),
                 StartTime = start,
@@ -221,21 +191,21 @@ namespace act.web.api.Tests
             Assert.Equal(HttpStatusCode.Created, response.StatusCode);
             var id = (string)Read(response)["id"];
 
-            var occurrences = Get($"api/contacts/{contact}/associated-tasks?$orderby=StartTime");
+            var occurrences = site.Get($"api/contacts/{contact}/associated-tasks?$orderby=StartTime");
             Assert.Equal(new[] { start, start.AddDays(7), start.AddDays(14) }, occurrences.Select(o => ((DateTime)o["startTime"]).ToUniversalTime()));
             Assert.All(occurrences, o => Assert.Equal(id, (string)o["recurSourceActivityId"]));
-            Assert.Contains(id, Ids(Get("api/recurring-tasks")));
+            Assert.Contains(id, Ids(site.Get("api/recurring-tasks")));
 
-            var series = (JObject)Get("api/recurring-tasks/" + id);
+            var series = (JObject)site.Get("api/recurring-tasks/" + id);
             series["location"] = "Room 1";
-            Assert.Equal(HttpStatusCode.OK, Send("PUT", "api/recurring-tasks/" + id, series).StatusCode);
-            Assert.Equal(HttpStatusCode.OK, Send("PATCH", "api/recurring-tasks/" + id, new { ID = id, Details = "agenda" }).StatusCode);
-            var changed = Get("api/recurring-tasks/" + id);
+            Assert.Equal(HttpStatusCode.OK, site.Send("PUT", "api/recurring-tasks/" + id, series).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, site.Send("PATCH", "api/recurring-tasks/" + id, new { ID = id, Details = "agenda" }).StatusCode);
+            var changed = site.Get("api/recurring-tasks/" + id);
             Assert.Equal(new[] { "Room 1", "agenda" }, new[] { (string)changed["location"], (string)changed["details"] });
 
-            Assert.Equal(HttpStatusCode.NoContent, Send("DELETE", "api/recurring-tasks/" + id).StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, Send("GET", "api/recurring-tasks/" + id).StatusCode);
-            Assert.Empty(Get($"api/contacts/{contact}/associated-tasks"));
+            Assert.Equal(HttpStatusCode.NoContent, site.Send("DELETE", "api/recurring-tasks/" + id).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, site.Send("GET", "api/recurring-tasks/" + id).StatusCode);
+            Assert.Empty(site.Get($"api/contacts/{contact}/associated-tasks"));
         }
 
         [Fact]
@@ -243,8 +213,8 @@ namespace act.web.api.Tests
         {
             var id = (string)PostTask(new DateTime(2029, 2, 1, 9, 0, 0, DateTimeKind.Utc))["id"];
 
-            Assert.Contains(id, Ids(Get("api/recurring-tasks/OngoingPendingTasks")));
-            Assert.Equal(new[] { "Low", "Medium", "High" }, Get("api/tasks/priorities").Select(p => (string)p["name"]));
+            Assert.Contains(id, Ids(site.Get("api/recurring-tasks/OngoingPendingTasks")));
+            Assert.Equal(new[] { "Low", "Medium", "High" }, site.Get("api/tasks/priorities").Select(p => (string)p["name"]));
         }
 
         /// <summary>Waits for the host's queued work to show its result.</summary>
@@ -252,7 +222,7 @@ namespace act.web.api.Tests
         {
             for (var tries = 0; tries < 100; tries++, System.Threading.Thread.Sleep(100))
             {
-                var result = Get(uri);
+                var result = site.Get(uri);
                 if (done(result))
                     return result;
             }
@@ -264,10 +234,10 @@ namespace act.web.api.Tests
         {
             // The ASP.NET host that queues background work, as the web server sets it up.
             Activator.CreateInstance(typeof(System.Web.Hosting.HostingEnvironment).Assembly.GetType("System.Web.Hosting.BareApplicationHost"), true);
-            var contact = NewContact();
+            var contact = site.NewContact();
             var start = new DateTime(2029, 5, 2, 9, 0, 0, DateTimeKind.Utc);
             var subject = Unique("Synced");
-            Assert.Equal(HttpStatusCode.OK, Send("POST", "api/tasks-with-contacts", new
+            Assert.Equal(HttpStatusCode.OK, site.Send("POST", "api/tasks-with-contacts", new
             {
                 Subject = subject, StartTime = start, EndTime = start.AddHours(1), ActivityTypeName = "Call",
                 Contacts = new[] { new { ID = contact } },
@@ -278,11 +248,11 @@ namespace act.web.api.Tests
             Assert.Equal(2, task["contacts"].Count());
 
             var id = (string)task["id"];
-            Assert.Equal(HttpStatusCode.OK, Send("PATCH", "api/tasks-with-contacts/" + id, new { ID = id, Location = "Room 2", Contacts = task["contacts"].Select(c => new { ID = (Guid)c["id"] }), NewContacts = new[] { new { FullName = Unique("Later") } } }).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, site.Send("PATCH", "api/tasks-with-contacts/" + id, new { ID = id, Location = "Room 2", Contacts = task["contacts"].Select(c => new { ID = (Guid)c["id"] }), NewContacts = new[] { new { FullName = Unique("Later") } } }).StatusCode);
             Assert.Equal(3, Eventually("api/tasks/" + id, t => (string)t["location"] == "Room 2")["contacts"].Count());
 
-            var other = NewContact();
-            Assert.Equal(HttpStatusCode.OK, Send("POST", "api/recurring-tasks-with-contacts", new
+            var other = site.NewContact();
+            Assert.Equal(HttpStatusCode.OK, site.Send("POST", "api/recurring-tasks-with-contacts", new
             {
                 Subject = Unique("Series"), StartTime = start, EndTime = start.AddHours(1), ActivityTypeName = "Call",
                 Contacts = new[] { new { ID = other } },
@@ -290,7 +260,7 @@ namespace act.web.api.Tests
                 RecurSpec = new { SeriesStart = start, SeriesEnd = start.AddDays(7).AddHours(1), Frequency = 1, RecurType = "Weekly", Day = new { DaysOfWeek = new[] { "Wednesday" } } }
             }).StatusCode);
             var series = (string)Eventually($"api/contacts/{other}/associated-tasks", l => l.Count() == 2)[0]["recurSourceActivityId"];
-            Assert.Equal(HttpStatusCode.OK, Send("PATCH", "api/recurring-tasks-with-contacts/" + series, new { ID = series, Details = "agenda" }).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, site.Send("PATCH", "api/recurring-tasks-with-contacts/" + series, new { ID = series, Details = "agenda" }).StatusCode);
             Eventually("api/recurring-tasks/" + series, s => (string)s["details"] == "agenda");
         }
 
@@ -300,14 +270,14 @@ namespace act.web.api.Tests
             var unknown = Guid.NewGuid();
             foreach (var (method, uri) in new[] { ("GET", $"api/tasks/{unknown}"), ("GET", $"api/recurring-tasks/{unknown}"), ("DELETE", $"api/recurring-tasks/{unknown}"),
                 ("PUT", $"api/tasks/{unknown}/clear-alarms") })
-                Assert.True(HttpStatusCode.NotFound == Send(method, uri).StatusCode, method + " " + uri);
+                Assert.True(HttpStatusCode.NotFound == site.Send(method, uri).StatusCode, method + " " + uri);
 
-            Assert.Equal(HttpStatusCode.BadRequest, Send("GET", $"api/recurring-tasks/{Guid.Empty}").StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, Send("POST", "api/tasks", new { ID = "given", Subject = "x" }).StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, Send("DELETE", "api/tasks", new { Tasks = new string[0] }).StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, Send("POST", "api/tasks-with-contacts", new { ID = "given", Subject = "x" }).StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, Send("PATCH", $"api/recurring-tasks-with-contacts/{unknown}", new { ID = Guid.NewGuid(), Subject = "x" }).StatusCode);
-            var invalid = Send("POST", "api/tasks", new { Subject = "no contact", StartTime = DateTime.UtcNow, EndTime = DateTime.UtcNow });
+            Assert.Equal(HttpStatusCode.BadRequest, site.Send("GET", $"api/recurring-tasks/{Guid.Empty}").StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, site.Send("POST", "api/tasks", new { ID = "given", Subject = "x" }).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, site.Send("DELETE", "api/tasks", new { Tasks = new string[0] }).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, site.Send("POST", "api/tasks-with-contacts", new { ID = "given", Subject = "x" }).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, site.Send("PATCH", $"api/recurring-tasks-with-contacts/{unknown}", new { ID = Guid.NewGuid(), Subject = "x" }).StatusCode);
+            var invalid = site.Send("POST", "api/tasks", new { Subject = "no contact", StartTime = DateTime.UtcNow, EndTime = DateTime.UtcNow });
             Assert.Equal(HttpStatusCode.BadRequest, invalid.StatusCode);
             Assert.Contains("contact", invalid.Content.ReadAsStringAsync().Result);
         }

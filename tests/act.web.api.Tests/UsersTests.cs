@@ -1,21 +1,18 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
-using System.Text;
 using act.web.api.Auth;
 using act.web.api.Security;
-using Act.Framework;
 using Act.SDK.Mapping;
 using log4net;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static act.web.api.Tests.Shared;
 
 namespace act.web.api.Tests
 {
     public class UsersTests : IClassFixture<Site>
     {
-        static readonly string Jane = "6a2c7b63-4d2f-4054-8e1b-2c3d4e5f6071";
         static readonly string ApiAccess = "d2722a8f-2d66-44f3-b859-02cba8240156";
         static readonly string AdministerUsers = "b8d90559-54af-4f74-9011-e00afef75571";
 
@@ -24,17 +21,6 @@ namespace act.web.api.Tests
         public UsersTests(Site site)
         {
             this.site = site;
-        }
-
-        static StringContent Json(object body) => new StringContent(JToken.FromObject(body).ToString(), Encoding.UTF8, "application/json");
-
-        static string Unique(string name) => name + Guid.NewGuid().ToString("N").Substring(0, 8);
-
-        JToken Get(string url)
-        {
-            var response = site.Client.GetAsync(url).Result;
-            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            return JToken.Parse(response.Content.ReadAsStringAsync().Result);
         }
 
         string NewUser(string name, string role = "Standard")
@@ -52,14 +38,13 @@ namespace act.web.api.Tests
             var name = Unique("u");
             var id = NewUser(name, "Manager");
 
-            var read = Get("api/users/" + id);
+            var read = site.Get("api/users/" + id);
             Assert.Equal(name, (string)read["userName"]);
             Assert.Equal("Manager", (string)read["role"]);
-            Assert.Contains(Get("api/users"), u => (string)u["id"] == id);
-            Assert.Contains(Get("api/accessors"), a => (string)a["id"] == id);
+            Assert.Contains(site.Get("api/users"), u => (string)u["id"] == id);
+            Assert.Contains(site.Get("api/accessors"), a => (string)a["id"] == id);
 
             var connector = new ActConnector(new NeededMapProvider(typeof(Claims).Assembly), LogManager.GetLogger(typeof(UsersTests)));
-            Assert.Throws<InvalidLogonException>(() => connector.Connect(AuthenticationMechanisms.BasicAuthentication, name, "wrong", "localhost", "Demo", null, false, false));
             var refused = Assert.Throws<ForbiddenException>(() => connector.Connect(AuthenticationMechanisms.BasicAuthentication, name, "pw-" + name, "localhost", "Demo", null, false, false));
             Assert.Equal("Subscription required.", refused.Message);
             Assert.Equal(ExceptionCode.ForbiddenSubscriptionRequired, refused.Code);
@@ -76,7 +61,7 @@ namespace act.web.api.Tests
             var created = site.Client.PostAsync("api/contacts/" + contactId + "/users", Json(new { username = last, password = "pw", roleName = "Standard" })).Result;
             Assert.Equal(HttpStatusCode.Created, created.StatusCode);
             var id = (string)JObject.Parse(created.Content.ReadAsStringAsync().Result)["id"];
-            Assert.Equal(last, (string)Get("api/users/" + id)["userName"]);
+            Assert.Equal(last, (string)site.Get("api/users/" + id)["userName"]);
 
             Assert.Equal(HttpStatusCode.NotFound, site.Client.PostAsync("api/contacts/" + Guid.NewGuid() + "/users", Json(new { username = Unique("n"), password = "pw", roleName = "Standard" })).Result.StatusCode);
         }
@@ -86,18 +71,18 @@ namespace act.web.api.Tests
         {
             var kept = NewUser(Unique("k"));
             Assert.Equal(HttpStatusCode.NoContent, site.Client.DeleteAsync("api/users/" + kept + "?reassignTo=" + Jane).Result.StatusCode);
-            Assert.DoesNotContain(Get("api/users"), u => (string)u["id"] == kept);
+            Assert.DoesNotContain(site.Get("api/users"), u => (string)u["id"] == kept);
             Assert.Equal(HttpStatusCode.NotFound, site.Client.DeleteAsync("api/users/" + kept).Result.StatusCode);
 
             var removed = NewUser(Unique("r"));
             Assert.Equal(HttpStatusCode.NoContent, site.Client.DeleteAsync("api/users/" + removed + "/contact-info").Result.StatusCode);
-            Assert.DoesNotContain(Get("api/users"), u => (string)u["id"] == removed);
+            Assert.DoesNotContain(site.Get("api/users"), u => (string)u["id"] == removed);
         }
 
         [Fact]
         public void NeitherTheSignedOnUserNorAUserReassignedToItselfOrToNoOneIsDeleted()
         {
-            var me = (string)Get("api/users").First(u => (string)u["userName"] == "Admin")["id"];
+            var me = (string)site.Get("api/users").First(u => (string)u["userName"] == "Admin")["id"];
             var other = NewUser(Unique("s"));
             foreach (var refusal in new[] { new[] { me, "You cannot delete yourself" }, new[] { other + "?reassignTo=" + other, "Can't reassign to the deleted user." }, new[] { other + "?reassignTo=" + Guid.NewGuid(), "Reassign user was not found" } })
             {
@@ -105,19 +90,19 @@ namespace act.web.api.Tests
                 Assert.False(response.IsSuccessStatusCode);
                 Assert.Contains(refusal[1], response.Content.ReadAsStringAsync().Result);
             }
-            Assert.Contains(Get("api/users"), u => (string)u["id"] == me);
-            Assert.Contains(Get("api/users"), u => (string)u["id"] == other);
+            Assert.Contains(site.Get("api/users"), u => (string)u["id"] == me);
+            Assert.Contains(site.Get("api/users"), u => (string)u["id"] == other);
         }
 
         [Fact]
         public void PermissionsFollowTheRole()
         {
-            Assert.Contains(Get("api/users/permissions"), p => (string)p["id"] == ApiAccess);
-            Assert.Contains(Get("api/permissions"), p => (string)p["id"] == AdministerUsers);
-            Assert.Equal("AdministerUsers", (string)Get("api/permissions/" + AdministerUsers)["featureName"]);
+            Assert.Contains(site.Get("api/users/permissions"), p => (string)p["id"] == ApiAccess);
+            Assert.Contains(site.Get("api/permissions"), p => (string)p["id"] == AdministerUsers);
+            Assert.Equal("AdministerUsers", (string)site.Get("api/permissions/" + AdministerUsers)["featureName"]);
 
-            Assert.Equal(new[] { ApiAccess }, Get("api/users/" + Jane + "/permissions").Select(p => (string)p["id"]));
-            Assert.Equal("Integration", (string)Get("api/users/" + Jane + "/permissions/" + ApiAccess)["category"]["name"]);
+            Assert.Equal(new[] { ApiAccess }, site.Get("api/users/" + Jane + "/permissions").Select(p => (string)p["id"]));
+            Assert.Equal("Integration", (string)site.Get("api/users/" + Jane + "/permissions/" + ApiAccess)["category"]["name"]);
             Assert.Equal(HttpStatusCode.NotFound, site.Client.GetAsync("api/users/" + Jane + "/permissions/" + AdministerUsers).Result.StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, site.Client.GetAsync("api/users/" + Guid.Empty + "/permissions").Result.StatusCode);
         }

@@ -1,9 +1,9 @@
 using System;
 using System.Net;
 using System.Net.Http;
-using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static act.web.api.Tests.Shared;
 
 namespace act.web.api.Tests
 {
@@ -15,8 +15,6 @@ namespace act.web.api.Tests
         {
             this.site = site;
         }
-
-        static StringContent Json(object body) => new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json");
 
         HttpResponseMessage Register(string description) =>
             site.Client.PostAsync("api/webhooks", Json(new { monitor = "activity", triggerEvent = "Created", queryOption = "$filter=(regarding eq '" + description + "')", callbackUrl = "http://127.0.0.1:9/hook", callbackToken = "secret", description })).Result;
@@ -34,7 +32,7 @@ namespace act.web.api.Tests
 
             var put = site.Client.PutAsync("api/webhooks/" + id, Json(new { monitor = "activity", triggerEvent = "Edited", callbackUrl = "http://127.0.0.1:9/other", callbackToken = "secret", description = description + " put" })).Result;
             Assert.Equal(HttpStatusCode.OK, put.StatusCode);
-            var patch = site.Client.SendAsync(new HttpRequestMessage(new HttpMethod("PATCH"), "api/webhooks/" + id) { Content = Json(new { description = description + " patched" }) }).Result;
+            var patch = site.Send("PATCH", "api/webhooks/" + id, new { description = description + " patched" });
             Assert.Equal(HttpStatusCode.OK, patch.StatusCode);
             var read = JObject.Parse(site.Client.GetStringAsync("api/webhooks/" + id).Result);
             Assert.Equal(description + " patched", (string)read["description"]);

@@ -954,7 +954,7 @@ namespace act.web.api.Controllers
 			// service reported in exceed, while the record itself is still returned with 201.
 			AddHeader("Act-Exceeded-Contact-Limits", exceed.ToString());
 
-			// The 201 response is built from the route name "post:Contact", the new record's ID
+			// The 201 response is built from the route name "get:Contact", the new record's ID
 			// and the created record as body.
 			return CreatedContent("get:Contact", new { contactId = results.ID }, results);
 		}

@@ -98,9 +98,8 @@ namespace act.web.api.Controllers
         return BadRequest();
       }
 
-      // DeleteContactNote takes the contact first and the note second, the reverse of this
-      // method's parameters and of RemoveContact. Both are Guids, so swapped arguments would still
-      // compile.
+      // DeleteContactNote takes the note first and the contact second, the reverse of this
+      // method's parameters. Both are Guids, so swapped arguments would still compile.
       if (!Service.DeleteContactNote(id, contactId, User.Framework))
       {
         return NotFound();
@@ -160,7 +159,7 @@ namespace act.web.api.Controllers
         return BadRequest();
       }
 
-      // RemoveContact takes the note first and the contact second, unlike DeleteContactNote. This
+      // RemoveContact takes the note first and the contact second, as DeleteContactNote does. This
       // only unlinks the pair, whereas DeleteNoteFromContact may also delete the note.
       if (!Service.RemoveContact(id, contactId, User.Framework))
       {

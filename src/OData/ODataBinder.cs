@@ -1116,8 +1116,8 @@ namespace act.web.api.OData
 			else if (node.Value is DateTimeOffset)
 			{
 				// For offset dates, equality compares the local-time text. Range operators use the
-				// UTC text in round-trip format and switch to the date operators. Greater-or-equal
-				// and less-than add one second, so lt 10:00:00Z is sent as LessThanDate 10:00:01Z.
+				// UTC text in round-trip format and switch to the date operators. Greater-than and
+				// less-or-equal add one second, so le 10:00:00Z is sent as LessThanDate 10:00:01Z.
 				switch (oe)
 				{
 					case OperatorEnum.IsEqual:

@@ -17,6 +17,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using act.web.api.Auth;
 using act.web.api.Constants;
+using act.web.api.Internal.Extensions.Http;
 using Act.SDK.Mapping;
 using act.web.http.Services;
 using log4net;
@@ -72,9 +73,9 @@ namespace act.web.api.Security
 					password = separator < 0 ? string.Empty : credentials.Substring(separator + 1);
 				}
 
-				var server = GetHeader(request, Headers.Server);
-				var database = GetHeader(request, Headers.Database);
-				var tier = GetHeader(request, Headers.Tier);
+				var server = request.GetHeader(Headers.Server);
+				var database = request.GetHeader(Headers.Database);
+				var tier = request.GetHeader(Headers.Tier);
 				IsAttemptedWithValidCredentials(request, username, server, database);
 
 				var isElevated = HmacKeyVerification.IsValidRequest(request);
@@ -95,11 +96,6 @@ namespace act.web.api.Security
 		}
 
 		#region Private Methods
-
-		private static string GetHeader(HttpRequestMessage request, string name)
-		{
-			return request.Headers.TryGetValues(name, out var values) ? values.FirstOrDefault() : null;
-		}
 
 		private String GetClientIp(HttpRequestMessage request)
 		{

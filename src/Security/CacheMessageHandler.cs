@@ -1,6 +1,6 @@
 /*
  * Holds a token parser, instance provider, authenticator and logger for a Web API message handler.
- * It overrides nothing, so requests reach the inner handler unchanged.
+ * It answers the cache-refresh route itself: the route gives it no inner handler.
  */
 using System;
 using System.Net;

@@ -1547,7 +1547,7 @@ namespace act.web.api.Services
                 framework.Activities.ClearAlarm(domainOccurrence);
             }
 
-            // The reload uses the ID on the model, not the id argument.
+            // The reload uses the id argument, which holds the occurrence's date.
             var o = Get(id, format, framework, mappers);
             notificationCallback?.Invoke(o, oldOccurrence, EventService.TaskUpdated);
             return o;

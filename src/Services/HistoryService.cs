@@ -150,14 +150,7 @@ namespace act.web.api.Services
         /// </summary>
         public History CreateHistoryItemForUser(History history, DetailFormats format, ActFramework framework, IDictionary<Type, Mapper> mappers)
         {
-            var domainHistory = framework.Histories.CreateHistory();
-            mappers[typeof(History)].MapToWithoutCustomFields(history, new FrameworkEntity<Framework.Histories.History>(domainHistory), partial: true, format: format);
-            domainHistory.CreateUserID = history.CreateUserID;
-            this.MapComplexProperties(ref domainHistory, history, framework);
-            domainHistory.Update();
-
-            var newHistory = Find(framework, domainHistory.ID, HistoryItems, new HistorySortCriteria[] { });
-            return this.MapHistory(newHistory, mappers, format);
+            return this.Create(history, format, framework, mappers, HistoryItems);
         }
 
         /// <summary>

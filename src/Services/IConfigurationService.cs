@@ -17,8 +17,6 @@ namespace act.web.api.Services
 
 	public interface IConfigurationService
 	{
-		string GetValue(string key);
-
 		string GetValue(string key, ConfigOperations operations, string separator = null);
 
 		string SetValue(string key, string value, ConfigOperations operations = ConfigOperations.None, string separator = null);

@@ -5,7 +5,5 @@ namespace act.web.api.Security.Providers
   public interface IEncryptor
   {
     SecureString Encrypt(SecureString input);
-
-    SecureString Decrypt(SecureString input);
   }
 }

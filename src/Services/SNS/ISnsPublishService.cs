@@ -7,8 +7,6 @@ namespace act.web.api.Services.SNS
 	/// </summary>
 	public interface ISnsPublishService
 	{
-		void Publish(string message, string messageGroupId = null, Dictionary<string, string> attributes = null);
-
 		void Publish<T>(T obj, string messageGroupId = null, Dictionary<string, string> attributes = null);
 	}
 }

@@ -6,6 +6,14 @@
 SET GLOBAL old_mode = IF(FIND_IN_SET('NO_NULL_COLLATION_IDS', @@global.old_mode), @@global.old_mode,
                          CONCAT_WS(',', NULLIF(@@global.old_mode, ''), 'NO_NULL_COLLATION_IDS'));
 
+-- The database and the user that Web.config's WebhooksDBConnectionString names.
+CREATE DATABASE IF NOT EXISTS Webhooks;
+CREATE USER IF NOT EXISTS 'webhooks'@'127.0.0.1' IDENTIFIED BY 'webhooks';
+CREATE USER IF NOT EXISTS 'webhooks'@'localhost' IDENTIFIED BY 'webhooks';
+GRANT ALL ON Webhooks.* TO 'webhooks'@'127.0.0.1';
+GRANT ALL ON Webhooks.* TO 'webhooks'@'localhost';
+USE Webhooks;
+
 CREATE TABLE IF NOT EXISTS `Registration` (
   `Id` CHAR(36) NOT NULL,
   `QueryId` BIGINT NOT NULL,

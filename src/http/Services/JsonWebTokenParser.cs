@@ -66,7 +66,7 @@ namespace act.web.http.Services
 			return Convert.ToBase64String(data).TrimEnd('=').Replace('+', '-').Replace('/', '_');
 		}
 
-		static byte[] Base64UrlDecode(string text)
+		internal static byte[] Base64UrlDecode(string text)
 		{
 			text = text.Replace('-', '+').Replace('_', '/');
 			return Convert.FromBase64String(text.PadRight(text.Length + (4 - text.Length % 4) % 4, '='));

@@ -9,10 +9,6 @@ namespace act.web.api.models.Database
     /// </summary>
     public class LockResult
     {
-        public LockResult()
-        {
-        }
-
         public LockResult(DatabaseLockInfo info)
         {
             LockTypeId = (DatabaseLockType)(int)info.LockState;

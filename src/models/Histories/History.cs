@@ -43,7 +43,7 @@ namespace act.web.api.models.Histories
         public int HistoryTypeID
         {
             get => historyTypeID;
-            set => Set(ref historyTypeID, value, nameof(HistoryTypeID));
+            set { historyTypeID = value; ChangedProperties.Add(nameof(HistoryTypeID)); }
         }
 
         public HistoryType HistoryType { get; set; }
@@ -52,89 +52,83 @@ namespace act.web.api.models.Histories
         public string Regarding
         {
             get => regarding;
-            set => Set(ref regarding, value, nameof(Regarding));
+            set { regarding = value; ChangedProperties.Add(nameof(Regarding)); }
         }
 
         [FieldMap("DETAILS")]
         public string Details
         {
             get => details;
-            set => Set(ref details, value, nameof(Details));
+            set { details = value; ChangedProperties.Add(nameof(Details)); }
         }
 
         [FieldMap("STARTTIME")]
         public DateTime? StartTime
         {
             get => startTime;
-            set => Set(ref startTime, value, nameof(StartTime));
+            set { startTime = value; ChangedProperties.Add(nameof(StartTime)); }
         }
 
         [FieldMap("ENDTIME")]
         public DateTime? EndTime
         {
             get => endTime;
-            set => Set(ref endTime, value, nameof(EndTime));
+            set { endTime = value; ChangedProperties.Add(nameof(EndTime)); }
         }
 
         [FieldMap("ISPRIVATE")]
         public bool IsPrivate
         {
             get => isPrivate;
-            set => Set(ref isPrivate, value, nameof(IsPrivate));
+            set { isPrivate = value; ChangedProperties.Add(nameof(IsPrivate)); }
         }
 
         public Guid CreateUserID
         {
             get => createUserID;
-            set => Set(ref createUserID, value, nameof(CreateUserID));
+            set { createUserID = value; ChangedProperties.Add(nameof(CreateUserID)); }
         }
 
         public Guid ManageUserID
         {
             get => manageUserID;
-            set => Set(ref manageUserID, value, nameof(ManageUserID));
+            set { manageUserID = value; ChangedProperties.Add(nameof(ManageUserID)); }
         }
 
         public Guid? OutlookID
         {
             get => outlookID;
-            set => Set(ref outlookID, value, nameof(OutlookID));
+            set { outlookID = value; ChangedProperties.Add(nameof(OutlookID)); }
         }
 
         public List<EmbeddedCompany> Companies
         {
             get => companies;
-            set => Set(ref companies, value, nameof(Companies));
+            set { companies = value; ChangedProperties.Add(nameof(Companies)); }
         }
 
         public List<EmbeddedContact> Contacts
         {
             get => contacts;
-            set => Set(ref contacts, value, nameof(Contacts));
+            set { contacts = value; ChangedProperties.Add(nameof(Contacts)); }
         }
 
         public List<EmbeddedGroup> Groups
         {
             get => groups;
-            set => Set(ref groups, value, nameof(Groups));
+            set { groups = value; ChangedProperties.Add(nameof(Groups)); }
         }
 
         public List<EmbeddedOpportunity> Opportunities
         {
             get => opportunities;
-            set => Set(ref opportunities, value, nameof(Opportunities));
+            set { opportunities = value; ChangedProperties.Add(nameof(Opportunities)); }
         }
 
         public Attachment Attachment
         {
             get => attachment;
-            set => Set(ref attachment, value, nameof(Attachment));
-        }
-
-        void Set<T>(ref T field, T value, string propertyName)
-        {
-            field = value;
-            ChangedProperties.Add(propertyName);
+            set { attachment = value; ChangedProperties.Add(nameof(Attachment)); }
         }
     }
 }

@@ -4,10 +4,7 @@ namespace act.web.api.models.Histories
 {
     /// <summary>The type of a history, as the history shows it: its number and name.</summary>
     [MapHint]
-    public class HistoryType
+    public class HistoryType : MetaData.TypeCodes.HistoryType
     {
-        public int Id { get; set; }
-
-        public string Name { get; set; }
     }
 }

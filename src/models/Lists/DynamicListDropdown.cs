@@ -10,10 +10,6 @@ namespace act.web.api.models.Lists
     /// </summary>
     public class DynamicListDropdown
     {
-        public DynamicListDropdown()
-        {
-        }
-
         public DynamicListDropdown(PickList pickList)
         {
             Id = pickList?.ID ?? Guid.Empty;

@@ -38,70 +38,64 @@ namespace act.web.api.models.Notes
         public string NoteText
         {
             get => noteText;
-            set => Set(ref noteText, value, nameof(NoteText));
+            set { noteText = value; ChangedProperties.Add(nameof(NoteText)); }
         }
 
         [FieldMap("DISPLAYDATE")]
         public DateTime? DisplayDate
         {
             get => displayDate;
-            set => Set(ref displayDate, value, nameof(DisplayDate));
+            set { displayDate = value; ChangedProperties.Add(nameof(DisplayDate)); }
         }
 
         [FieldMap("NOTETYPE")]
         public int NoteTypeID
         {
             get => noteTypeID;
-            set => Set(ref noteTypeID, value, nameof(NoteTypeID));
+            set { noteTypeID = value; ChangedProperties.Add(nameof(NoteTypeID)); }
         }
 
         [FieldMap("ISPRIVATE")]
         public bool IsPrivate
         {
             get => isPrivate;
-            set => Set(ref isPrivate, value, nameof(IsPrivate));
+            set { isPrivate = value; ChangedProperties.Add(nameof(IsPrivate)); }
         }
 
         public Guid ManageUserID
         {
             get => manageUserID;
-            set => Set(ref manageUserID, value, nameof(ManageUserID));
+            set { manageUserID = value; ChangedProperties.Add(nameof(ManageUserID)); }
         }
 
         public List<EmbeddedCompany> Companies
         {
             get => companies;
-            set => Set(ref companies, value, nameof(Companies));
+            set { companies = value; ChangedProperties.Add(nameof(Companies)); }
         }
 
         public List<EmbeddedContact> Contacts
         {
             get => contacts;
-            set => Set(ref contacts, value, nameof(Contacts));
+            set { contacts = value; ChangedProperties.Add(nameof(Contacts)); }
         }
 
         public List<EmbeddedGroup> Groups
         {
             get => groups;
-            set => Set(ref groups, value, nameof(Groups));
+            set { groups = value; ChangedProperties.Add(nameof(Groups)); }
         }
 
         public List<EmbeddedOpportunity> Opportunities
         {
             get => opportunities;
-            set => Set(ref opportunities, value, nameof(Opportunities));
+            set { opportunities = value; ChangedProperties.Add(nameof(Opportunities)); }
         }
 
         public Attachment Attachment
         {
             get => attachment;
-            set => Set(ref attachment, value, nameof(Attachment));
-        }
-
-        void Set<T>(ref T field, T value, string propertyName)
-        {
-            field = value;
-            ChangedProperties.Add(propertyName);
+            set { attachment = value; ChangedProperties.Add(nameof(Attachment)); }
         }
     }
 }

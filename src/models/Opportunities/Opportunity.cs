@@ -42,69 +42,69 @@ namespace act.web.api.models.Opportunities
         public string Name
         {
             get => name;
-            set => Set(ref name, value, nameof(Name));
+            set { name = value; ChangedProperties.Add(nameof(Name)); }
         }
 
         public OpportunityStatus Status
         {
             get => status;
-            set => Set(ref status, value, nameof(Status));
+            set { status = value; ChangedProperties.Add(nameof(Status)); }
         }
 
         [FieldMap("PROBABILITY")]
         public int? Probability
         {
             get => probability;
-            set => Set(ref probability, value, nameof(Probability));
+            set { probability = value; ChangedProperties.Add(nameof(Probability)); }
         }
 
         [FieldMap("ESTIMATEDCLOSEDATE")]
         public DateTime? EstimatedCloseDate
         {
             get => estimatedCloseDate;
-            set => Set(ref estimatedCloseDate, value, nameof(EstimatedCloseDate));
+            set { estimatedCloseDate = value; ChangedProperties.Add(nameof(EstimatedCloseDate)); }
         }
 
         [FieldMap("ACTUALCLOSEDATE")]
         public DateTime? ActualCloseDate
         {
             get => actualCloseDate;
-            set => Set(ref actualCloseDate, value, nameof(ActualCloseDate));
+            set { actualCloseDate = value; ChangedProperties.Add(nameof(ActualCloseDate)); }
         }
 
         [FieldMap("TOTAL")]
         public decimal? Total
         {
             get => total;
-            set => Set(ref total, value, nameof(Total));
+            set { total = value; ChangedProperties.Add(nameof(Total)); }
         }
 
         [FieldMap("REASON")]
         public string Reason
         {
             get => reason;
-            set => Set(ref reason, value, nameof(Reason));
+            set { reason = value; ChangedProperties.Add(nameof(Reason)); }
         }
 
         [FieldMap("DESCRIPTION")]
         public string Description
         {
             get => description;
-            set => Set(ref description, value, nameof(Description));
+            set { description = value; ChangedProperties.Add(nameof(Description)); }
         }
 
         /// <summary>The user who manages the opportunity.</summary>
         public string RecordManager
         {
             get => recordManager;
-            set => Set(ref recordManager, value, nameof(RecordManager));
+            set { recordManager = value; ChangedProperties.Add(nameof(RecordManager)); }
         }
 
         [FieldMap("ISPRIVATE")]
         public bool? IsPrivate
         {
             get => isPrivate;
-            set => Set(ref isPrivate, value, nameof(IsPrivate));
+            set { isPrivate = value; ChangedProperties.Add(nameof(IsPrivate)); }
         }
 
         public decimal ProductTotal { get; set; }
@@ -112,41 +112,35 @@ namespace act.web.api.models.Opportunities
         public Stage Stage
         {
             get => stage;
-            set => Set(ref stage, value, nameof(Stage));
+            set { stage = value; ChangedProperties.Add(nameof(Stage)); }
         }
 
         public List<EmbeddedCompany> Companies
         {
             get => companies;
-            set => Set(ref companies, value, nameof(Companies));
+            set { companies = value; ChangedProperties.Add(nameof(Companies)); }
         }
 
         public List<EmbeddedContact> Contacts
         {
             get => contacts;
-            set => Set(ref contacts, value, nameof(Contacts));
+            set { contacts = value; ChangedProperties.Add(nameof(Contacts)); }
         }
 
         public List<EmbeddedGroup> Groups
         {
             get => groups;
-            set => Set(ref groups, value, nameof(Groups));
+            set { groups = value; ChangedProperties.Add(nameof(Groups)); }
         }
 
         public Dictionary<string, object> CustomFields
         {
             get => customFields;
-            set => Set(ref customFields, value, nameof(CustomFields));
+            set { customFields = value; ChangedProperties.Add(nameof(CustomFields)); }
         }
 
         /// <summary>Set when the related companies, contacts and groups have been filled in.</summary>
         [JsonIgnore]
         public bool RelatedEntitiesResolver { get; set; }
-
-        void Set<T>(ref T field, T value, string propertyName)
-        {
-            field = value;
-            ChangedProperties.Add(propertyName);
-        }
     }
 }

@@ -37,68 +37,62 @@ namespace act.web.api.models.Opportunities
         public string Name
         {
             get => name;
-            set => Set(ref name, value, nameof(Name));
+            set { name = value; ChangedProperties.Add(nameof(Name)); }
         }
 
         [FieldMap("ITEMNUMBER")]
         public string ItemNumber
         {
             get => itemNumber;
-            set => Set(ref itemNumber, value, nameof(ItemNumber));
+            set { itemNumber = value; ChangedProperties.Add(nameof(ItemNumber)); }
         }
 
         [FieldMap("QUANTITY")]
         public decimal? Quantity
         {
             get => quantity;
-            set => Set(ref quantity, value, nameof(Quantity));
+            set { quantity = value; ChangedProperties.Add(nameof(Quantity)); }
         }
 
         [FieldMap("PRICE")]
         public decimal? Price
         {
             get => price;
-            set => Set(ref price, value, nameof(Price));
+            set { price = value; ChangedProperties.Add(nameof(Price)); }
         }
 
         [FieldMap("DISCOUNT")]
         public decimal? Discount
         {
             get => discount;
-            set => Set(ref discount, value, nameof(Discount));
+            set { discount = value; ChangedProperties.Add(nameof(Discount)); }
         }
 
         [FieldMap("DISCOUNTPRICE")]
         public decimal? DiscountPrice
         {
             get => discountPrice;
-            set => Set(ref discountPrice, value, nameof(DiscountPrice));
+            set { discountPrice = value; ChangedProperties.Add(nameof(DiscountPrice)); }
         }
 
         [FieldMap("TOTAL")]
         public decimal? Total
         {
             get => total;
-            set => Set(ref total, value, nameof(Total));
+            set { total = value; ChangedProperties.Add(nameof(Total)); }
         }
 
         [FieldMap("COST")]
         public decimal? Cost
         {
             get => cost;
-            set => Set(ref cost, value, nameof(Cost));
+            set { cost = value; ChangedProperties.Add(nameof(Cost)); }
         }
 
         public Dictionary<string, object> CustomFields
         {
             get => customFields;
-            set => Set(ref customFields, value, nameof(CustomFields));
-        }
-
-        void Set<T>(ref T field, T value, string name)
-        {
-            field = value;
-            ChangedProperties.Add(name);
+            set { customFields = value; ChangedProperties.Add(nameof(CustomFields)); }
         }
     }
 }

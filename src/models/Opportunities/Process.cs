@@ -25,29 +25,23 @@ namespace act.web.api.models.Opportunities
         public string Name
         {
             get => name;
-            set => Set(ref name, value, nameof(Name));
+            set { name = value; ChangedProperties.Add(nameof(Name)); }
         }
 
         public string Description
         {
             get => description;
-            set => Set(ref description, value, nameof(Description));
+            set { description = value; ChangedProperties.Add(nameof(Description)); }
         }
 
         public ProcessStatus Status
         {
             get => status;
-            set => Set(ref status, value, nameof(Status));
+            set { status = value; ChangedProperties.Add(nameof(Status)); }
         }
 
         public int StagesCount { get; set; }
 
         public List<Stage> Stages { get; set; } = new List<Stage>();
-
-        void Set<T>(ref T field, T value, string propertyName)
-        {
-            field = value;
-            ChangedProperties.Add(propertyName);
-        }
     }
 }

@@ -26,34 +26,28 @@ namespace act.web.api.models.Opportunities
         public string Name
         {
             get => name;
-            set => Set(ref name, value, nameof(Name));
+            set { name = value; ChangedProperties.Add(nameof(Name)); }
         }
 
         /// <summary>The stage's place in its process, from 0.</summary>
         public int? Number
         {
             get => number;
-            set => Set(ref number, value, nameof(Number));
+            set { number = value; ChangedProperties.Add(nameof(Number)); }
         }
 
         public string Description
         {
             get => description;
-            set => Set(ref description, value, nameof(Description));
+            set { description = value; ChangedProperties.Add(nameof(Description)); }
         }
 
         public int? Probability
         {
             get => probability;
-            set => Set(ref probability, value, nameof(Probability));
+            set { probability = value; ChangedProperties.Add(nameof(Probability)); }
         }
 
         public Process Process { get; set; }
-
-        void Set<T>(ref T field, T value, string propertyName)
-        {
-            field = value;
-            ChangedProperties.Add(propertyName);
-        }
     }
 }

@@ -27,34 +27,28 @@ namespace act.web.api.models.Products
         public string Name
         {
             get => name;
-            set => Set(ref name, value, nameof(Name));
+            set { name = value; ChangedProperties.Add(nameof(Name)); }
         }
 
         [FieldMap("ITEMNUMBER")]
         public string ItemNumber
         {
             get => itemNumber;
-            set => Set(ref itemNumber, value, nameof(ItemNumber));
+            set { itemNumber = value; ChangedProperties.Add(nameof(ItemNumber)); }
         }
 
         [FieldMap("PRICE")]
         public decimal Price
         {
             get => price;
-            set => Set(ref price, value, nameof(Price));
+            set { price = value; ChangedProperties.Add(nameof(Price)); }
         }
 
         [FieldMap("COST")]
         public decimal Cost
         {
             get => cost;
-            set => Set(ref cost, value, nameof(Cost));
-        }
-
-        void Set<T>(ref T field, T value, string name)
-        {
-            field = value;
-            ChangedProperties.Add(name);
+            set { cost = value; ChangedProperties.Add(nameof(Cost)); }
         }
     }
 }

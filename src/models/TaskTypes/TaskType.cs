@@ -13,7 +13,7 @@ namespace act.web.api.models.TaskTypes
     [MapHint]
     public class TaskType
     {
-        int id;
+        int id = -1;
         Guid taskTypeGuid;
         string name, description;
         bool? isActive;

@@ -23,51 +23,45 @@ namespace act.web.api.models.WebHooks
         public MonitorHooks Monitor
         {
             get => monitor;
-            set => Set(ref monitor, value, nameof(Monitor));
+            set { monitor = value; ChangedProperties.Add(nameof(Monitor)); }
         }
 
         /// <summary>The custom table watched when Monitor is database.</summary>
         public string MonitorName
         {
             get => monitorName;
-            set => Set(ref monitorName, value, nameof(MonitorName));
+            set { monitorName = value; ChangedProperties.Add(nameof(MonitorName)); }
         }
 
         public TriggerEvents TriggerEvent
         {
             get => triggerEvent;
-            set => Set(ref triggerEvent, value, nameof(TriggerEvent));
+            set { triggerEvent = value; ChangedProperties.Add(nameof(TriggerEvent)); }
         }
 
         /// <summary>OData options ($select, $filter, ...) for the records the webhook sends.</summary>
         public string QueryOption
         {
             get => queryOption;
-            set => Set(ref queryOption, value, nameof(QueryOption));
+            set { queryOption = value; ChangedProperties.Add(nameof(QueryOption)); }
         }
 
         public string CallbackUrl
         {
             get => callbackUrl;
-            set => Set(ref callbackUrl, value, nameof(CallbackUrl));
+            set { callbackUrl = value; ChangedProperties.Add(nameof(CallbackUrl)); }
         }
 
         public string CallbackToken
         {
             get => callbackToken;
-            set => Set(ref callbackToken, value, nameof(CallbackToken));
+            set { callbackToken = value; ChangedProperties.Add(nameof(CallbackToken)); }
         }
 
         public string Description
         {
             get => description;
-            set => Set(ref description, value, nameof(Description));
-        }
-
-        void Set<T>(ref T field, T value, string name)
-        {
-            field = value;
-            ChangedProperties.Add(name);
+            set { description = value; ChangedProperties.Add(nameof(Description)); }
         }
     }
 }

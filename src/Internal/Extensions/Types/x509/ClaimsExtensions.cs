@@ -7,6 +7,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using act.web.http.Services;
 using SecurityClaims = act.web.api.Security.Claims;
 
 namespace act.web.api.Internal.Extensions.Types.x509
@@ -29,7 +30,7 @@ namespace act.web.api.Internal.Extensions.Types.x509
             {
                 try
                 {
-                    return JsonConvert.DeserializeObject<SecurityClaims>(Encoding.UTF8.GetString(Base64UrlDecode(parts[1])));
+                    return JsonConvert.DeserializeObject<SecurityClaims>(Encoding.UTF8.GetString(JsonWebTokenParser.Base64UrlDecode(parts[1])));
                 }
                 catch (Exception ex) when (ex is FormatException || ex is JsonException)
                 {
@@ -39,9 +40,8 @@ namespace act.web.api.Internal.Extensions.Types.x509
         }
 
         /// <summary>
-        /// The claims of a token that a gateway signed with RS256, checked with its public key:
-        /// an RSA key in XML form, or an X.509 certificate (Base64 DER, with or without its PEM
-        /// lines). Null when there is no token or no key to check it with; a token that fails the
+        /// The claims of a token that a gateway signed with RS256, checked with the public key of
+        /// its X.509 certificate (Base64 DER, with or without its PEM lines). Null when there is no token or no key to check it with; a token that fails the
         /// check throws a SecurityException.
         /// </summary>
         public static SecurityClaims CertificateClaims(this AuthenticationHeaderValue header, string publicKey)
@@ -52,7 +52,7 @@ namespace act.web.api.Internal.Extensions.Types.x509
                 return null;
             }
 
-            var algorithm = (string)JObject.Parse(Encoding.UTF8.GetString(Base64UrlDecode(parts[0])))["alg"];
+            var algorithm = (string)JObject.Parse(Encoding.UTF8.GetString(JsonWebTokenParser.Base64UrlDecode(parts[0])))["alg"];
             if (algorithm != "RS256")
             {
                 throw new SecurityException("The token is not signed with RS256.");
@@ -61,13 +61,13 @@ namespace act.web.api.Internal.Extensions.Types.x509
             using (var rsa = PublicKey(publicKey))
             {
                 var signed = Encoding.ASCII.GetBytes(parts[0] + "." + parts[1]);
-                if (!rsa.VerifyData(signed, Base64UrlDecode(parts[2]), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1))
+                if (!rsa.VerifyData(signed, JsonWebTokenParser.Base64UrlDecode(parts[2]), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1))
                 {
                     throw new SecurityException("The token signature is invalid.");
                 }
             }
 
-            return JsonConvert.DeserializeObject<SecurityClaims>(Encoding.UTF8.GetString(Base64UrlDecode(parts[1])));
+            return JsonConvert.DeserializeObject<SecurityClaims>(Encoding.UTF8.GetString(JsonWebTokenParser.Base64UrlDecode(parts[1])));
         }
 
         static string[] Parts(AuthenticationHeaderValue header)
@@ -78,14 +78,6 @@ namespace act.web.api.Internal.Extensions.Types.x509
 
         static RSA PublicKey(string key)
         {
-            key = key.Trim();
-            if (key.StartsWith("<", StringComparison.Ordinal))
-            {
-                var rsa = new RSACryptoServiceProvider();
-                rsa.FromXmlString(key);
-                return rsa;
-            }
-
             var der = string.Concat(key.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("-----", StringComparison.Ordinal)));
             using (var certificate = new X509Certificate2(Convert.FromBase64String(der)))
             using (var certificateKey = certificate.GetRSAPublicKey())
@@ -94,12 +86,6 @@ namespace act.web.api.Internal.Extensions.Types.x509
                 rsa.ImportParameters(certificateKey.ExportParameters(false));
                 return rsa;
             }
-        }
-
-        static byte[] Base64UrlDecode(string text)
-        {
-            text = text.Replace('-', '+').Replace('_', '/');
-            return Convert.FromBase64String(text.PadRight(text.Length + (4 - text.Length % 4) % 4, '='));
         }
     }
 }

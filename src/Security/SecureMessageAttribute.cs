@@ -21,7 +21,7 @@ namespace act.web.api.Security
 {
 	/// <summary>
 	/// The global filter: reads the bearer token, asks the rate limit, finds the user's cached
-	/// session and sets the Principal; the user's session is held around the action.
+	/// session and sets the Principal for the action.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, AllowMultiple = false)]
 	public class SecureMessageAttribute : Attribute, IAuthenticationFilter, IActionFilter
@@ -114,16 +114,10 @@ namespace act.web.api.Security
 			if (principal == null)
 				return await continuation();
 
+			// The user's session lock is a Mutex, owned by the thread that takes it: it is not held
+			// across the awaited action, and the actions take it where they need it.
 			Thread.CurrentPrincipal = principal;
-			principal.BeginUserSession(ActUserInstance.TimeoutInMilliseconds);
-			try
-			{
-				return await continuation();
-			}
-			finally
-			{
-				principal.EndUserSession();
-			}
+			return await continuation();
 		}
 
 		/// <summary>

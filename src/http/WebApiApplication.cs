@@ -1,4 +1,7 @@
+using System;
+using System.Reflection;
 using System.Web;
+using System.Web.Hosting;
 using System.Web.Http;
 using System.Web.Http.Dependencies;
 using SimpleInjector;
@@ -28,6 +31,13 @@ namespace act.web.http
 		/// </summary>
 		public Container Configure(HttpConfiguration configuration)
 		{
+			// The host object that HostingEnvironment.QueueBackgroundWorkItem asks for: Mono's
+			// System.Web sets it only in a domain made by its own application manager, which
+			// fastcgi-mono-server4 does not use. IIS's System.Web has no such type.
+			var backgroundWorkHost = typeof(HostingEnvironment).Assembly.GetType("System.Web.Hosting.BareApplicationHost");
+			if (backgroundWorkHost != null && typeof(HostingEnvironment).GetField("Host", BindingFlags.NonPublic | BindingFlags.Static)?.GetValue(null) == null)
+				Activator.CreateInstance(backgroundWorkHost, true);
+
 			var container = new Container();
 			container.Options.DefaultScopedLifestyle = new AsyncScopedLifestyle();
 

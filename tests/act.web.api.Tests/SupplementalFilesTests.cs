@@ -36,7 +36,10 @@ namespace act.web.api.Tests
             var file = new ByteArrayContent(bytes);
             file.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
             var form = new MultipartFormDataContent { { file, "file", fileName } };
-            return site.Client.PostAsync(uri, form).Result;
+            var posted = site.Client.PostAsync(uri, form);
+            // Answered at once: an upload left waiting on the user's session lock fails here.
+            Assert.True(posted.Wait(TimeSpan.FromSeconds(30)));
+            return posted.Result;
         }
 
         [Fact]

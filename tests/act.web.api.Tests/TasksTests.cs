@@ -232,8 +232,6 @@ namespace act.web.api.Tests
         [Fact]
         public void TasksAndSeriesWithNewContactsAreSavedByTheHostsBackgroundWork()
         {
-            // The ASP.NET host that queues background work, as the web server sets it up.
-            Activator.CreateInstance(typeof(System.Web.Hosting.HostingEnvironment).Assembly.GetType("System.Web.Hosting.BareApplicationHost"), true);
             var contact = site.NewContact();
             var start = new DateTime(2029, 5, 2, 9, 0, 0, DateTimeKind.Utc);
             var subject = Unique("Synced");

@@ -322,7 +322,7 @@ namespace act.web.api
 				// Allows any header and method with credentials, and exposes no extra response
 				// headers.
 				EnableCorsAttribute cors = new EnableCorsAttribute(corsorigin, "*", "*", "") { SupportsCredentials = true };
-				config.EnableCors(cors);
+				config.EnableCors(new CorsOriginsPolicyProvider(cors, container.GetInstance<IConfigurationService>()));
 			}
 		}
 

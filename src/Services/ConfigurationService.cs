@@ -137,6 +137,8 @@ namespace act.web.api.Services
                 filestream.Flush();
                 customerSerializer.Serialize(filestream, customerSettings);
             }
+            // Read back at once: IIS restarts the site when this file changes, Mono's host does not.
+            ConfigurationManager.RefreshSection("customerSettings");
 
             return value;
         }

@@ -60,22 +60,27 @@ namespace act.web.api.Tests
         [Fact]
         public void AnOriginIsAddedToTheCustomerSettingsFileAndRemoved()
         {
-            var origin = Guid.NewGuid().ToString("N") + ".example";
+            var origin = "http://" + Guid.NewGuid().ToString("N") + ".example";
+            var second = "http://" + Guid.NewGuid().ToString("N") + ".example";
             // The host maps the site's folder, where the customer settings file lies beside the configuration.
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
             AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
             HttpContext.Current = new HttpContext(new SimpleWorkerRequest("api/cors", "", TextWriter.Null));
             try
             {
-                Assert.Equal(HttpStatusCode.Created, site.Client.PutAsync("api/cors/" + origin, null).Result.StatusCode);
-                // The host restarts the application when its configuration changes.
-                ConfigurationManager.RefreshSection("customerSettings");
-                Assert.Equal(HttpStatusCode.OK, site.Client.GetAsync("api/cors/" + origin.ToUpper()).Result.StatusCode);
+                Assert.Equal(HttpStatusCode.Created, site.Client.PutAsync("api/cors?id=" + origin, null).Result.StatusCode);
+                Assert.Equal(HttpStatusCode.Created, site.Client.PutAsync("api/cors?id=" + second, null).Result.StatusCode);
+                Assert.Equal(HttpStatusCode.OK, site.Client.GetAsync("api/cors?id=" + second.ToUpper()).Result.StatusCode);
                 Assert.Contains(origin, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Web.customer.config")));
+                var preflight = new HttpRequestMessage(HttpMethod.Options, "api/system");
+                preflight.Headers.Add("Origin", second);
+                preflight.Headers.Add("Access-Control-Request-Method", "GET");
+                Assert.Equal(second, site.Client.SendAsync(preflight).Result.Headers.GetValues("Access-Control-Allow-Origin").Single());
 
-                Assert.Equal(HttpStatusCode.NoContent, site.Client.DeleteAsync("api/cors/" + origin).Result.StatusCode);
-                ConfigurationManager.RefreshSection("customerSettings");
-                Assert.Equal(HttpStatusCode.NotFound, site.Client.DeleteAsync("api/cors/" + origin).Result.StatusCode);
+                Assert.Equal(HttpStatusCode.NoContent, site.Client.DeleteAsync("api/cors?id=" + origin).Result.StatusCode);
+                Assert.Equal(HttpStatusCode.NotFound, site.Client.DeleteAsync("api/cors?id=" + origin).Result.StatusCode);
+                Assert.Equal(HttpStatusCode.OK, site.Client.GetAsync("api/cors?id=" + second).Result.StatusCode);
+                Assert.Equal(HttpStatusCode.NoContent, site.Client.DeleteAsync("api/cors?id=" + second).Result.StatusCode);
                 Assert.Contains("http://localhost:3000", site.Client.GetStringAsync("api/cors").Result);
             }
             finally

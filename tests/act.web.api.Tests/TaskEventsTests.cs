@@ -15,10 +15,10 @@ namespace act.web.api.Tests
 {
     /// <summary>
     /// The change events of tasks and series, read back from moto_server (SNS and SQS on
-    /// 127.0.0.1:5000): a queue of its own is subscribed to the events topic, and a site started
-    /// with AWSSNSEnabled true publishes to it.
+    /// 127.0.0.1:5000): a queue of its own is subscribed to the events topic that ./start makes,
+    /// and a site started with AWSSNSEnabled true publishes to it.
     /// </summary>
-    public class TaskEventsTests
+    public class TaskEventsTests : IClassFixture<StartedSite>
     {
         const string Moto = "http://127.0.0.1:5000/";
         static readonly HttpClient moto = new HttpClient();
@@ -51,7 +51,6 @@ namespace act.web.api.Tests
         public void ChangesOfTasksSeriesAndOrganizersArePublished()
         {
             var topic = ConfigurationManager.AppSettings["AWSSNSTopicName"];
-            Call("sns", ("Action", "CreateTopic"), ("Name", topic));
             var queue = "events-" + Guid.NewGuid().ToString("N");
             var queueUrl = Values(Call("sqs", ("Action", "CreateQueue"), ("QueueName", queue)), "QueueUrl").Single();
             var subscriptions = Values(Call("sns", ("Action", "ListTopics")), "TopicArn").Where(arn => arn.Contains(topic))

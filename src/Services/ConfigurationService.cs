@@ -16,12 +16,17 @@ namespace act.web.api.Services
 {
 	public class ConfigurationService : IConfigurationService
 	{
+        /// <summary>The customer settings that this site last wrote.</summary>
+        static CustomerSettings written;
+
         /// <summary>
         /// When the customerSettings section is absent, GetSection returns null and the indexer
         /// throws, so the value then comes from appSettings.
         /// </summary>
         protected string GetCustomerValue(string key)
         {
+            if (written != null)
+                return written.TryGetValue(key, out var value) ? value : null;
             try
             {
                 var customerSettings = ((NameValueCollection)ConfigurationManager.GetSection("customerSettings"));
@@ -137,8 +142,9 @@ namespace act.web.api.Services
                 filestream.Flush();
                 customerSerializer.Serialize(filestream, customerSettings);
             }
-            // Read back at once: IIS restarts the site when this file changes, Mono's host does not.
-            ConfigurationManager.RefreshSection("customerSettings");
+            // Read back at once: IIS restarts the site when this file changes, Mono's host keeps
+            // the section it read.
+            written = customerSettings;
 
             return value;
         }

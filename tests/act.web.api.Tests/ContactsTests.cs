@@ -57,10 +57,15 @@ namespace act.web.api.Tests
             Assert.Equal("Anna", (string)read["firstName"]);
             Assert.Equal("chess", (string)read["customFields"]["cusT_INTEREST"]);
 
-            var put = site.Send("PUT", "api/contacts/" + bert, new { id = bert, fullName = "Bertha " + last, firstName = "Bertha", lastName = last });
+            var created = (DateTime?)site.Get("api/contacts/" + bert)["created"];
+            // The created date is the engine's: a PUT, even one that names another, leaves it as it is.
+            var put = site.Send("PUT", "api/contacts/" + bert, new { id = bert, fullName = "Bertha " + last, firstName = "Bertha", lastName = last, created = new DateTime(2000, 1, 1) });
             Assert.Equal(HttpStatusCode.OK, put.StatusCode);
             Assert.Null((string)Read(put)["businessPhone"]);
-            Assert.Equal("Bertha", (string)site.Get("api/contacts/" + bert)["firstName"]);
+            read = site.Get("api/contacts/" + bert);
+            Assert.Equal("Bertha", (string)read["firstName"]);
+            Assert.NotNull(created);
+            Assert.Equal(created, (DateTime?)read["created"]);
 
             Assert.Equal(HttpStatusCode.NoContent, site.Client.DeleteAsync("api/contacts/" + anna).Result.StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, site.Client.GetAsync("api/contacts/" + anna).Result.StatusCode);
@@ -79,22 +84,13 @@ namespace act.web.api.Tests
         public void NearbyFindsContactsWithinTheRadius()
         {
             var last = Unique("Ln");
-            Place(NewContact("Near", last), 51.5m, -0.12m);
-            Place(NewContact("Far", last), 48.85m, 2.35m);
+            NewContact("Near", last, city: "London");
+            NewContact("Far", last, city: "Paris");
 
             var response = site.Client.GetAsync("api/contacts/nearby?latitude=51.51&longitude=-0.13&radius=10&$filter=lastName eq '" + last + "'").Result;
 
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             Assert.Equal(new[] { "Near" }, Read(response).Select(c => (string)c["firstName"]));
-        }
-
-        /// <summary>The API has no field for a contact's position (the engine geocodes it): the test sets it through the engine.</summary>
-        void Place(string id, decimal latitude, decimal longitude)
-        {
-            var contact = site.Framework.Contacts.GetContactsByID(null, Guid.Parse(id)).Cast<Act.Framework.Contacts.Contact>().Single();
-            contact["LATITUDE"] = latitude;
-            contact["LONGITUDE"] = longitude;
-            contact.Update();
         }
 
         [Fact]

@@ -94,7 +94,12 @@ namespace act.web.api.Tests
             Assert.DoesNotContain("Picture", forContacts);
             Assert.Contains("String", forContacts);
 
-            Assert.Contains(site.Get("api/metadata/entities"), e => (string)e["name"] == "Contact");
+            var entities = site.Get("api/metadata/entities");
+            Assert.Contains(entities, e => (string)e["name"] == "Contact");
+            // The seed's custom entities, with their parents and fields.
+            Assert.Contains(entities, e => (string)e["name"] == "Invoice" && (string)e["parents"] == "Company, Contact");
+            Assert.Contains(entities, e => (string)e["name"] == "Project" && (string)e["parents"] == "Group, Opportunity");
+            Assert.Contains(site.Get("api/metadata/invoice/fields"), f => (string)f["columnName"] == "INVOICE_NUMBER" && (string)f["displayName"] == "Invoice Number" && (string)f["tableName"] == "CUST_INVOICE");
         }
 
         [Fact]

@@ -153,20 +153,17 @@ namespace act.web.api.Tests
         [Fact]
         public void LayoutsAreListedAndServedAsXmlOrJson()
         {
-            var name = Unique("layout") + ".cly";
-            var folder = Path.Combine(Install.Folder, "Layouts", "Contact");
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, name), "<layout><field name=\"FIRSTNAME\" /></layout>");
-
-            Assert.Contains(name, site.Client.GetStringAsync("api/layouts").Result);
+            // The layout that ships in the install folder.
+            var name = "Contact.cly";
+            Assert.Contains(site.Get("api/layouts"), l => (string)l["name"] == name);
             var xml = site.Client.GetAsync("api/layouts/" + name).Result;
             Assert.Equal("application/xml", xml.Content.Headers.ContentType.MediaType);
-            Assert.Equal("<layout><field name=\"FIRSTNAME\" /></layout>", xml.Content.ReadAsStringAsync().Result);
+            Assert.Contains("<field name=\"FULLNAME\"", xml.Content.ReadAsStringAsync().Result);
 
             var request = new HttpRequestMessage(HttpMethod.Get, "api/layouts/" + name);
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             var json = JObject.Parse(site.Client.SendAsync(request).Result.Content.ReadAsStringAsync().Result);
-            Assert.Equal("FIRSTNAME", (string)json["layout"]["field"]["@name"]);
+            Assert.Equal("FULLNAME", (string)json["layout"]["field"][0]["@name"]);
 
             Assert.Equal(HttpStatusCode.NotFound, site.Client.GetAsync("api/layouts/none.cly").Result.StatusCode);
         }

@@ -1,4 +1,4 @@
-// Stand-in for the CRM engine's contact: a CONTACT row, its company link, its primary contact when secondary, and its opportunity links.
+// Stand-in for the CRM engine's contact: a CONTACT row, its company link, its primary contact when secondary, its opportunity links, and its position from its business city.
 using System;
 using System.Linq;
 using Act.Framework.MutableEntities;
@@ -73,11 +73,20 @@ namespace Act.Framework.Contacts
             Row["MIDDLENAME"] = name.MiddleName ?? Row["MIDDLENAME"];
         }
 
+        /// <summary>The geocoder: a contact is placed at the known place of its business city, and has no position when the city is not known.</summary>
+        void Locate()
+        {
+            var place = Manager.Framework.Store.Seed.Places.FirstOrDefault(p => string.Equals(p.City, Row["BUSINESS_CITY"] as string, StringComparison.OrdinalIgnoreCase));
+            Row["LATITUDE"] = place?.Latitude;
+            Row["LONGITUDE"] = place?.Longitude;
+        }
+
         public override void Update()
         {
             lock (Manager.Framework.Store.Sync)
             {
                 ParseName();
+                Locate();
                 base.Update();
             }
         }

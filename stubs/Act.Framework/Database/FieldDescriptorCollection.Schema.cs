@@ -11,13 +11,14 @@ namespace Act.Framework.Database
         public FieldDescriptor[] GetFields(RecordType recordType, FieldDescriptorAccess access)
             => GetFields(recordType).ToArray();
 
-        /// <summary>The fields of an entity that is not one of the record types by name; none when no record type has its name.</summary>
+        /// <summary>The fields of an entity that is not one of the record types by name, or of a custom entity; none when neither has its name.</summary>
         public FieldDescriptor[] GetFields(CustomEntityDescriptor descriptor, FieldDescriptorAccess access)
         {
             foreach (var recordType in RecordTypeNames.Where(r => r.Key < RecordType.CustomContact).Select(r => r.Key))
                 if (string.Equals(MetaData.SchemaMetaData.EntityNameOf(RecordTypeNames[recordType]), descriptor.Name, StringComparison.OrdinalIgnoreCase))
                     return GetFields(recordType, access);
-            return new FieldDescriptor[0];
+            var custom = framework.Store.Seed.CustomEntities.FirstOrDefault(c => string.Equals(c.Name, descriptor.Name, StringComparison.OrdinalIgnoreCase));
+            return custom == null ? new FieldDescriptor[0] : GetFields<FieldDescriptor>(framework.Store, custom, RecordType.CustomEntity);
         }
 
         Store.RecordTypeSeed SchemaOf(RecordType recordType)

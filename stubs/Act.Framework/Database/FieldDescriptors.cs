@@ -137,6 +137,12 @@ namespace Act.Framework.Database
         {
             if (!RecordTypeNames.TryGetValue(recordType, out var name) || !store.Schema.TryGetValue(name, out var schema))
                 return new T[0];
+            return GetFields<T>(store, schema, recordType);
+        }
+
+        /// <summary>The descriptors of a record type's or a custom entity's schema, made as T.</summary>
+        internal static T[] GetFields<T>(Store.Database store, Store.RecordTypeSeed schema, RecordType recordType) where T : FieldDescriptor
+        {
             lock (store.Sync)
             {
                 return schema.Fields.Select(f =>

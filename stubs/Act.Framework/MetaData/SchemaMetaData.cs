@@ -1,4 +1,4 @@
-// Stand-in for the CRM engine's schema metadata: the tables with their columns and the entities, read from the store's schema.
+// Stand-in for the CRM engine's schema metadata: the tables with their columns and the entities (the custom ones with their parents), read from the store's schema.
 using System;
 using System.Collections;
 using System.Collections.Specialized;
@@ -21,6 +21,15 @@ namespace Act.Framework.MetaData
                     table.ColumnByName[field.ColumnName] = Column.Of(field);
                 TableByName[schema.Table] = table;
                 EntityByName[EntityNameOf(name)] = new Entity(EntityNameOf(name), schema.Table);
+            }
+            // The custom entities, each below the record types it links to.
+            foreach (var custom in framework.Store.Seed.CustomEntities)
+            {
+                var table = new Table(custom.Table);
+                foreach (var field in FieldDescriptorCollection.GetFields<FieldDescriptor>(framework.Store, custom, RecordType.CustomEntity))
+                    table.ColumnByName[field.ColumnName] = Column.Of(field);
+                TableByName[custom.Table] = table;
+                EntityByName[custom.Name] = new Entity(custom.Name, custom.Table) { ParentEntities = custom.Parents.Select(p => (Entity)EntityByName[p]).ToArray() };
             }
         }
 

@@ -1,4 +1,4 @@
-// Small working replacement of the engine SDK's mapper: copies model properties to and from records, by FieldMap column, by name or through CustomFields.
+// Small working replacement of the engine SDK's mapper: copies model properties to and from records, by FieldMap column, by name or through CustomFields; the engine's system columns are only read.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -172,6 +172,9 @@ namespace Act.SDK.Mapping
             }
         }
 
+        /// <summary>The engine's system columns: it writes them itself (the created and edited dates, the record manager's name), so a model never does.</summary>
+        static readonly string[] systemColumns = { "CREATEDATE", "EDITDATE", "RECORDMANAGER" };
+
         static void CopyTo(PropertyInfo property, object value, object entity, string prefix)
         {
             var column = property.GetCustomAttribute<FieldMap>()?.Column;
@@ -184,7 +187,7 @@ namespace Act.SDK.Mapping
                         foreach (var inner in property.PropertyType.GetProperties().Where(p => p.GetIndexParameters().Length == 0 && Changed(value, p.Name)))
                             CopyTo(inner, inner.GetValue(value), entity, prefix + column);
                 }
-                else
+                else if (!systemColumns.Contains(prefix + column, StringComparer.OrdinalIgnoreCase))
                     mutable[prefix + column] = value;
                 return;
             }

@@ -177,6 +177,9 @@ namespace Act.Framework.Store
         /// <summary>The web-info links a new database has, by record type and group.</summary>
         public List<WebInfoSeed> WebInfo { get; set; } = new List<WebInfoSeed>();
 
+        /// <summary>The known places by city, with their position, that a contact's business address is located by.</summary>
+        public List<PlaceSeed> Places { get; set; } = new List<PlaceSeed>();
+
         /// <summary>The countries phone numbers are shown for, each with its masks, the default first.</summary>
         public List<PhoneCountrySeed> PhoneCountries { get; set; } = new List<PhoneCountrySeed>();
 
@@ -204,6 +207,13 @@ namespace Act.Framework.Store
         public string FirstName { get; set; }
         public string LastName { get; set; }
         public string Company { get; set; }
+    }
+
+    internal class PlaceSeed
+    {
+        public string City { get; set; }
+        public decimal Latitude { get; set; }
+        public decimal Longitude { get; set; }
     }
 
     internal class PhoneCountrySeed

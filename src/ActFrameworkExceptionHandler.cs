@@ -1,12 +1,14 @@
 using System;
 using System.Data.Entity.Core;
 using System.Net.Http;
+using System.Net.Http.Formatting;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http.ExceptionHandling;
 using System.Web.Http.Results;
 using Act.SDK.Mapping.Exceptions;
 using act.web.api.OData;
+using act.web.api.Security;
 using log4net;
 
 namespace act.web.api
@@ -52,6 +54,13 @@ namespace act.web.api
 					log.ErrorFormat("ForbiddenDeleteException exceptions: {0}", context.Exception.Message);
 					exceptionHandled = true;
 					context.Result = new ResponseMessageResult(context.Request.CreateErrorResponse(System.Net.HttpStatusCode.Forbidden, context.Exception.Message));
+				}
+
+				if (context.Exception is ForbiddenException)
+				{
+					log.ErrorFormat("ForbiddenException exceptions: {0}", context.Exception.Message);
+					exceptionHandled = true;
+					context.Result = new ResponseMessageResult(context.Request.CreateResponse(System.Net.HttpStatusCode.Forbidden, ((ForbiddenException)context.Exception).Model, new JsonMediaTypeFormatter()));
 				}
 
 				if (context.Exception is Act.Framework.PermissionDeniedException)

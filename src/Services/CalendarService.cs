@@ -115,9 +115,10 @@ namespace act.web.api.Services
 
             // Query options run against the grouped days, not the individual items, so $top or
             // $skip count days. The raw $filter was already used above to pick the date range.
+            // Stable ordering is off, so the days keep their date order rather than sort by their text.
             return options == null ?
                 schedule.AsQueryable() :
-                options.ApplyTo(schedule.AsQueryable());
+                options.ApplyTo(schedule.AsQueryable(), new ODataQuerySettings { EnsureStableOrdering = false });
         }
 
         /// <summary>

@@ -524,7 +524,7 @@ namespace act.web.api.Services
                         {
                             // Setup a timer to wait until that point, and then move to the actual lock (which sets a lock state)
 #pragma warning disable CC0090 // Fix 'new' class instance that can be using
-                            var execute = new Timer(lockout => MovePendingLockToLocked(userId, reason, request.Comments, currentState, framework), null, currentState.Effective.Value - DateTime.UtcNow, TimeSpan.Zero);
+                            var execute = new Timer(lockout => MovePendingLockToLocked(userId, reason, request.Comments, framework), null, currentState.Effective.Value - DateTime.UtcNow, TimeSpan.Zero);
 #pragma warning restore CC0090
                         }
                     }
@@ -541,10 +541,11 @@ namespace act.web.api.Services
             }
         }
 
-        private static void MovePendingLockToLocked(Guid userId, DatabaseLockReason reason, string comments, LockResult currentState, ActFramework framework)
+        private void MovePendingLockToLocked(Guid userId, DatabaseLockReason reason, string comments, ActFramework framework)
         {
-            // Only the user who set the pending lock moves it to locked. The check uses the state
-            // captured when the timer was set, not a fresh read from the database.
+            // Only the user who set the pending lock moves it to locked. The check uses a fresh
+            // read from the database, so a lock unlocked since the timer was set stays unlocked.
+            var currentState = GetCurrentDatabaseLockState(framework);
             if (currentState.UserId != userId || currentState.LockTypeId != DatabaseLockType.PendingLock)
             {
                 return;

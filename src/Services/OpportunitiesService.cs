@@ -309,7 +309,7 @@ namespace act.web.api.Services
             OpportunityList domainOpportunities  = framework.Opportunities.GetOpportunities(ids);
             int       stageCount          = domainOpportunities != null && domainOpportunities.Count() > 0 ? domainOpportunities[0].Stage.Process.Stages.Count() : 0;
             IQueryable<Opportunity> modelOpportunities  = CollectionExtension.GetRangeImpl<IData>(domainOpportunities, options, pagination).Cast<Opportunities.Opportunity>().Select(o => MapOpportunity(o, stageCount, true, mappers)).AsQueryable();
-            return options?.ApplyTo(modelOpportunities, AllowedQueryOptions.Filter | AllowedQueryOptions.OrderBy | AllowedQueryOptions.Top | AllowedQueryOptions.Skip) ?? modelOpportunities;
+            return options?.ApplyTo(modelOpportunities, AllowedQueryOptions.Top | AllowedQueryOptions.Skip) ?? modelOpportunities;
         }
 
         public IQueryable GetOpportunitiesByCompany(System.Guid companyId, bool includeCompanyContacts, ActFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<models.Opportunities.Opportunity> options, models.Utilities.Pagination pagination)
@@ -602,15 +602,15 @@ namespace act.web.api.Services
             mapper.MapToEntity(product, domainProductMutableEntity, partial);
 
             // An empty ProductID in the model means "no catalog product". In that case any
-            // existing link on the domain product is cleared. A non-empty ProductID replaces the
-            // link.
+            // existing link on the domain product is cleared, except on a partial update, where an
+            // absent ProductID keeps the link. A non-empty ProductID replaces the link.
             bool productIdChanged = product.ProductID != Guid.Empty;
 
             if (productIdChanged)
             {
                 domainProduct.ProductID = product.ProductID;
             }
-            else if (domainProduct.ProductID != Guid.Empty)
+            else if (!partial && domainProduct.ProductID != Guid.Empty)
             {
                 framework.Products.ClearOpportunityProductRelation(domainProduct);
             }
@@ -633,7 +633,7 @@ namespace act.web.api.Services
                                                                                                                                                                                      <Opportunities.OpportunityProduct>
                                                                                                                                                                                  (domainProduct));
             product.OpportunityID = opportunity.ID;
-            if (!productIdChanged)
+            if (!productIdChanged && !partial)
             {
                 product.ProductID = Guid.Empty;
                 //hack to remove the product id
@@ -862,11 +862,13 @@ namespace act.web.api.Services
                 }
                 else
                 {
-                    // Other types are converted by member name. Enum.Parse throws if the domain
-                    // enum lacks the name. If the result is LimitedAccess, a fixed accessor set is
-                    // applied: the admin team, the all-users team and the admin user.
-                    opportunity.AccessType = (AccessType) Enum.Parse(typeof(AccessType), accessLevel.Type.ToString());
-                    if (opportunity.AccessType == AccessType.LimitedAccess)
+                    // Public is stored as AllUsers, which is what GetOpportunityAccessLevel reads
+                    // as public. Other types are converted by member name. Enum.Parse throws if the
+                    // domain enum lacks the name. Any type but LimitedAccess gets a fixed accessor
+                    // set: the admin team, the all-users team and the admin user, so that the
+                    // earlier restricted list no longer limits it.
+                    opportunity.AccessType = accessLevel.Type == models.Contacts.AccessTypes.Public ? AccessType.AllUsers : (AccessType) Enum.Parse(typeof(AccessType), accessLevel.Type.ToString());
+                    if (opportunity.AccessType != AccessType.LimitedAccess)
                     {
                         Accessor[] accessors = new[] {framework.Opportunities.GetAccessorAdminTeam(), framework.Opportunities.GetAccessorAllUsersTeam(), framework.Opportunities.GetAccessorAdminUser()};
                         framework.Opportunities.SetAccessors(opportunity, accessors);

@@ -131,6 +131,7 @@ namespace act.web.api.Services
                     opportunityProduct.ProductID = oProduct.ProductID;
                     apiOpportunities.Add(opportunityProduct);
                 }
+                apiOpportunities.SetPagination(options, pagination);
                 var apiOpportunitiesAsQueryable = apiOpportunities.AsQueryable();
                 try
                 {

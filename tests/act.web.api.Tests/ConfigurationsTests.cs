@@ -1,4 +1,6 @@
+using System.Linq;
 using System.Net;
+using act.web.api.Security;
 using Xunit;
 using static act.web.api.Tests.Shared;
 
@@ -54,8 +56,9 @@ namespace act.web.api.Tests
             foreach (var url in new[] { "api/analytics/definitions/insight-views", "api/analytics/settings/opportunity-pipeline" })
             {
                 var refused = site.Client.PutAsync(url, Json(new { userId = Jane, definition = "theirs", settingsDefinition = "theirs" })).Result;
-                Assert.False(refused.IsSuccessStatusCode);
-                Assert.Contains("Permission denied.", refused.Content.ReadAsStringAsync().Result);
+                Assert.Equal(HttpStatusCode.Forbidden, refused.StatusCode);
+                var error = Read(refused)["Errors"].Single();
+                Assert.Equal(new object[] { "Permission denied.", (int)ExceptionCode.ForbiddenUserAccessNotAllowed }, new object[] { (string)error["Message"], (int)error["Code"] });
                 Assert.DoesNotContain("theirs", site.Client.GetAsync(url).Result.Content?.ReadAsStringAsync().Result ?? "");
             }
             Assert.Equal(HttpStatusCode.BadRequest, Put("api/analytics/definitions/myact-views", new { userId = Admin, definition = " " }));

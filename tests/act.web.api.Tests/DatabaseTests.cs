@@ -3,12 +3,15 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using act.web.api.Auth;
 using act.web.api.Security;
+using act.web.api.Services;
 using act.web.http.Services;
 using Act.Framework;
+using Act.Framework.Database;
 using Act.SDK.Mapping;
 using log4net;
 using Newtonsoft.Json.Linq;
@@ -71,6 +74,24 @@ namespace act.web.api.Tests
             var unlocked = site.Client.PostAsync("api/database/maintenance/unlock", null).Result;
             Assert.Equal(HttpStatusCode.OK, unlocked.StatusCode);
             Assert.Equal("Unlocked", (string)JObject.Parse(site.Client.GetStringAsync("api/database/maintenance/lock").Result)["lockType"]);
+        }
+
+        [Fact]
+        public void APendingLockFallsDueOnlyIfItIsStillPending()
+        {
+            var service = site.Container.GetInstance<IDatabaseService>();
+            var fallDue = typeof(DatabaseService).GetMethod("MovePendingLockToLocked", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
+            foreach (var unlockedBefore in new[] { true, false })
+            {
+                site.Framework.Database.PendingLockDatabase(1, DatabaseLockReason.Maintenance, "tests");
+                if (unlockedBefore)
+                    Assert.Equal(HttpStatusCode.OK, site.Client.PostAsync("api/database/maintenance/unlock", null).Result.StatusCode);
+
+                fallDue.Invoke(service, new object[] { Admin, DatabaseLockReason.Maintenance, "tests", site.Framework });
+
+                Assert.Equal(unlockedBefore ? "Unlocked" : "Locked", (string)site.Get("api/database/maintenance/lock")["lockType"]);
+                site.Client.PostAsync("api/database/maintenance/unlock", null).Wait();
+            }
         }
 
         [Fact]

@@ -71,8 +71,9 @@ namespace act.web.api.Tests
             Assert.Equal(new[] { won }, page.Select(o => (string)o["id"]));
             Assert.Equal("2", host.Response.Headers["Act-Resource-Totals"]);
 
-            var byIds = Ok("GET", "api/opportunity-lists?ids=" + open + "," + won + "&$orderby=name");
-            Assert.Equal(new[] { open, won }, byIds.Select(o => (string)o["id"]));
+            var byIds = Ok("GET", "api/opportunity-lists?ids=" + open + "," + won + "&$orderby=name desc");
+            Assert.Equal(new[] { won, open }, byIds.Select(o => (string)o["id"]));
+            Assert.Equal(new[] { open }, Ok("GET", "api/opportunity-lists?ids=" + open + "," + won + "&$filter=name eq '" + name + "a'").Select(o => (string)o["id"]));
         }
 
         [Fact]
@@ -137,9 +138,12 @@ namespace act.web.api.Tests
             var stage = (string)NewProcess(Unique("P"))["stages"][0]["id"];
             var id = NewOpportunity(Unique("Acc"), stage);
 
+            Assert.Equal(Jane, (Guid)Ok("PUT", "api/opportunities/" + id + "/access", new { type = "Restricted", accessors = new[] { new { id = Jane } } })["accessors"].Single()["id"]);
             var set = Ok("PUT", "api/opportunities/" + id + "/access", new { type = "Private" });
             Assert.Equal(set, Ok("GET", "api/opportunities/" + id + "/access"));
             Assert.Equal(1, (int)set["type"]);
+            Assert.DoesNotContain(Jane, set["accessors"].Select(a => (Guid)a["id"]));
+            Assert.Equal(0, (int)Ok("PUT", "api/opportunities/" + id + "/access", new { type = "Public" })["type"]);
             Assert.Equal(0, (int)Ok("PUT", "api/opportunities/" + id + "/access", new { type = "AllUsers" })["type"]);
             Assert.Equal(HttpStatusCode.Forbidden, site.Send("GET", "api/opportunities/" + Guid.NewGuid() + "/access").StatusCode);
         }
@@ -193,18 +197,26 @@ namespace act.web.api.Tests
             var stage = (string)NewProcess(Unique("P"))["stages"][0]["id"];
             var id = NewOpportunity(Unique("Prod"), stage);
 
-            var product = Ok("POST", "api/opportunities/" + id + "/products", new { name = "Gear", quantity = 3, price = 10, discountPrice = 8, total = 1 });
+            var catalogue = (string)Ok("POST", "api/products", new { name = Unique("Gear"), price = 10 })["id"];
+            var product = Ok("POST", "api/opportunities/" + id + "/products", new { name = "Gear", productID = catalogue, quantity = 3, price = 10, discountPrice = 8, total = 1 });
             var productId = (string)product["id"];
             Assert.Equal(24m, (decimal)product["total"]);
-            Assert.Equal(new[] { productId }, Ok("GET", "api/opportunities/" + id + "/products").Select(p => (string)p["id"]));
+            var spare = (string)Ok("POST", "api/opportunities/" + id + "/products", new { name = "Spare", quantity = 1 })["id"];
+            var host = new OwinContext();
+            var request = new HttpRequestMessage(HttpMethod.Get, "api/opportunities/" + id + "/products");
+            request.SetOwinContext(host);
+            Assert.Equal(new[] { productId, spare }.OrderBy(p => p), Read(site.Client.SendAsync(request).Result).Select(p => (string)p["id"]).OrderBy(p => p));
+            Assert.Equal("2", host.Response.Headers["Act-Resource-Totals"]);
 
             var patched = Ok("PATCH", "api/opportunities/" + id + "/products/" + productId, new { id = productId, quantity = 5 });
-            Assert.Equal("Gear", (string)patched["name"]);
-            Assert.Equal(40m, (decimal)Ok("GET", "api/opportunities/" + id + "/products/" + productId)["total"]);
-            Assert.Equal("Cog", (string)Ok("PUT", "api/opportunities/" + id + "/products/" + productId, new { id = productId, name = "Cog", quantity = 1, discountPrice = 2 })["name"]);
+            Assert.Equal(new[] { "Gear", catalogue }, new[] { (string)patched["name"], (string)patched["productID"] });
+            var read = Ok("GET", "api/opportunities/" + id + "/products/" + productId);
+            Assert.Equal(new object[] { 40m, catalogue }, new object[] { (decimal)read["total"], (string)read["productID"] });
+            var put = Ok("PUT", "api/opportunities/" + id + "/products/" + productId, new { id = productId, name = "Cog", quantity = 1, discountPrice = 2 });
+            Assert.Equal(new[] { "Cog", Guid.Empty.ToString() }, new[] { (string)put["name"], (string)put["productID"] });
 
             Assert.Equal(HttpStatusCode.NoContent, site.Send("DELETE", "api/opportunities/" + id + "/products/" + productId).StatusCode);
-            Assert.Empty(Ok("GET", "api/opportunities/" + id + "/products"));
+            Assert.Equal(new[] { spare }, Ok("GET", "api/opportunities/" + id + "/products").Select(p => (string)p["id"]));
             Assert.Equal(HttpStatusCode.NotFound, site.Send("POST", "api/opportunities/" + Guid.NewGuid() + "/products", new { name = "Lost" }).StatusCode);
         }
     }

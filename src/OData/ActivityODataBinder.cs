@@ -41,8 +41,8 @@ namespace act.web.api.OData
         /// Walks And/Or branches and folds each StartTime or EndTime comparison against a literal
         /// into the context, keeping the earliest lower bound and the latest upper bound, so the
         /// result spans every branch. Example: StartTime ge T1 and EndTime lt T2 recurses into both
-        /// sides; the first sets MinDate to T1, the second sets MaxDate to T2 minus 1 ms. Node
-        /// kinds other than BinaryOperator leave the context unchanged.
+        /// sides; the first sets MinDate to T1, the second sets MaxDate to T2 minus 1 ms. A Convert
+        /// node is searched through its source; other node kinds leave the context unchanged.
         /// </summary>
         private static QueryDateContext GetMinMaxDates(QueryNode node, QueryDateContext context)
         {
@@ -114,6 +114,9 @@ namespace act.web.api.OData
                         context = ActivityODataBinder.GetMinMaxDates(binaryNode.Left, context);
                         context = ActivityODataBinder.GetMinMaxDates(binaryNode.Right, context);
                     }
+                    break;
+                case QueryNodeKind.Convert:
+                    context = ActivityODataBinder.GetMinMaxDates(((ConvertNode)node).Source, context);
                     break;
             }
             return context;
@@ -315,7 +318,8 @@ namespace act.web.api.OData
         /// <summary>
         /// Recursive entry point for a filter tree. Returns real criteria for comparisons, In and
         /// string functions, wrapper objects for bare property and literal leaves, and null for
-        /// anything it cannot bind; node kinds not listed, such as Convert, also give null.
+        /// anything it cannot bind; a Convert node binds as its source, and node kinds not listed
+        /// also give null.
         /// unableToFilter is passed down and filled by BindBinaryComparison.
         /// </summary>
         internal static IActivityFilterCriteria Bind(QueryNode node, IFieldSource fieldSource, Dictionary<string, object> unableToFilter)
@@ -324,6 +328,8 @@ namespace act.web.api.OData
             {
                 case QueryNodeKind.BinaryOperator:
                     return ActivityODataBinder.BindBinaryNode(node as BinaryOperatorNode, fieldSource, unableToFilter);
+                case QueryNodeKind.Convert:
+                    return ActivityODataBinder.Bind(((ConvertNode)node).Source, fieldSource, unableToFilter);
                 case QueryNodeKind.SingleValuePropertyAccess:
                     {
                         var propertyNode = (SingleValuePropertyAccessNode)node;

@@ -1500,6 +1500,8 @@ namespace act.web.api.Services
         {
             var parts = Split(id);
             Activity domainOccurrence = GetActivityDomainEntity(parts.Item1, parts.Item2, framework);
+            // Returns null when no occurrence has this id, which the controller answers with 404.
+            if (domainOccurrence == null) return null;
 
             //Load the activity before it gets updated
             var oldOccurrence = MapActivityOccurrence(domainOccurrence, DetailFormats.None, framework, mappers);

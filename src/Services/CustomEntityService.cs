@@ -4,9 +4,9 @@
  * follow the same path. GetParentAssociatedEntities marks which parent kinds are linked to the
  * type. Collection members of the request body become GUID lists for those kinds, and other
  * members that match a field descriptor are written into entity fields.
- * SetAssociatedParentEntities attaches the parents and collects errors, the entity's Update runs,
- * and then either a ModelStateException is thrown or the stored record is re-read and shaped by
- * MapFromEntity. Listing turns OData order-by and filter clauses into framework criteria, using
+ * SetAssociatedParentEntities attaches the parents and collects errors; then either a
+ * ModelStateException is thrown, or the entity's Update runs and the record is re-read and shaped
+ * by MapFromEntity. Listing turns OData order-by and filter clauses into framework criteria, using
  * GetParentIdFieldDescriptors so filters can name parent IDs, before paging and mapping.
  */
 using System;
@@ -90,12 +90,11 @@ namespace act.web.api.Services
             // this step reads.
             SetAssociatedParentEntities(parents, entity, modelState, framework);
 
-            // Runs before the error check, so the record is stored even when association errors
-            // were collected. The exception below is raised afterwards.
-            entity.Update();
-
             if (modelState.Count > 0)
                 throw new ModelStateException("Model validation exceptions") { ModelState = modelState };
+
+            // Runs after the error check, so a record with association errors is not stored.
+            entity.Update();
 
             // Re-reads the stored record so the caller gets server-set values such as ID and audit
             // fields. Only the first match is returned.
@@ -494,14 +493,13 @@ namespace act.web.api.Services
             }
 
             // Association errors here include the at-least-one-link rule. An update body without
-            // parent lists therefore ends in a ModelStateException after the record has been
-            // updated.
+            // parent lists therefore ends in a ModelStateException before the record is saved.
             SetAssociatedParentEntities(parents, entity, modelState, framework);
-
-            entity.Update();
 
             if (modelState.Count > 0)
                 throw new ModelStateException("Model validation exceptions") { ModelState = modelState };
+
+            entity.Update();
 
             // Re-reads and maps the updated record in the same way as Create, returning the first
             // match or null.

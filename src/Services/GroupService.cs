@@ -940,7 +940,8 @@ namespace act.web.api.Services
         /// <summary>
         /// This mutates the incoming Criteria objects: Value is replaced in place before being
         /// copied into the framework criterion. Value.ToString() must then name a ValueEnum member
-        /// or its numeric value, or Enum.Parse throws and the whole request fails.
+        /// or its numeric value, or Enum.Parse throws and the whole request fails. On Text and
+        /// Integer columns only a value that names a member is converted.
         /// </summary>
         private static Framework.Lookups.Criteria[] MapDynamicCriteria(IEnumerable<Criteria> criteriaList, FragntFramework framework)
         {
@@ -960,8 +961,10 @@ namespace act.web.api.Services
                 else if (descriptor.Column.DataType.DomainEnum == Framework.MetaData.DomainEnum.Text || descriptor.Column.DataType.DomainEnum == Framework.MetaData.DomainEnum.Integer)
                 {
                     // Text and Integer columns convert only for equal, not-equal and the wildcard
-                    // operators. Comparisons keep the raw value.
-                    if (criteria.Operator == Framework.Lookups.OperatorEnum.EqualTo || criteria.Operator == Framework.Lookups.OperatorEnum.NotEqualTo || criteria.Operator == Framework.Lookups.OperatorEnum.Wildcarded || criteria.Operator == Framework.Lookups.OperatorEnum.NotWildcarded)
+                    // operators, and only a value that names a ValueEnum member. Comparisons and
+                    // plain values keep the raw value.
+                    if ((criteria.Operator == Framework.Lookups.OperatorEnum.EqualTo || criteria.Operator == Framework.Lookups.OperatorEnum.NotEqualTo || criteria.Operator == Framework.Lookups.OperatorEnum.Wildcarded || criteria.Operator == Framework.Lookups.OperatorEnum.NotWildcarded)
+                        && System.Enum.IsDefined(typeof(Framework.Lookups.ValueEnum), criteria.Value.ToString()))
                     {
                         criteria.Value = (Framework.Lookups.ValueEnum)System.Enum.Parse(typeof(Framework.Lookups.ValueEnum), criteria.Value.ToString());
                     }

@@ -522,7 +522,9 @@ namespace act.web.api.Services
             var historyTypes = framework.Histories.GetHistoryTypes().ToList();
             var historyType = historyTypes.FirstOrDefault(t => t.HistoryTypeId == history.HistoryTypeID);
             // An unknown HistoryTypeID falls back to the first type that GetHistoryTypes returns.
-            domainHistory.HistoryType = historyType ?? historyTypes.FirstOrDefault();
+            // On a partial update the type is set only when HistoryTypeID is in ChangedProperties.
+            if (partial == false || partial && delta.ChangedProperties.Contains("HistoryTypeID"))
+                domainHistory.HistoryType = historyType ?? historyTypes.FirstOrDefault();
 
             // The property is found by reflection, so this works whether or not the runtime type
             // exposes a writable OutlookID.

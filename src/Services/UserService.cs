@@ -235,6 +235,7 @@ namespace act.web.api.Services
         public UserInfo Get(Guid id, ActFramework framework, IDictionary<Type, Mapper> mappers)
         {
             var user = framework.Users.GetUser(id);       
+            if (user == null) return null;
             var mapper = mappers[typeof(UserInfo)];
             var result = mapper.MapFromWithoutCustomFields<UserInfo, BaseFrameworkMutableEntity<User>, User>(new FrameworkEntity<User>(user));
             result.Email = user.Contact?.ValidEmailAddress;

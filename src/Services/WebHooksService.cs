@@ -101,6 +101,9 @@ namespace act.web.api.Services {
                                           : webhook.Monitor.ToString();
         appSettings.ResourceUrl     = ResourceUrl(webhook.Monitor, webhook.TriggerEvent, url, webhook.MonitorName, webhook.QueryOption);
 
+        if (errors.Count > 0)
+          throw new ModelStateException("Model validation exceptions") {ModelState = errors};
+
         try {
           db.Registrations.Add(appSettings);
           db.SaveChanges();
@@ -417,6 +420,9 @@ namespace act.web.api.Services {
           app.UserId            = userID;
           app.Edited            = DateTime.UtcNow;
        
+          if (errors.Count > 0)
+            throw new ModelStateException("Model validation exceptions") {ModelState = errors};
+
           try {
             db.SaveChanges();
             registered = Mapper.Map<Registration, RegistrationViewModel>(app);

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using Act.Framework.CustomEntities;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static act.web.api.Tests.Shared;
@@ -75,13 +76,21 @@ namespace act.web.api.Tests
         [Fact]
         public void ARecordWithoutAParentOrWithAParentKindItsEntityLacksIsRefused()
         {
-            var alone = Post("Invoice", new JObject { ["Invoice Number"] = Unique("INV") });
-            var grouped = Post("Invoice", new JObject { ["Invoice Number"] = Unique("INV"), ["contacts"] = Ids(site.NewContact()), ["groups"] = Ids(Guid.NewGuid()) });
+            var numbers = new[] { Unique("INV"), Unique("INV") };
+            var alone = Post("Invoice", new JObject { ["Invoice Number"] = numbers[0] });
+            var grouped = Post("Invoice", new JObject { ["Invoice Number"] = numbers[1], ["contacts"] = Ids(site.NewContact()), ["groups"] = Ids(Guid.NewGuid()) });
 
             Assert.Equal(HttpStatusCode.BadRequest, alone.StatusCode);
             Assert.Contains("At least one linked table is required.", alone.Content.ReadAsStringAsync().Result);
             Assert.Equal(HttpStatusCode.BadRequest, grouped.StatusCode);
             Assert.Contains("Groups are not linked to this custom entity", grouped.Content.ReadAsStringAsync().Result);
+            Assert.DoesNotContain(JArray.Parse(site.Client.GetStringAsync("api/custom/entities/Invoice").Result), e => numbers.Contains((string)e["invoice_Number"]));
+
+            var id = (Guid)JObject.Parse(Post("Invoice", new JObject { ["Invoice Number"] = Unique("INV"), ["contacts"] = Ids(site.NewContact()) }).Content.ReadAsStringAsync().Result)["id"];
+            DateTime Edited() => site.Framework.CustomEntities.GetSubEntityManager<CustomSubEntity>("Invoice").GetCustomEntitiesByID(null, id).Single().LastModified;
+            var edited = Edited();
+            Assert.Equal(HttpStatusCode.BadRequest, site.Client.PutAsync("api/custom/entities/Invoice/" + id, Json(new JObject { ["id"] = id })).Result.StatusCode);
+            Assert.Equal(edited, Edited());
         }
 
         [Fact]

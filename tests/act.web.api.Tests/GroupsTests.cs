@@ -95,7 +95,7 @@ namespace act.web.api.Tests
             var last = Unique("Dyn");
             New("api/contacts", new { firstName = "Dyn", lastName = last });
             var group = New("api/groups", new { name = Unique("Dynamic ") });
-            var criteria = new[] { new { table = "CONTACT", column = "LASTNAME", dataType = "Text", @operator = "Includes", value = last, logicalOperator = "None" } };
+            var criteria = new[] { new { table = "CONTACT", column = "LASTNAME", dataType = "Text", @operator = "EqualTo", value = last, logicalOperator = "None" } };
 
             Assert.True(site.Send("PUT", "api/lists/" + group + "/dynamic-criteria", criteria).IsSuccessStatusCode);
             var stored = site.Get("api/lists/" + group + "/dynamic-criteria").Single();

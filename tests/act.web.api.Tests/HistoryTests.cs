@@ -37,12 +37,13 @@ namespace act.web.api.Tests
             Assert.Equal("talked", (string)read["details"]);
             Assert.Contains(JArray.Parse(site.Client.GetStringAsync("api/contacts/" + contact + "/history").Result), h => (string)h["id"] == id);
 
-            var put = site.Client.PutAsync("api/history/" + id, Json(new { ID = id, HistoryTypeID = 1, Regarding = regarding + " put", Details = "put", StartTime = DateTime.UtcNow, EndTime = DateTime.UtcNow, Contacts = new[] { new { ID = contact } } })).Result;
+            var put = site.Client.PutAsync("api/history/" + id, Json(new { ID = id, HistoryTypeID = 2, Regarding = regarding + " put", Details = "put", StartTime = DateTime.UtcNow, EndTime = DateTime.UtcNow, Contacts = new[] { new { ID = contact } } })).Result;
             Assert.Equal(HttpStatusCode.OK, put.StatusCode);
             Assert.Equal(HttpStatusCode.OK, site.Send("PATCH", "api/history/" + id, new { ID = id, Details = "patched" }).StatusCode);
             read = JObject.Parse(site.Client.GetStringAsync("api/history/" + id).Result);
             Assert.Equal(regarding + " put", (string)read["regarding"]);
             Assert.Equal("patched", (string)read["details"]);
+            Assert.Equal("Call Attempted", (string)read["historyType"]["name"]);
 
             Assert.Equal(HttpStatusCode.NoContent, site.Client.DeleteAsync("api/history/" + id).Result.StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, site.Client.GetAsync("api/history/" + id).Result.StatusCode);

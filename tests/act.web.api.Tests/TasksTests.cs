@@ -67,6 +67,7 @@ namespace act.web.api.Tests
             var range = "StartTime ge 2028-02-01T00:00:00Z and StartTime lt 2028-03-01T00:00:00Z";
             Assert.Equal(new[] { calls[2], calls[1] }, Ids(site.Get($"api/tasks?$filter={range} and ActivityTypeId eq 1 and IsCleared eq false&$orderby=StartTime desc")));
             Assert.Equal(new[] { calls[1] }, Ids(site.Get($"api/tasks?$filter={range}&$orderby=StartTime&$skip=1&$top=1")));
+            Assert.Equal(new[] { calls[1], calls[2] }, Ids(site.Get("api/tasks?$filter=StartTime ge 2028-02-02T00:00:00Z and StartTime le 2028-02-03T23:00:00Z and Subject ne 'x'&$orderby=StartTime")));
             Assert.Equal(new[] { meeting, calls[1] }.OrderBy(i => i), Ids(site.Get($"api/tasks-lists?taskIds={meeting},{calls[1]}")).OrderBy(i => i));
         }
 
@@ -271,6 +272,8 @@ namespace act.web.api.Tests
             foreach (var (method, uri) in new[] { ("GET", $"api/tasks/{unknown}"), ("GET", $"api/recurring-tasks/{unknown}"), ("DELETE", $"api/recurring-tasks/{unknown}"),
                 ("PUT", $"api/tasks/{unknown}/clear-alarms") })
                 Assert.True(HttpStatusCode.NotFound == site.Send(method, uri).StatusCode, method + " " + uri);
+            foreach (var method in new[] { "PUT", "PATCH" })
+                Assert.True(HttpStatusCode.NotFound == site.Send(method, $"api/tasks/{unknown}", new { Subject = "x" }).StatusCode, method);
 
             Assert.Equal(HttpStatusCode.BadRequest, site.Send("GET", $"api/recurring-tasks/{Guid.Empty}").StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, site.Send("POST", "api/tasks", new { ID = "given", Subject = "x" }).StatusCode);

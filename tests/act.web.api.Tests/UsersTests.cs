@@ -73,6 +73,7 @@ namespace act.web.api.Tests
             Assert.Equal(HttpStatusCode.NoContent, site.Client.DeleteAsync("api/users/" + kept + "?reassignTo=" + Jane).Result.StatusCode);
             Assert.DoesNotContain(site.Get("api/users"), u => (string)u["id"] == kept);
             Assert.Equal(HttpStatusCode.NotFound, site.Client.DeleteAsync("api/users/" + kept).Result.StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, site.Client.GetAsync("api/users/" + kept).Result.StatusCode);
 
             var removed = NewUser(Unique("r"));
             Assert.Equal(HttpStatusCode.NoContent, site.Client.DeleteAsync("api/users/" + removed + "/contact-info").Result.StatusCode);

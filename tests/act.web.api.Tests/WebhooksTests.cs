@@ -76,12 +76,20 @@ namespace act.web.api.Tests
         [Fact]
         public void AnAlarmOnAnythingButActivitiesAndADatabaseHookWithoutATableAreRefused()
         {
-            var alarm = site.Client.PostAsync("api/webhooks", Json(new { monitor = "contact", triggerEvent = "On", callbackUrl = "http://127.0.0.1:9/hook", callbackToken = "secret" })).Result;
+            var description = "alarm " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var alarm = site.Client.PostAsync("api/webhooks", Json(new { monitor = "contact", triggerEvent = "On", queryOption = "$filter=(lastName eq '" + description + "')", callbackUrl = "http://127.0.0.1:9/hook", callbackToken = "secret", description })).Result;
             var table = site.Client.PostAsync("api/webhooks", Json(new { monitor = "database", triggerEvent = "Created", callbackUrl = "http://127.0.0.1:9/hook", callbackToken = "secret" })).Result;
 
             Assert.Equal(HttpStatusCode.BadRequest, alarm.StatusCode);
             Assert.Contains("Alarms can only be set for activities.", alarm.Content.ReadAsStringAsync().Result);
             Assert.Equal(HttpStatusCode.BadRequest, table.StatusCode);
+            Assert.DoesNotContain(description, site.Client.GetStringAsync("api/webhooks").Result);
+
+            var id = (string)JObject.Parse(Register(description).Content.ReadAsStringAsync().Result)["id"];
+            var put = site.Client.PutAsync("api/webhooks/" + id, Json(new { monitor = "contact", triggerEvent = "On", queryOption = "$filter=(lastName eq '" + description + " put')", callbackUrl = "http://127.0.0.1:9/other", callbackToken = "secret", description = description + " put" })).Result;
+            Assert.Equal(HttpStatusCode.BadRequest, put.StatusCode);
+            Assert.Equal(description, (string)JObject.Parse(site.Client.GetStringAsync("api/webhooks/" + id).Result)["description"]);
+            site.Client.DeleteAsync("api/webhooks/" + id).Wait();
         }
 
         [Fact]

@@ -456,7 +456,7 @@ namespace act.web.api.Services
 
         /// <summary>
         /// Follows the same field and association pipeline as Create, but on an existing record.
-        /// Returns a boxed false, not null, when the ID is not found.
+        /// Returns null when the ID is not found.
         /// </summary>
         public object Update(string entityName, Guid id, ExpandoObject content, ActFramework framework, IDictionary<Type, Mapper> mappers, bool partial = false)
         {

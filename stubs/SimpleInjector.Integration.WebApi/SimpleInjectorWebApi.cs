@@ -1,6 +1,7 @@
 // Small replacement of SimpleInjector.Integration.WebApi, written for this project: the published
-// 3.2.2 opens its request scopes in the logical call context, whose lease runs out under Mono's
-// host; this one opens them on SimpleInjector 4's own AsyncScopedLifestyle.
+// 3.2.2 opens its request scopes in the logical call context, which Mono's host carries out of the
+// site's domain and whose lease runs out there; this one opens them on SimpleInjector 4's own
+// AsyncScopedLifestyle (of its netstandard2.0 build, on the framework's AsyncLocal).
 using System;
 using System.Collections.Generic;
 using System.Linq;

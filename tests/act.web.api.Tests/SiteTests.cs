@@ -1,5 +1,9 @@
+using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Services;
 using System.Net.Http.Headers;
 using Xunit;
 
@@ -55,6 +59,54 @@ namespace act.web.api.Tests
             var response = site.Anonymous.GetAsync("api/system").Result;
 
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        }
+
+        /// <summary>
+        /// The ASP.NET host runs the site in a domain of its own and is called from it (the request
+        /// body, the response): nothing of an open request scope may go out with such a call, or
+        /// the host keeps it and its lease runs out.
+        /// </summary>
+        [Fact]
+        public void ARequestScopeStaysInTheSiteWhenTheHostIsCalled()
+        {
+            var domain = AppDomain.CreateDomain("host");
+            var marshaled = new Tracker();
+            TrackingServices.RegisterTrackingHandler(marshaled);
+            try
+            {
+                var host = (Host)domain.CreateInstanceFromAndUnwrap(typeof(Host).Assembly.Location, typeof(Host).FullName);
+                using (site.Configuration.DependencyResolver.BeginScope())
+                    host.ReadTheBody();
+
+                Assert.Empty(marshaled.Objects);
+            }
+            finally
+            {
+                TrackingServices.UnregisterTrackingHandler(marshaled);
+                AppDomain.Unload(domain);
+            }
+        }
+
+        public class Host : MarshalByRefObject
+        {
+            public void ReadTheBody()
+            {
+            }
+        }
+
+        class Tracker : ITrackingHandler
+        {
+            public List<object> Objects { get; } = new List<object>();
+
+            public void MarshaledObject(object obj, ObjRef or) => Objects.Add(obj);
+
+            public void UnmarshaledObject(object obj, ObjRef or)
+            {
+            }
+
+            public void DisconnectedObject(object obj)
+            {
+            }
         }
     }
 }

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Services;
-using System.Net.Http.Headers;
 using Xunit;
 
 namespace act.web.api.Tests

@@ -162,7 +162,11 @@ namespace act.web.api.Attributes
                 return false;
             }
 
-            long begin_unix = Convert.ToInt64(authParts[3]);
+            long begin_unix;
+            if (!long.TryParse(authParts[3], out begin_unix))
+            {
+                return false;
+            }
             if (DateTime.UtcNow.UnixTimeFromDateTime() - begin_unix > 3600)
             {
                 return false;
@@ -170,7 +174,10 @@ namespace act.web.api.Attributes
 
             try
             {
-                MemoryCache.Default.Add(authParts[2], authParts[3], DateTime.UtcNow.AddSeconds(3600));
+                if (!MemoryCache.Default.Add(authParts[2], authParts[3], DateTime.UtcNow.AddSeconds(3600)))
+                {
+                    return false;
+                }
             }
             catch
             {
@@ -180,6 +187,7 @@ namespace act.web.api.Attributes
             MD5 md5 = MD5.Create();
             var escaped = Uri.EscapeUriString(requestUri.ToLowerInvariant());
             var hash = Convert.ToBase64String(md5.ComputeHash(Encoding.UTF8.GetBytes(escaped)));
+            md5.Dispose();
 
             // ApiKey | begin_unix | nonce | uri_hash
             var data = $"{clientParentId}{authParts[3]}{authParts[2]}{hash}";

@@ -54,8 +54,11 @@ namespace act.web.api.Auth
                 var adminFileLocation = ConfigurationManager.AppSettings["AdminFileLocation"];
                 if (string.IsNullOrEmpty(adminFileLocation))
                 {
-                    var installKey = Registry.LocalMachine.OpenSubKey(@"Software\Act\Install");
-                    var installPath = installKey != null ? installKey.GetValue("InstallPath") : null;
+                    object installPath;
+                    using (var installKey = Registry.LocalMachine.OpenSubKey(@"Software\Act\Install"))
+                    {
+                        installPath = installKey != null ? installKey.GetValue("InstallPath") : null;
+                    }
                     if (installPath != null)
                     {
                         adminFileLocation = Path.Combine(installPath.ToString(), "PadFiles\\Admin.xml");

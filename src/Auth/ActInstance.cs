@@ -39,7 +39,14 @@ namespace act.web.api.Auth
         {
             // Reuses the cached session for the lower-cased username, otherwise starts a new SDK
             // session.
-            var userInstance = UserInstances.GetCacheItem(username.ToLower())?.Value as ActUserInstance ?? new ActUserInstanceSDK(this, null, username, log);
+            var userInstance = UserInstances.GetCacheItem(username.ToLower())?.Value as ActUserInstance;
+            if (userInstance == null)
+            {
+                ActUserInstance created = new ActUserInstanceSDK(this, null, username, log);
+                // Another logon may have cached a session for this user meanwhile; that one is kept.
+                userInstance = UserInstances.AddOrGetExisting(username.ToLower(), created, new CacheItemPolicy { RemovedCallback = DisposeUserInstanceCallBack, SlidingExpiration = TimeSpan.FromMinutes(InstanceTimeoutMinutes) }) as ActUserInstance ?? created;
+                if (!ReferenceEquals(userInstance, created)) created.Dispose();
+            }
             
             if (refresh)
             {

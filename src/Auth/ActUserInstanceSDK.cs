@@ -364,7 +364,8 @@ namespace act.web.api.Auth
         public override void BeginUserSession(int timeout)
         {
             log.DebugFormat("Mutex Lock ({0}): {1} has established a session lock for {2} milliseconds or until released.", Thread.CurrentThread.ManagedThreadId, Username, timeout);
-            userSession.WaitOne(timeout, true);
+            if (!userSession.WaitOne(timeout, true))
+                throw new TimeoutException(string.Format("Unable to obtain the session lock for {0} within {1} milliseconds.", Username, timeout));
         }
 
         public override void EndUserSession()

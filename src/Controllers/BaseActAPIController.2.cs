@@ -154,7 +154,8 @@ namespace act.web.api.Controllers
         protected SecureString GetToken()
         {
             // Only the first Authorization value is used.
-            string header = this.Request.Headers.GetValues("Authorization").FirstOrDefault();
+            System.Collections.Generic.IEnumerable<string> values;
+            string header = this.Request.Headers.TryGetValues("Authorization", out values) ? values.FirstOrDefault() : null;
             if (!string.IsNullOrWhiteSpace(header))
             {
                 // The token is taken as everything after the last space. For "Bearer abc", the

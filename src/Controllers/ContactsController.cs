@@ -679,10 +679,16 @@ namespace act.web.api.Controllers
 				return BadRequest();
 			}
 
-			// Every entry must be a well-formed GUID. Guid.Parse throws FormatException on text
-			// such as "abc", so one bad entry ends the request before the service is called.
+			// Every entry must be a well-formed GUID. Guid.TryParse rejects text such as "abc",
+			// so one bad entry gives 400 before the service is called.
 			// Duplicates and Guid.Empty entries are not removed; they reach the service as given,
 			// in the order sent.
+			Guid parsedId;
+			if (ids.Any(i => !Guid.TryParse(i, out parsedId)))
+			{
+				return BadRequest();
+			}
+
 			var groups = ids.Select(Guid.Parse).ToArray();
 
 			// Read contacts data from service
@@ -1737,12 +1743,12 @@ namespace act.web.api.Controllers
 
 			// Name and Href are both required on every update, so a client changing only one of
 			// them must resend the other unchanged.
-			if (string.IsNullOrWhiteSpace(hyperLink.Name))
+			if (string.IsNullOrWhiteSpace(hyperLink?.Name))
 			{
 				result.AddModelError("hyperLink.Name", "hyperLink.Name is required");
 			}
 
-			if (string.IsNullOrWhiteSpace(hyperLink.Href))
+			if (string.IsNullOrWhiteSpace(hyperLink?.Href))
 			{
 				result.AddModelError("hyperLink.Href", "hyperLink.Href is required");
 			}
@@ -1750,7 +1756,7 @@ namespace act.web.api.Controllers
 			// The route linkId and the payload Id must match exactly. String inequality is ordinal
 			// and case-sensitive, so "Ab12" and "ab12" count as different. This stops the URL from
 			// naming one link while the body carries the data of another.
-			if (linkId != hyperLink.Id)
+			if (linkId != hyperLink?.Id)
 			{
 				result.AddModelError("hyperLink.Id", "The linkId is different than the hyperLink.Id");
 			}

@@ -146,10 +146,11 @@ namespace act.web.api.Controllers
         [Route("api/custom/entities/{entityName}/{id}", Name = "put:customEntity")]
         public IHttpActionResult Put(string entityName, Guid id, [FromBody]ExpandoObject customEntity)
         {
-            // The body's id member must equal the route id. Because || short-circuits, the dynamic
+            // The body's id member must equal the route id. Because || short-circuits, the
             // read of id happens only after the name and null checks pass, so a null body never
             // reaches it.
-            if (!(string.IsNullOrWhiteSpace(entityName) || customEntity == null || id != new Guid(((dynamic)customEntity).id)))
+            Guid bodyId;
+            if (!(string.IsNullOrWhiteSpace(entityName) || customEntity == null || !TryGetBodyId(customEntity, out bodyId) || id != bodyId))
             { 
                 var entity = Service.Update(entityName, id, customEntity, User.Framework, User.Instance.Mappers, false);
                 // Update returning null or a record with an empty ID is reported as 404, not 400.
@@ -159,6 +160,15 @@ namespace act.web.api.Controllers
             }
 
             return BadRequest();
+        }
+
+        private static bool TryGetBodyId(ExpandoObject customEntity, out Guid bodyId)
+        {
+            bodyId = Guid.Empty;
+            object value;
+            return ((IDictionary<string, object>)customEntity).TryGetValue("id", out value)
+                && value != null
+                && Guid.TryParse(value.ToString(), out bodyId);
         }
 
     }

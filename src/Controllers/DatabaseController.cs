@@ -197,6 +197,11 @@ namespace act.web.api.Controllers
         [Route("api/database/maintenance/lock")]
         public IHttpActionResult PostLock(LockRequest content)
         {
+            if (content == null)
+            {
+                return BadRequest();
+            }
+
             // A fresh LockRequest copies only DelayUntilLock, Reason and Comments, so any other
             // values the client sends never reach the service.
             LockResult result = Service.Lock(User.Instance.ID , new LockRequest() { DelayUntilLock = content.DelayUntilLock , Reason = content.Reason , Comments = content.Comments} , User.Framework);

@@ -651,7 +651,7 @@ namespace act.web.api.Controllers
         {
             // An empty Groups array is rejected with 400. A true result from RemoveGroups gives
             // 204, and any false result gives 404.
-            if (opportunityId == Guid.Empty || groupList == null || groupList.Groups?.Length == 0)
+            if (opportunityId == Guid.Empty || groupList == null || groupList.Groups == null || groupList.Groups.Length == 0)
             {
                 return this.BadRequest();
             }
@@ -682,7 +682,7 @@ namespace act.web.api.Controllers
         {
             // An empty contact id, a missing body or an empty Groups array give 400. Only
             // RemoveGroups returning true produces 204.
-            if (contactId == Guid.Empty || groupList == null || groupList.Groups?.Length == 0)
+            if (contactId == Guid.Empty || groupList == null || groupList.Groups == null || groupList.Groups.Length == 0)
             {
                 return this.BadRequest();
             }

@@ -484,7 +484,7 @@ namespace act.web.api.Controllers
                     // enum's own casing matches the replacement and stays as it is.
                     if (queryValue.ToLower().Contains(compareStatus))
                     {
-                        queryKeyValues["$filter"] = queryValue.Replace(compareStatus, replaceStatus);
+                        queryKeyValues["$filter"] = queryValue = queryValue.Replace(compareStatus, replaceStatus);
                     }
 
                     // Replace numeric status values with status names
@@ -492,7 +492,7 @@ namespace act.web.api.Controllers
                     compareStatus = string.Format("status eq {0}", statusValue);
                     if (queryValue.ToLower().Contains(compareStatus))
                     {
-                        queryKeyValues["$filter"] = queryValue.Replace(compareStatus, replaceStatus);
+                        queryKeyValues["$filter"] = queryValue = queryValue.Replace(compareStatus, replaceStatus);
                     }
                 }
             }
@@ -543,8 +543,14 @@ namespace act.web.api.Controllers
                 return this.BadRequest();
             }
 
-            // Every entry must be a GUID. Guid.Parse throws FormatException for any other text,
-            // such as "abc", before the service is called.
+            // Every entry must be a GUID. Any other text, such as "abc", gets BadRequest before
+            // the service is called.
+            System.Guid parsedId;
+            if (ids.Any(id => !System.Guid.TryParse(id, out parsedId)))
+            {
+                return this.BadRequest();
+            }
+
             var idsGuid = ids.Select(System.Guid.Parse).ToArray();
 
             var pagination = new Pagination();

@@ -489,7 +489,7 @@ namespace act.web.api.Controllers
                 await content.ReadAsMultipartAsync(provider).ContinueWith(t => {
                     if (t.IsFaulted || t.IsCanceled)
                     {
-                        Request.CreateErrorResponse(HttpStatusCode.InternalServerError, t.Exception);
+                        throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, t.Exception));
                     }
                 });
                 // Success returns 204 with no body.
@@ -520,7 +520,7 @@ namespace act.web.api.Controllers
 
             // The path comes from the stored attachment record. If the file is no longer on disk,
             // FileMode.Open throws rather than returning 404.
-            var stream = new FileStream(attachmentEntity.Attachment.FileName, FileMode.Open);
+            var stream = new FileStream(attachmentEntity.Attachment.FileName, FileMode.Open, FileAccess.Read, FileShare.Read);
 
             //-- Build the response message for the file.
             var response = new HttpResponseMessage(HttpStatusCode.OK)
@@ -562,7 +562,7 @@ namespace act.web.api.Controllers
             {
                 if (t.IsFaulted || t.IsCanceled)
                 {
-                    Request.CreateErrorResponse(HttpStatusCode.InternalServerError, t.Exception);
+                    throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, t.Exception));
                 }
 
                 return provider.FileData.Select(i =>
@@ -714,7 +714,10 @@ namespace act.web.api.Controllers
                     var xml = new System.Xml.XmlDocument();
                     // Loading fails on anything that is not well-formed XML; the catch below then
                     // turns that into a 404.
-                    xml.Load(stream);
+                    using (stream)
+                    {
+                        xml.Load(stream);
+                    }
                     var jsonText = JsonConvert.SerializeXmlNode(xml, Newtonsoft.Json.Formatting.Indented);
                     jsonText = Regex.Replace(jsonText, @"/\*[^/]*/", string.Empty);
                     var response = new HttpResponseMessage(HttpStatusCode.OK)

@@ -164,7 +164,7 @@ namespace act.web.api.Controllers
             
             // Answers 201 with the created type as the body. The link is generated from the
             // DefaultApi route using the values given here.
-            return CreatedContent("DefaultApi", new { controller = "activitytasks", action = "GetActivityTaskById", id = result.Id }, result);
+            return CreatedContent("DefaultApi", new { controller = "tasktypes", action = "GetById", id = result.Id }, result);
         }
 
         [SwaggerResponse(

@@ -131,7 +131,7 @@ namespace act.web.api.Controllers
         [SwaggerResponse(HttpStatusCode.BadRequest, "BadRequest indicates that the request could not be understood by the server. BadRequest is sent when no other error is applicable, or if the exact error is unknown or does not have its own error code.")]
         [SwaggerResponse(HttpStatusCode.Unauthorized, "Unauthorized indicates that the requested resource requires authentication. The WWW-Authenticate header contains the details of how to perform the authentication.")]
         [SwaggerResponse(HttpStatusCode.InternalServerError, "Unexpected error.")]
-        [Route("api/task-types/{id:int}")]
+        [Route("api/task-types/{id:int}", Name = "get: TaskTypeById")]
         public IHttpActionResult GetById(int id)
         {
             // Negative IDs are rejected before any service call; zero and positive values go
@@ -189,11 +189,10 @@ namespace act.web.api.Controllers
                 return NotFound();
             }
 
-            // Passes the route name "DefaultApi", the route values controller "activitytasks",
-            // action "GetActivityTaskById" and the new Id, and the created task type as the body,
-            // to CreatedContent.
-            return CreatedContent("DefaultApi",
-                new { controller = "activitytasks", action = "GetActivityTaskById", id = result.Id }, result);
+            // Passes the route name "get: TaskTypeById", the new Id as the route value, and the
+            // created task type as the body, to CreatedContent.
+            return CreatedContent("get: TaskTypeById",
+                new { id = result.Id }, result);
         }
         
         /// <summary>

@@ -25,6 +25,7 @@ namespace act.web.api.Tests
             var created = site.Send("POST", "api/task-types", new { Name = name, Description = "first", HistoryTypes = new[] { new { Name = name + " held" } } });
             Assert.Equal(HttpStatusCode.Created, created.StatusCode);
             var id = (int)Read(created)["id"];
+            Assert.Equal("/api/task-types/" + id, created.Headers.Location.AbsolutePath);
 
             var type = Read(site.Send("GET", $"api/task-types/{id}"));
             Assert.True((bool)type["isCustom"]);

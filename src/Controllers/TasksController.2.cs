@@ -522,10 +522,8 @@ namespace act.web.api.Controllers
                 return NotFound();
             }
 
-            return this.CreatedContent("get:Tasks", new
+            return this.CreatedContent("get:Task", new
             {
-                controller = "tasks",
-                action = "Get",
                 taskId = newTask.ID
             }, newTask);
         }
@@ -557,7 +555,7 @@ namespace act.web.api.Controllers
                 return NotFound();
             }
 
-            return this.CreatedContent("get:Tasks", new
+            return this.CreatedContent("get:Task", new
             {
                 taskId = newTask.ID
             }, newTask);

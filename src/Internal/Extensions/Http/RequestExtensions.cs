@@ -10,10 +10,11 @@ namespace act.web.api.Internal.Extensions.Http
     {
         public static Dictionary<string, object> UriParameter(this HttpRequestMessage request)
         {
-            // Keys are compared ignoring case, so a repeated key such as "top" and "TOP" makes
-            // ToDictionary throw.
+            // Keys are compared ignoring case; when a key repeats, such as "top" and "TOP",
+            // its first value is kept.
             return request.GetQueryNameValuePairs()
-                    .ToDictionary(kv => kv.Key, kv => (object)kv.Value, StringComparer.OrdinalIgnoreCase);
+                    .GroupBy(kv => kv.Key, StringComparer.OrdinalIgnoreCase)
+                    .ToDictionary(g => g.Key, g => (object)g.First().Value, StringComparer.OrdinalIgnoreCase);
         }
 
         public static object UriParameter(this HttpRequestMessage request, string key)

@@ -39,7 +39,6 @@ namespace act.web.api.Internal.Handlers
             // boundary don't affect acceptance.
             SupportedContentTypes = new List<string>
             {
-                ApplicationSupportedContentType,
                 "multipart/mixed"
             };
         }

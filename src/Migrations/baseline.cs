@@ -25,7 +25,7 @@ namespace act.web.api.Migrations
                         TriggerEvent = c.Int(nullable: false),
                         MonitorName = c.String(nullable: false, maxLength: 255),
                         Status = c.Int(nullable: false),
-                        GroupId = c.String(),
+                        GroupId = c.String(maxLength: 255),
                         ServerName = c.String(nullable: false, maxLength: 15),
                         DatabaseName = c.String(nullable: false, maxLength: 124),
                         TimesToRetry = c.Int(nullable: false),

@@ -271,11 +271,11 @@ namespace act.web.api.OData
                         return new ActivityComparisonFilterCriteria(leftFV.Value, GetOperation(operation), dt);
                     }
                     // A field the database cannot filter is recorded by name with its value only,
-                    // and the operator is not kept. A second condition on the same field makes Add
-                    // throw ArgumentException.
+                    // and the operator is not kept. A second condition on the same field replaces
+                    // the value recorded for the first.
                     if (!IsFieldDB(leftFV.Value))
                     {
-                        unableToFilter.Add(leftFV.Value.Name, rightConstant.Value);
+                        unableToFilter[leftFV.Value.Name] = rightConstant.Value;
                         return null;
                     }
 

@@ -145,13 +145,15 @@ namespace act.web.api.OData
         }
 
         /// <summary>
-        /// Joins two bound subtrees under And or Or. A side that bound to null is discarded and the
-        /// other is returned as is, so A and B with B unbindable becomes just A; if both are null
-        /// the result is null. Comparison criteria whose IsDB() reports false are rewritten through
+        /// Joins two bound subtrees under And or Or. Under And, a side that bound to null is discarded
+        /// and the other is returned as is, so A and B with B unbindable becomes just A; under Or, a
+        /// null side makes the result null. If both are null the result is null. Comparison criteria whose IsDB() reports false are rewritten through
         /// MapActivityPropertyToDb before being placed in the clause.
         /// </summary>
         private static IActivityFilterCriteria BindCombination(IActivityFilterCriteria left, IActivityFilterCriteria right, BinaryOperatorKind operation)
         {
+            if (operation == BinaryOperatorKind.Or && (left == null || right == null))
+                return null;
             if (left == null)
                 return right;
             if (right == null)
@@ -513,7 +515,9 @@ namespace act.web.api.OData
                 // as in Bind.
                 if (propName.ToLower() == "id") propName = "ACTIVITYID";
 
-                propName = fieldSource.Get(propName).Name;
+                propName = fieldSource.Get(propName)?.Name;
+                if (propName == null)
+                    return sortCriteria;
                 ActivityField field = Enum.GetValues(typeof(ActivityField)).Cast<ActivityField>().First(e=>e.ToString().ToLower() == propName.ToLower());
                 ActivityFieldDescriptor descriptor = new ActivityFieldDescriptor(field);
 

@@ -164,7 +164,7 @@ namespace act.web.api.OData
 
             if (property != null && constant != null)
             {
-              string value = constant.Value.ToString();
+              string value = Convert.ToString(constant.Value);
               // This builds a Like pattern: for the text ab, contains gives %ab%, startswith gives
               // ab% and endswith gives %ab.
               if (singleValueFunctionCallNode.Name != "startswith")

@@ -85,7 +85,7 @@ namespace act.web.api.OData
                     case QueryNodeKind.Any:
                         var anyNode = queryNode as AnyNode;
                         var node = anyNode?.Body as BinaryOperatorNode;
-                        return BindBinaryOperator(node, descriptors, parentDescriptors);
+                        return node == null ? null : BindBinaryOperator(node, descriptors, parentDescriptors);
                 }
             }
 

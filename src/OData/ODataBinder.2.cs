@@ -158,8 +158,8 @@ namespace act.web.api.OData
         }
 
         /// <summary>
-        /// Both children are bound before the operator is checked. For And and Or an unbound right
-        /// child drops the whole combination; other operators, such as arithmetic, return null.
+        /// Both children are bound before the operator is checked. For And and Or an unbound left or
+        /// right child drops the whole combination; other operators, such as arithmetic, return null.
         /// </summary>
         private static IFilterCriteria BindBinaryNode<T>(BinaryOperatorNode node, IEdmModel model, IDictionary<Type, Mapper> mappers, ActFramework framework)
         {
@@ -169,7 +169,7 @@ namespace act.web.api.OData
             {
                 case BinaryOperatorKind.And:
                 case BinaryOperatorKind.Or:
-                    if (right == null) return null;
+                    if (left == null || right == null) return null;
                     return BindCombination(
                         left,
                         right,
@@ -288,7 +288,7 @@ namespace act.web.api.OData
                         {
                             return new PropertyFilterWrapper
                             {
-                                Value = GetProperty<T>(propertyAccess1, mappers).Property.Descriptor
+                                Value = GetProperty<T>(propertyAccess1, mappers, framework).Property.Descriptor
                             };
                         }
 
@@ -297,7 +297,7 @@ namespace act.web.api.OData
                         {
                             return new PropertyFilterWrapper
                             {
-                                Value = GetProperty<T>(propertyAccess2, mappers).Property.Descriptor
+                                Value = GetProperty<T>(propertyAccess2, mappers, framework).Property.Descriptor
                             };
                         }
 
@@ -519,6 +519,7 @@ namespace act.web.api.OData
 
             while (clause != null)
             {
+                prop = null;
                 if (clause.Expression is SingleValuePropertyAccessNode)
                 {
                     prop = GetProperty<T>((SingleValuePropertyAccessNode)clause.Expression, mappers, framework);

@@ -41,11 +41,11 @@ namespace act.web.api.Security
 
 			string enabledOrigins = ConfigurationManager.AppSettings["EnabledCorsOrigins"];
 			if (enabledOrigins == null) return;
-			Match matches = Regex.Match(enabledOrigins,
+			MatchCollection matches = Regex.Matches(enabledOrigins,
 				@"\boffice365\w+.(?<=https://office365)*cloudhost.example\b");
-			// Only the first substring that matches the pattern is kept, split on commas into
+			// Every substring that matches the pattern is kept, split on commas into
 			// Origins; when nothing matches, Origins stays null.
-			if (matches.Success) this.Origins = matches.Value.Split(',');
+			if (matches.Count > 0) this.Origins = matches.Cast<Match>().SelectMany(m => m.Value.Split(',')).ToArray();
 		}
 
 		public IActAuthenticator ActAuthenticator { get; protected set; }

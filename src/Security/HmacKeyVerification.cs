@@ -88,7 +88,12 @@ namespace act.web.api.Security
         return false; //duplicate nonce found - token is being reused
       }
 
-			long ticks = Convert.ToInt64(credentials[3]);
+			long ticks;
+			if (!long.TryParse(credentials[3], out ticks))
+			{
+				log.ErrorFormat("Unauthorized: Invalid {0} ApiKey timestamp.  Url: {1}", client, url);
+				return false;
+			}
 			long then = ticks;
 
       long now = System.DateTime.UtcNow.UnixTimeFromDateTime();

@@ -130,8 +130,8 @@ namespace act.web.api.Services
             // InvalidCastException otherwise.
             var preferences = (IQueryable<models.Users.Preference>)userPreferencesService.GetAllPreferences(userId, framework, null);
 
-            // A missing preference yields null. That is fine for the string entries, but null
-            // cannot be converted to DayOfWeek, int, DateTime or bool, so the whole call throws.
+            // A missing preference yields the default value of its type, so string entries are
+            // null and DayOfWeek, int, DateTime or bool entries take their defaults.
             return new CalendarPreferences
             {
                 FirsDayOfWorkWeek = GetPreferenceTypedValue<DayOfWeek>(preferences, $"{CalendarPreferencePrefix}FIRSTDAYOFWORKWEEK"),
@@ -250,6 +250,8 @@ namespace act.web.api.Services
         {
             // If names are duplicated, the first match wins. A missing name gives a null value.
             var value = preferences.FirstOrDefault(x => x.Name == name)?.Value;
+            if (value == null)
+                return default(T);
             try
             {
                 // Enums are parsed from their string form, so both names and numeric strings are
@@ -343,7 +345,7 @@ namespace act.web.api.Services
             {
                 Name = "StartTime",
                 ComparisonOperator = Operation.SmallerThanOrEqual.ToString(),
-                Value = EndOfMonth(DateParse(dateFilter.Value)).ToString(CultureInfo.CurrentCulture),
+                Value = EndOfMonth(DateParse(dateFilter.Value)).Date.AddDays(1).AddSeconds(-1).ToString(CultureInfo.CurrentCulture),
                 LogicalOperator = FilterClause.LogicalConnector.And.ToString()
             } : activityFilters[1];
 

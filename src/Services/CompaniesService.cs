@@ -184,7 +184,7 @@ namespace act.web.api.Services
 
             if (options == null) { return allCompanies;}
             return options.ApplyTo(allCompanies,
-                AllowedQueryOptions.Filter | AllowedQueryOptions.OrderBy | AllowedQueryOptions.Skip | AllowedQueryOptions.Top);
+                AllowedQueryOptions.Skip | AllowedQueryOptions.Top);
         }
 
         public IQueryable GetByContact(Guid id, ActFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<MOCompanies.Company> options, api.models.Utilities.Pagination pagination)
@@ -258,7 +258,9 @@ namespace act.web.api.Services
             var queryableCompanies = allCompanies.AsQueryable();
             if (options == null) { return queryableCompanies;}
             return options.ApplyTo(queryableCompanies,
-                AllowedQueryOptions.Filter | AllowedQueryOptions.OrderBy | AllowedQueryOptions.Skip | AllowedQueryOptions.Top);
+                method != null && filter != null
+                    ? AllowedQueryOptions.Filter | AllowedQueryOptions.OrderBy | AllowedQueryOptions.Skip | AllowedQueryOptions.Top
+                    : AllowedQueryOptions.OrderBy | AllowedQueryOptions.Skip | AllowedQueryOptions.Top);
         }
 
         public models.Contacts.AccessLevel GetCompanyAccessLevel(Guid companyId, ActFramework framework)
@@ -297,7 +299,7 @@ namespace act.web.api.Services
 
             if (options == null) { return subCompanies;}
             return options.ApplyTo(subCompanies,
-                AllowedQueryOptions.Filter | AllowedQueryOptions.OrderBy | AllowedQueryOptions.Skip | AllowedQueryOptions.Top);
+                AllowedQueryOptions.Skip | AllowedQueryOptions.Top);
         }
         
         private List<modelsCompanies.SubCompany> GetSubCompanies(Company company, List<IFilterCriteria> filters, SortCriteria[] orderByCriteria, ActFramework framework, IDictionary<Type, Mapper> mappers)
@@ -433,9 +435,9 @@ namespace act.web.api.Services
 
         private void MapComplexProperties(ref Company domainCompany, MOCompanies.Company company, bool partial, ActFramework framework)
         {
-            // The record manager is applied when the request names one or the company allows the
+            // The record manager is applied when the request names one and the company allows the
             // change; a user that cannot be resolved leaves it as it is.
-            if (company.RecordManager != null || domainCompany.CanChangeRecordManager)
+            if (company.RecordManager != null && domainCompany.CanChangeRecordManager)
             {
                 var recordManager = framework.Users.GetUser(company.RecordManager);
                 if (recordManager != null)

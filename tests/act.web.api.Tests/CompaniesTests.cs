@@ -57,6 +57,7 @@ namespace act.web.api.Tests
             var divisions = site.Get("api/companies/" + parent + "/divisions");
 
             Assert.Equal(new[] { division }, divisions.Select(d => (string)d["id"]));
+            Assert.Empty(site.Get("api/companies/" + parent + "/divisions?$filter=Name eq 'none'"));
             Assert.Empty(site.Get("api/companies/" + division + "/divisions"));
         }
 

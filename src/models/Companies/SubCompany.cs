@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
+using Act.Framework;
+using Act.SDK.Mapping;
 
 namespace act.web.api.models.Companies
 {
     /// <summary>
     /// A division of a company, with its own divisions nested under it.
     /// </summary>
+    [MapHint("Companies", RecordType.Company)]
     public class SubCompany
     {
         public Guid ID { get; set; }

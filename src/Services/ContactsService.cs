@@ -386,6 +386,7 @@ namespace act.web.api.Services
                 catch (Exception ex)
                 {
                     log.ErrorFormat("Duplicate Contact: Unable to create new contact.  Source:{0}, Target:{1}.  Exception: {2}", sourceContact.ID, domainContact.ID, ex);
+                    continue;
                 }
 
                 /* Add it to my list to pass back to caller */
@@ -1036,6 +1037,11 @@ namespace act.web.api.Services
                 if (contact.LastName != null && !domainContact.FullName.Contains(contact.LastName))
                 {
                     dict.AddModelError("LastName", string.Format("The {0} '{1}' conflicts with the fullName: {2}", "lastName", contact.LastName, domainContact.FullName));
+                }
+
+                if (dict.Count == 0)
+                {
+                    dict.AddModelError("FullName", string.Format("The name parts could not be set for the fullName: {0}", domainContact.FullName));
                 }
             }
 

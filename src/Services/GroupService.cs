@@ -760,7 +760,7 @@ namespace act.web.api.Services
         {
             // The record manager is set only when the user lookup returns someone. An unknown ID
             // leaves the current manager in place.
-            if (group.RecordManager != null || domainGroup.CanChangeRecordManager)
+            if (group.RecordManager != null && domainGroup.CanChangeRecordManager)
             {
                 var item = framework.Users.GetUser(group.RecordManager);
                 if (item != null)
@@ -858,7 +858,7 @@ namespace act.web.api.Services
         {
             var filter = options?.Filter;
             var group = framework.Groups.GetGroupsByID(null, id).Cast<Framework.Groups.Group>().FirstOrDefault();
-            if (group != null && options != null)
+            if (group != null && filter != null)
             {
                 var lookupNodes = ODataBinder.BindLookup(filter.FilterClause.Expression, new ActFrameworkWrapper(framework), mappers[typeof(Contact)]);
                 // Only the first bound node is stored. Further Or/And nodes from the filter are

@@ -657,7 +657,7 @@ namespace act.web.api.Services
 
             if (options == null)
             {
-                return null;
+                return historyCollection;
             }
 
             // The last argument to ApplyTo lists query options to skip. Filter and OrderBy were

@@ -292,10 +292,9 @@ namespace act.web.api.Services
 						column.Scale.Value);
 				}
 
-				// This always passes Lookup, so an update only rewrites the change trigger.
-				// EnterEvent and LeaveEvent are not applied. Parsing column.Type still runs and
+				// The parsed column type selects which triggers are rewritten. Parsing column.Type
 				// throws if it is not a FieldDataTypes name.
-				ApplyTriggers(FieldDataTypes.Lookup,
+				ApplyTriggers((FieldDataTypes)Enum.Parse(typeof(FieldDataTypes), column.Type),
 				              fieldDescriptor,
 				              new NewColumn
 					              {
@@ -1439,8 +1438,8 @@ namespace act.web.api.Services
 				new FrameworkEntity<Framework.PickLists.PickList>(current), isPartial: partial);
 
 			// Items are matched by ID. Current items missing from the request are removed, and
-			// request items with an unknown ID are added as new items. Items present in both keep
-			// their stored value and description.
+			// request items with an unknown ID are added as new items. Items present in both take
+			// the requested value and description.
 			Guid[] currentIds = current.Items.Cast<PickListItem>().Select(c => c.ID).ToArray();
 			Guid[] modifiedIds = modified.Items.Select(c => c.Id).ToArray();
 
@@ -1451,6 +1450,14 @@ namespace act.web.api.Services
 					exists => currentIds.Except(modifiedIds).Any(deleteId => deleteId == exists.ID)))
 			{
 				current.Items.Remove(exists);
+			}
+
+			// Modified Items
+			foreach (PickListItem exists in current.Items.Cast<PickListItem>().Where(c => modifiedIds.Contains(c.ID)).ToList())
+			{
+				DropDownPickListItem item = modified.Items.First(m => m.Id == exists.ID);
+				exists.Value = item.Value;
+				exists.Description = item.Description;
 			}
 
 			// Added Items

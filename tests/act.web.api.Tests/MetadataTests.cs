@@ -130,8 +130,10 @@ namespace act.web.api.Tests
             Assert.Equal((string)items[0]["value"], (string)site.Get("api/metadata/picklists/" + id + "/items/" + item)["value"]);
 
             list["description"] = "changed";
+            list["items"].Single(i => (string)i["value"] == "Red")["value"] = "Green";
             Assert.Equal(HttpStatusCode.OK, site.Client.PutAsync("api/metadata/drop-down/lists/" + id, Json(list)).Result.StatusCode);
             Assert.Equal("changed", (string)site.Get("api/metadata/drop-down/lists/" + id)["description"]);
+            Assert.Equal(new[] { "Blue", "Green" }, site.Get("api/metadata/drop-down/lists/" + id + "/items").Select(i => (string)i["value"]).OrderBy(v => v));
 
             Assert.Equal(HttpStatusCode.NoContent, site.Client.DeleteAsync("api/metadata/drop-down/lists/" + id).Result.StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, site.Client.GetAsync("api/metadata/drop-down/lists/" + id).Result.StatusCode);

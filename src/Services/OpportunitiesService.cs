@@ -181,8 +181,10 @@ namespace act.web.api.Services
             {
                 domainOpportunity.Update();
             }
-            catch
+            catch (Exception ex)
             {
+                this.log.ErrorFormat("Unable to create opportunity.  Exception: {0}", ex.Message);
+                throw;
             }
             // The response is re-read by ID, so it reflects what was stored, including related
             // entities.
@@ -715,7 +717,11 @@ namespace act.web.api.Services
             // the current stage is kept.
             if (opportunity.Stage != null)
             {
-                Guid stageId = opportunity.Stage.ID != Guid.Empty ? framework.StageManager.GetStage(opportunity.Stage.ID).ID : framework.StageManager.GetStages(opportunity.Stage.Name).FirstOrDefault()?.ID ?? Guid.Empty;
+                Guid stageId = opportunity.Stage.ID != Guid.Empty ? framework.StageManager.GetStage(opportunity.Stage.ID)?.ID ?? Guid.Empty : framework.StageManager.GetStages(opportunity.Stage.Name).FirstOrDefault()?.ID ?? Guid.Empty;
+                if (opportunity.Stage.ID != Guid.Empty && stageId == Guid.Empty)
+                {
+                    modelStateErrors.AddModelError($"{nameof(opportunity)}.{nameof(opportunity.Stage)}", $"The {nameof(opportunity.Stage)} was not found.");
+                }
                 foreach (Opportunities.Process process in framework.StageManager.Processes)
                 {
                     Opportunities.Stage stage;

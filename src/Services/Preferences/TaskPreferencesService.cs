@@ -96,7 +96,7 @@ namespace act.web.api.Services.Preferences
 					Name = CalendarColors.SkyBlue,
 					Hex = "#03b3ff",
 					Rgb = "3,179,255",
-					Cmyk = "9,30,0,0",
+					Cmyk = "99,30,0,0",
 					Hsv = "198,99,100",
 					Hsl = "198,100,51"
 				},
@@ -116,7 +116,7 @@ namespace act.web.api.Services.Preferences
 					Rgb = "190,41,81",
 					Cmyk = "0,78,57,25",
 					Hsv = "344,78,75",
-					Hsl = "44,64,45"
+					Hsl = "344,64,45"
 				},
 				new CalendarColorPalette()
 				{
@@ -306,9 +306,10 @@ namespace act.web.api.Services.Preferences
 			var preferences = GetAllPreferences(userId, framework).ToList();
 			// Collects both the "ALTSCHEDPREF/..." default keys and the bare
 			// "SCHEDULING/SCHEDULETYPES/{id}" key that holds the type's name.
-			var task = preferences.Where(x => x.Name.StartsWith(String.Format("{0}{1}", DefaultPreferencesNamePrefix, activityTaskId).ToUpper()))
+			var task = preferences.Where(x => x.Name.StartsWith(String.Format("{0}{1}/", DefaultPreferencesNamePrefix, activityTaskId).ToUpper()))
 				.ToList();
-			var schedType = preferences.Where(x => x.Name.StartsWith(String.Format("{0}{1}", "Scheduling/ScheduleTypes/", activityTaskId).ToUpper()))
+			var schedType = preferences.Where(x => x.Name == String.Format("{0}{1}", "Scheduling/ScheduleTypes/", activityTaskId).ToUpper()
+					|| x.Name.StartsWith(String.Format("{0}{1}/", "Scheduling/ScheduleTypes/", activityTaskId).ToUpper()))
 				.ToList();
 
 			task.AddRange(schedType);

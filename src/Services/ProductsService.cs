@@ -139,7 +139,7 @@ namespace act.web.api.Services
                 }
                 catch
                 {
-                    return apiOpportunitiesAsQueryable;
+                    throw;
                 }
             }
             else
@@ -166,6 +166,11 @@ namespace act.web.api.Services
             {
                 var domainOpportunityProduct = framework.Products.GetOpportunityProduct(productId).FirstOrDefault<Act.Framework.Opportunities.OpportunityProduct>();
                 if (domainOpportunityProduct == null)
+                {
+                    return null;
+                }
+                var memberProducts = opportunity.GetProducts(null);
+                if (!memberProducts.Cast<Act.Framework.Opportunities.OpportunityProduct>().Any(p => p.ID.Equals(domainOpportunityProduct.ID)))
                 {
                     return null;
                 }
@@ -231,6 +236,7 @@ namespace act.web.api.Services
             {
                 domainProduct.Price = product.Price;
             }
+            domainProduct.Update();
 
             return MapProduct(domainProduct, mappers);
         }

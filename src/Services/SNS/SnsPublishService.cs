@@ -62,6 +62,13 @@ namespace act.web.api.Services.SNS
 		{
 			var listTopicRequest = new ListTopicsRequest();
 			var response = this.SNSClient.ListTopics(listTopicRequest);
+			while (!string.IsNullOrEmpty(response.NextToken))
+			{
+				listTopicRequest.NextToken = response.NextToken;
+				var page = this.SNSClient.ListTopics(listTopicRequest);
+				response.Topics.AddRange(page.Topics);
+				response.NextToken = page.NextToken;
+			}
 			return response;
 		}
 

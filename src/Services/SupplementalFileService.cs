@@ -199,12 +199,12 @@ namespace act.web.api.Services
 			}
 		}
 
-		private static bool DeleteAttachment(SupplementalFileManager manager, Attachment attachment)
+		private bool DeleteAttachment(SupplementalFileManager manager, Attachment attachment)
 		{
 			try
 			{
 				// Called through reflection because the method is non-public. Any exception is
-				// swallowed and reported as false, including a TargetInvocationException that
+				// logged and reported as false, including a TargetInvocationException that
 				// wraps one thrown by the callee.
 				var method = typeof(SupplementalFileManager).GetMethod("DeleteAttachment", BindingFlags.NonPublic | BindingFlags.Instance);
 				if(method != null)
@@ -213,9 +213,9 @@ namespace act.web.api.Services
 				}
 				return true;
 			}
-			catch
+			catch(Exception ex)
 			{
-
+				log.Error("Failed to delete supplemental file attachment.", ex);
 			}
 			return false;
 		}

@@ -114,7 +114,11 @@ namespace act.web.api.Services
 				const string softwarePath = "SOFTWARE\\ACT\\ACT7Updater";
 				const string updateKey = "LastAppliedUpdateVersion";
 				const int defVer = 0;
-				var updateValue = Registry.LocalMachine.OpenSubKey(softwarePath)?.GetValue(updateKey);
+				object updateValue;
+				using(var updaterKey = Registry.LocalMachine.OpenSubKey(softwarePath))
+				{
+					updateValue = updaterKey?.GetValue(updateKey);
+				}
 				if(updateValue != null)
 				{
 					var updateParts = updateValue.ToString().Split(new[] { '.' });

@@ -146,7 +146,7 @@ namespace act.web.api.Services
 				// roster with the passed users.
 				atlasTeam.Description = team.Description;
 				atlasTeam.RemoveAllUsers();
-				var roster = GetUsers(team.Roster, framework);
+				var roster = GetUsers(team.Roster ?? new List<UserInfo>(), framework);
 				atlasTeam.AddUsers(roster.ToArray());
 			}
 

@@ -202,9 +202,13 @@ namespace act.web.api.Services
                         IsAdmin = isAdmin
                     });
                 }
-                catch
+                catch (FormatException)
                 {
                     modelState.AddModelError("Preferences", $"Invalid base64: {base64Key}");
+                }
+                catch (Exception ex)
+                {
+                    modelState.AddModelError("Preferences", $"Error reading preference, base64: {base64Key}: {ex.GetBaseException().Message}");
                 }
             }
 

@@ -325,7 +325,12 @@ namespace act.web.api.Services
         }
         public Feature GetPermissions(Guid userId, Guid id, ActFramework framework, IDictionary<Type, Mapper> mappers)
         {
-            var permissions = framework.Users.GetUser(userId).Role.Permissions;
+            var user = framework.Users.GetUser(userId);
+            if (user == null)
+            {
+                return null;
+            }
+            var permissions = user.Role.Permissions;
             while (permissions.MoveNext())
             {
                 var feature = (FrameworkFeature)permissions.Current;

@@ -106,7 +106,7 @@ namespace act.web.api.Controllers
         protected SecureString GetToken()
         {
             // This reads the first Authorization value. A blank value gives a null token.
-            string values = Request.Headers.GetValues("Authorization").FirstOrDefault();
+            string values = Request.GetHeader("Authorization");
             if (!string.IsNullOrWhiteSpace(values))
             {
                 // The token starts after the last space. For "Bearer abc", the last space is at

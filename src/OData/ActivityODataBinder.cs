@@ -262,11 +262,11 @@ namespace act.web.api.OData
                     {
                         // Non-date values on fields that IsFieldDB rejects are not sent to the
                         // database: the field name and value go into unableToFilter for the
-                        // caller, and the clause binds to null. Dictionary.Add throws
-                        // ArgumentException if that field name is already present.
+                        // caller, and the clause binds to null. A second condition on the same
+                        // field replaces the value recorded for the first.
                         if (!IsFieldDB(leftWrapper.Value))
                         {
-                            unableToFilter.Add(leftWrapper.Value.Name, wrapper.Value);
+                            unableToFilter[leftWrapper.Value.Name] = wrapper.Value;
                             return null; //Ignore Clause
                         }
 

@@ -257,7 +257,7 @@ namespace act.web.api.OData
                     {
                         // Builds a LIKE pattern by adding wildcards: contains(Name,'ab') gives
                         // "%ab%", startswith gives "ab%", endswith gives "%ab".
-                        string valueTest = binaryRightNode.Value.ToString();
+                        string valueTest = Convert.ToString(binaryRightNode.Value);
                         if (singleValueFunctionCallNode.Name != "startswith")
                             valueTest = "%" + valueTest;
                         if (singleValueFunctionCallNode.Name != "endswith")

@@ -211,9 +211,9 @@ namespace act.web.api.OData
 		}
 
 		/// <summary>
-		/// Binds both children first and then dispatches on the operator. For And and Or only a
-		/// null right side cancels the combination; a null left side goes into the FilterClause as
-		/// it is. Operators outside the six comparisons, such as arithmetic, yield null.
+		/// Binds both children first and then dispatches on the operator. For And and Or a null
+		/// left or right side cancels the combination. Operators outside the six comparisons, such
+		/// as arithmetic, yield null.
 		/// </summary>
 		private static IFilterCriteria BindBinaryNode<T>(BinaryOperatorNode node, IEdmModel model, IDictionary<System.Type, Mapper> mappers, ActFramework framework)
 		{
@@ -225,7 +225,7 @@ namespace act.web.api.OData
 				case BinaryOperatorKind.And:
 				case BinaryOperatorKind.Or:
 					{
-						if (rightOperator == null) return null;
+						if (leftOperator == null || rightOperator == null) return null;
 
 						return BindCombination(leftOperator, rightOperator, node.OperatorKind);
 					}
@@ -347,14 +347,14 @@ namespace act.web.api.OData
 
 						if (openPropertyAccess != null)
 						{
-							return new PropertyFilterWrapper { Value = GetProperty<T>(openPropertyAccess, mappers).Property.Descriptor };
+							return new PropertyFilterWrapper { Value = GetProperty<T>(openPropertyAccess, mappers, framework).Property.Descriptor };
 						}
 
 						SingleValuePropertyAccessNode propertyAccess = convertNode as SingleValuePropertyAccessNode;
 
 						if (propertyAccess != null)
 						{
-							return new PropertyFilterWrapper { Value = GetProperty<T>(propertyAccess, mappers).Property.Descriptor };
+							return new PropertyFilterWrapper { Value = GetProperty<T>(propertyAccess, mappers, framework).Property.Descriptor };
 						}
 
 						SingleValueFunctionCallNode function = convertNode as SingleValueFunctionCallNode;
@@ -600,6 +600,7 @@ namespace act.web.api.OData
 			ActPropertyDescriptor propertyDescriptor = null;
 			while (clause != null)
 			{
+				propertyDescriptor = null;
 				if (clause.Expression is SingleValuePropertyAccessNode)
 				{
 					propertyDescriptor = GetProperty<T>((SingleValuePropertyAccessNode)clause.Expression, mappers, framework);

@@ -742,14 +742,11 @@ namespace act.web.api.Controllers
             if (result == null || string.IsNullOrEmpty(result.ID)) 
                 return NotFound();
 
-            // The 201 response names the get:Tasks route and supplies controller, action and
-            // taskId values. PostTasks supplies only taskId to the same route name.
+            // The 201 response names the get:Task route with the new taskId, as PostTasks does.
             return CreatedContent(
-                "get:Tasks",
+                "get:Task",
                 new
                 {
-                    controller = "tasks",
-                    action = "Get",
                     taskId = result.ID
                 },
                 result);
@@ -786,7 +783,7 @@ namespace act.web.api.Controllers
                 return NotFound();
 
             return CreatedContent(
-                "get:Tasks", 
+                "get:Task", 
                 new
                 {
                     taskId = result.ID

@@ -32,7 +32,9 @@ namespace act.web.api.Tests
                 body.Merge(JObject.FromObject(extra));
             var response = site.Send("POST", uri, body);
             Assert.Equal(HttpStatusCode.Created, response.StatusCode);
-            return (JObject)Read(response);
+            var task = (JObject)Read(response);
+            Assert.Equal("/api/tasks/" + (string)task["id"], response.Headers.Location.AbsolutePath);
+            return task;
         }
 
         static string[] Ids(JToken list) => list.Select(t => (string)t["id"]).ToArray();

@@ -907,7 +907,7 @@ namespace act.web.api.Controllers
         public IHttpActionResult PutAssociatedOpportunitiesToContact(System.Guid contactId, [FromBody] OpportunityListRequest opportunityList)
         {
             // A present but empty Opportunities array gets BadRequest.
-            if (contactId == System.Guid.Empty || opportunityList == null || (opportunityList.Opportunities?.Length == 0))
+            if (contactId == System.Guid.Empty || opportunityList == null || opportunityList.Opportunities == null || opportunityList.Opportunities.Length == 0)
             {
                 return this.BadRequest();
             }
@@ -951,7 +951,7 @@ namespace act.web.api.Controllers
         [Route("api/contacts/{contactId}/associated-opportunities", Name = "delete:AssociatedOpportunitiesFromContact")]
         public IHttpActionResult DeleteAssociatedOpportunitiesFromContact(System.Guid contactId, [FromBody] OpportunityListRequest opportunityList)
         {
-            if (contactId == System.Guid.Empty || opportunityList == null || (opportunityList.Opportunities?.Length == 0))
+            if (contactId == System.Guid.Empty || opportunityList == null || opportunityList.Opportunities == null || opportunityList.Opportunities.Length == 0)
             {
                 return this.BadRequest();
             }

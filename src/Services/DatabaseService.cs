@@ -51,8 +51,11 @@ namespace act.web.api.Services
                 if (string.IsNullOrEmpty(adminFile))
                 {
                     var root = Registry.LocalMachine;
-                    var rootKey = root.OpenSubKey(@"Software\Act\Install");
-                    var setting = rootKey?.GetValue("InstallPath");
+                    object setting;
+                    using (var rootKey = root.OpenSubKey(@"Software\Act\Install"))
+                    {
+                        setting = rootKey?.GetValue("InstallPath");
+                    }
                     if (setting != null)
                     {
                         var path = Path.Combine(setting.ToString(), @"PadFiles\Admin.xml");

@@ -24,7 +24,7 @@ using System.Web.Http.Results;
 using System.Web.Http;
 using Act.Server.Contracts;
 using Framework = Act.Framework;
-using FragntFramework = Act.Framework.ActFramework;
+using ActFramework = Act.Framework.ActFramework;
 using System.ComponentModel;
 using log4net;
 using Microsoft.OData.Edm;
@@ -50,19 +50,19 @@ namespace act.web.api.Services
             log = logger;
         }
 
-        public IEnumerable<Contact> AddContacts(Guid id, Guid[] contacts, FragntFramework framework, IDictionary<Type, Mapper> mappers)
+        public IEnumerable<Contact> AddContacts(Guid id, Guid[] contacts, ActFramework framework, IDictionary<Type, Mapper> mappers)
         {
             return UpdateRelationType(id, GroupRelationType.Contacts, contacts, null, framework, mappers) as IEnumerable<Contact>;
         }
 
         private IOpportunitiesService OpportunityService { get; set; }
 
-        public IEnumerable<Opportunity> AddOpportunities(Guid id, Guid[] opportunities, FragntFramework framework, IDictionary<Type, Mapper> mappers)
+        public IEnumerable<Opportunity> AddOpportunities(Guid id, Guid[] opportunities, ActFramework framework, IDictionary<Type, Mapper> mappers)
         {
             return UpdateRelationType(id, GroupRelationType.Opportunities, opportunities, null, framework, mappers) as IEnumerable<Opportunity>;
         }
 
-        public Group Create(Group group, FragntFramework framework, IDictionary<Type, Mapper> mappers)
+        public Group Create(Group group, ActFramework framework, IDictionary<Type, Mapper> mappers)
         {
             // A group whose Id already exists is not overwritten. Null signals the conflict to the
             // caller.
@@ -93,7 +93,7 @@ namespace act.web.api.Services
             }
         }
 
-        public bool DeleteContact(Guid id, Guid contactId, FragntFramework framework)
+        public bool DeleteContact(Guid id, Guid contactId, ActFramework framework)
         {
             var group = (framework.Groups.GetGroupsByID(null, id).Cast<Framework.Groups.Group>().FirstOrDefault());
             if (group == null)
@@ -130,7 +130,7 @@ namespace act.web.api.Services
             return true;
         }
 
-        public bool DeleteGroup(Guid id, FragntFramework framework)
+        public bool DeleteGroup(Guid id, ActFramework framework)
         {
             var group = (framework.Groups.GetGroupsByID(null, id).Cast<Framework.Groups.Group>().FirstOrDefault());
             if (group != null)
@@ -143,19 +143,19 @@ namespace act.web.api.Services
             return false;
         }
 
-        public bool DeleteContacts(Guid id, Guid[] contacts, FragntFramework framework, IDictionary<Type, Mapper> mappers)
+        public bool DeleteContacts(Guid id, Guid[] contacts, ActFramework framework, IDictionary<Type, Mapper> mappers)
         {
             var updateRelation = UpdateRelationType(id, GroupRelationType.Contacts, null, contacts, framework, mappers) as bool?;
             return updateRelation ?? false;
         }
 
-        public bool DeleteOpportunities(Guid id, Guid[] opportunities, FragntFramework framework, IDictionary<Type, Mapper> mappers)
+        public bool DeleteOpportunities(Guid id, Guid[] opportunities, ActFramework framework, IDictionary<Type, Mapper> mappers)
         {
             var updateRelation = UpdateRelationType(id, GroupRelationType.Opportunities, null, opportunities, framework, mappers) as bool?;
             return updateRelation ?? false;
         }
 
-        public Group Get(Guid id, FragntFramework framework, IDictionary<Type, Mapper> mappers)
+        public Group Get(Guid id, ActFramework framework, IDictionary<Type, Mapper> mappers)
         {
             var group = framework.Groups.GetGroupsByID(null, id).Cast<Framework.Groups.Group>().FirstOrDefault();
             if (group == null)
@@ -192,7 +192,7 @@ namespace act.web.api.Services
             return model;
         }
 
-        public IQueryable GetAll(FragntFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Group> options, Pagination pagination)
+        public IQueryable GetAll(ActFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Group> options, Pagination pagination)
         {
             var filter = options?.Filter;
             var orders = ODataBinder.BindOrderBy<Group>(options?.OrderBy, mappers, framework);
@@ -225,7 +225,7 @@ namespace act.web.api.Services
             return options == null ? (IQueryable)page : options.ApplyTo(page, AllowedQueryOptions.Filter | AllowedQueryOptions.Skip | AllowedQueryOptions.Top | AllowedQueryOptions.OrderBy);
         }
 
-        public IQueryable GetByContact(Guid id, FragntFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Group> options, Pagination pagination)
+        public IQueryable GetByContact(Guid id, ActFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Group> options, Pagination pagination)
         {
             var orders = ODataBinder.BindOrderBy<Group>(options?.OrderBy, mappers, framework);
             var contact = (framework.Contacts.GetContactsByID(null, id).Cast<Framework.Contacts.Contact>().FirstOrDefault());
@@ -247,7 +247,7 @@ namespace act.web.api.Services
             return options == null ? (IQueryable)page : options.ApplyTo(page, AllowedQueryOptions.Filter | AllowedQueryOptions.Skip | AllowedQueryOptions.Top | AllowedQueryOptions.OrderBy);
         }
 
-        public IQueryable GetByGroup(Guid id, FragntFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Group> options, Pagination pagination)
+        public IQueryable GetByGroup(Guid id, ActFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Group> options, Pagination pagination)
         {
             var orders = ODataBinder.BindOrderBy<Group>(options?.OrderBy, mappers, framework);
             var group = (framework.Groups.GetGroupsByID(null, id).Cast<Framework.Groups.Group>().FirstOrDefault());
@@ -267,7 +267,7 @@ namespace act.web.api.Services
             return options == null ? (IQueryable)page : options.ApplyTo(page, AllowedQueryOptions.Filter | AllowedQueryOptions.Skip | AllowedQueryOptions.Top | AllowedQueryOptions.OrderBy);
         }
 
-        public IQueryable GetByOpportunity(Guid id, FragntFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Group> options, Pagination pagination)
+        public IQueryable GetByOpportunity(Guid id, ActFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Group> options, Pagination pagination)
         {
             var orders = ODataBinder.BindOrderBy<Group>(options?.OrderBy, mappers, framework);
             var opportunity = (framework.Opportunities.GetOpportunities(new[] { id }, null).Cast<Framework.Opportunities.Opportunity>().FirstOrDefault());
@@ -290,7 +290,7 @@ namespace act.web.api.Services
             }
         }
 
-        public IQueryable GetDynamicListCriteria(Guid id, FragntFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Criteria> options)
+        public IQueryable GetDynamicListCriteria(Guid id, ActFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Criteria> options)
         {
             var group = framework.Groups.GetGroupsByID(null, id).Cast<Framework.Groups.Group>().FirstOrDefault();
             if (group == null)
@@ -311,7 +311,7 @@ namespace act.web.api.Services
             return options.ApplyTo(criteria.AsQueryable());
         }
 
-        private List<DynamicListMetadataFields> GetDynamicListCriteriaCampaignResultMetadata(FragntFramework framework)
+        private List<DynamicListMetadataFields> GetDynamicListCriteriaCampaignResultMetadata(ActFramework framework)
         {
             var metaData = framework.Lookups.GetEntityByName("CAMPAIGN_RESULTS");
             return framework.Lookups.GetColumnsByEntity(metaData)
@@ -329,7 +329,7 @@ namespace act.web.api.Services
                                     .ToList();
         }
 
-        private List<DynamicListMetadataFields> GetDynamicListCriteriaContactMetadata(FragntFramework framework)
+        private List<DynamicListMetadataFields> GetDynamicListCriteriaContactMetadata(ActFramework framework)
         {
             return framework.Lookups.GetContactSchema()
                                     .Select(
@@ -346,7 +346,7 @@ namespace act.web.api.Services
                                     .ToList();
         }
 
-        public IQueryable GetDynamicListCriteriaContactPreview(List<Criteria> criteriaList, FragntFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Contact> options, Pagination pagination)
+        public IQueryable GetDynamicListCriteriaContactPreview(List<Criteria> criteriaList, ActFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Contact> options, Pagination pagination)
         {
             // MapDynamicCriteria always returns an array, and it throws on a bad table, column or
             // value before any lookup runs.
@@ -403,7 +403,7 @@ namespace act.web.api.Services
             return (new List<Contact>()).AsQueryable();
         }
 
-        public IQueryable GetDynamicListCriteriaCompanyPreview(List<Criteria> criteriaList, FragntFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Company> options, Pagination pagination)
+        public IQueryable GetDynamicListCriteriaCompanyPreview(List<Criteria> criteriaList, ActFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Company> options, Pagination pagination)
         {
             var search = MapDynamicCriteria(criteriaList, framework);
             if (search != null)
@@ -453,7 +453,7 @@ namespace act.web.api.Services
             return (new List<Company>()).AsQueryable();
         }
 
-        public IQueryable GetDynamicListCriteriaGroupPreview(List<Criteria> criteriaList, FragntFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Group> options, Pagination pagination)
+        public IQueryable GetDynamicListCriteriaGroupPreview(List<Criteria> criteriaList, ActFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Group> options, Pagination pagination)
         {
             var search = MapDynamicCriteria(criteriaList, framework);
             if (search != null)
@@ -504,7 +504,7 @@ namespace act.web.api.Services
             return (new List<Group>()).AsQueryable();
         }
 
-        public IQueryable GetDynamicListCriteriaOpportunityPreview(List<Criteria> criteriaList, FragntFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Opportunity> options, Pagination pagination)
+        public IQueryable GetDynamicListCriteriaOpportunityPreview(List<Criteria> criteriaList, ActFramework framework, IDictionary<Type, Mapper> mappers, ODataQueryOptions<Opportunity> options, Pagination pagination)
         {
             var search = MapDynamicCriteria(criteriaList, framework);
             if (search != null)
@@ -559,7 +559,7 @@ namespace act.web.api.Services
             return (new List<Opportunity>()).AsQueryable();
         }
 
-        public IQueryable GetDynamicListCriteriaMetaData(FragntFramework framework, ODataQueryOptions<DynamicListMetadata> options)
+        public IQueryable GetDynamicListCriteriaMetaData(ActFramework framework, ODataQueryOptions<DynamicListMetadata> options)
         {
             // The Type values name the lookup entities, and Name is the display label. Each field
             // list is sorted by display name.
@@ -599,7 +599,7 @@ namespace act.web.api.Services
             return options.ApplyTo(metadata.AsQueryable());
         }
 
-        public IQueryable GetDynamicListCriteriaOperators(FragntFramework framework, ODataQueryOptions<Operator> options)
+        public IQueryable GetDynamicListCriteriaOperators(ActFramework framework, ODataQueryOptions<Operator> options)
         {
             // There is one entry per supported data type, each with the operators the framework
             // allows for it.
@@ -660,7 +660,7 @@ namespace act.web.api.Services
             return options.ApplyTo(operators.AsQueryable());
         }
 
-        private List<DynamicListMetadataFields> GetDynamicListCriteriaOpportunityMetadata(FragntFramework framework)
+        private List<DynamicListMetadataFields> GetDynamicListCriteriaOpportunityMetadata(ActFramework framework)
         {
             var descriptors = framework.Lookups.GetOpportunitiesSchema();
             return descriptors.Select(
@@ -678,7 +678,7 @@ namespace act.web.api.Services
                               .ToList();
         }
 
-        private List<DynamicListMetadataFields> GetDynamicListCriteriaOpportunityProductMetadata(FragntFramework framework)
+        private List<DynamicListMetadataFields> GetDynamicListCriteriaOpportunityProductMetadata(ActFramework framework)
         {
             return framework.Lookups.GetProductsSchema()
                                     .Select(
@@ -695,7 +695,7 @@ namespace act.web.api.Services
                                     .ToList();
         }
 
-        public AccessLevel GetGroupAccessLevel(Guid groupId, FragntFramework framework)
+        public AccessLevel GetGroupAccessLevel(Guid groupId, ActFramework framework)
         {
             var group = framework.Groups.GetGroupsByID(null, groupId).FirstOrDefault() as Framework.Groups.Group;
 
@@ -756,7 +756,7 @@ namespace act.web.api.Services
             return groupLookup;
         }
 
-        private void MapComplexProperties(ref Framework.Groups.Group domainGroup, Group group, bool partial, FragntFramework framework)
+        private void MapComplexProperties(ref Framework.Groups.Group domainGroup, Group group, bool partial, ActFramework framework)
         {
             // The record manager is set only when the user lookup returns someone. An unknown ID
             // leaves the current manager in place.
@@ -777,7 +777,7 @@ namespace act.web.api.Services
             }
         }
 
-        public Contact PutContact(Guid id, Guid contactId, FragntFramework framework, IDictionary<Type, Mapper> mappers)
+        public Contact PutContact(Guid id, Guid contactId, ActFramework framework, IDictionary<Type, Mapper> mappers)
         {
             var group = (framework.Groups.GetGroupsByID(null, id).Cast<Framework.Groups.Group>().FirstOrDefault());
             if (group == null)
@@ -814,7 +814,7 @@ namespace act.web.api.Services
             return mapper.MapFromWithoutCustomFields<Contact, BaseFrameworkMutableEntity<Framework.Contacts.Contact>, Framework.Contacts.Contact>(new FrameworkMutableEntity<Framework.Contacts.Contact>(contact), null);
         }
 
-        public AccessLevel SetAccessors(Guid groupId, AccessLevel accessLevel, FragntFramework framework)
+        public AccessLevel SetAccessors(Guid groupId, AccessLevel accessLevel, ActFramework framework)
         {
             var group = framework.Groups.GetGroupsByID(null, groupId).FirstOrDefault() as Framework.Groups.Group;
 
@@ -854,7 +854,7 @@ namespace act.web.api.Services
             return GetGroupAccessLevel(groupId, framework);
         }
 
-        public bool SetGroupCriteria(Guid id, FragntFramework framework, IDictionary<Type, Mapper> mappers, Microsoft.AspNet.OData.Query.ODataQueryOptions<Contact> options)
+        public bool SetGroupCriteria(Guid id, ActFramework framework, IDictionary<Type, Mapper> mappers, Microsoft.AspNet.OData.Query.ODataQueryOptions<Contact> options)
         {
             var filter = options?.Filter;
             var group = framework.Groups.GetGroupsByID(null, id).Cast<Framework.Groups.Group>().FirstOrDefault();
@@ -871,7 +871,7 @@ namespace act.web.api.Services
             return false;
         }
 
-        private static void SetParentGroup(Framework.Groups.Group domainGroup, Guid parentId, FragntFramework framework)
+        private static void SetParentGroup(Framework.Groups.Group domainGroup, Guid parentId, ActFramework framework)
         {
             if (parentId != Guid.Empty)
             {
@@ -895,7 +895,7 @@ namespace act.web.api.Services
             }
         }
 
-        public Group Update(Group group, FragntFramework framework, IDictionary<Type, Mapper> mappers, bool partial = false)
+        public Group Update(Group group, ActFramework framework, IDictionary<Type, Mapper> mappers, bool partial = false)
         {
             var domainGroup = framework.Groups.GetGroupsByID(null, group.Id).Cast<Framework.Groups.Group>().FirstOrDefault();
             if (domainGroup == null)
@@ -920,7 +920,7 @@ namespace act.web.api.Services
             return group;
         }
 
-        public bool UpdateDynamicListCriteria(Guid id, List<Criteria> criteriaList, FragntFramework framework)
+        public bool UpdateDynamicListCriteria(Guid id, List<Criteria> criteriaList, ActFramework framework)
         {
             var group = framework.Groups.GetGroupsByID(null, id).Cast<Framework.Groups.Group>().FirstOrDefault();
 
@@ -943,7 +943,7 @@ namespace act.web.api.Services
         /// or its numeric value, or Enum.Parse throws and the whole request fails. On Text and
         /// Integer columns only a value that names a member is converted.
         /// </summary>
-        private static Framework.Lookups.Criteria[] MapDynamicCriteria(IEnumerable<Criteria> criteriaList, FragntFramework framework)
+        private static Framework.Lookups.Criteria[] MapDynamicCriteria(IEnumerable<Criteria> criteriaList, ActFramework framework)
         {
             var mappedCriteria = new List<Framework.Lookups.Criteria>();
 
@@ -995,7 +995,7 @@ namespace act.web.api.Services
         /// branches call Any() or Length on the lists, so they rely on the NoNullsAllowed calls in
         /// UpdateRelationType.
         /// </summary>
-        private object UpdateRelation(Framework.Groups.Group group, GroupRelationType type, Guid[] added, Guid[] removed, FragntFramework framework, IDictionary<Type, Mapper> mappers)
+        private object UpdateRelation(Framework.Groups.Group group, GroupRelationType type, Guid[] added, Guid[] removed, ActFramework framework, IDictionary<Type, Mapper> mappers)
         {
             switch (type)
             {
@@ -1066,7 +1066,7 @@ namespace act.web.api.Services
         /// then return null, and Delete callers return false through their null-coalescing. No
         /// group lookup result is ever saved in that case.
         /// </summary>
-        private object UpdateRelationType(Guid id, GroupRelationType type, Guid[] added, Guid[] removed, FragntFramework framework, IDictionary<Type, Mapper> mappers)
+        private object UpdateRelationType(Guid id, GroupRelationType type, Guid[] added, Guid[] removed, ActFramework framework, IDictionary<Type, Mapper> mappers)
         {
             object result = null;
 

@@ -1313,7 +1313,7 @@ namespace act.web.api.Controllers
                 Claims = claims,
                 Object = eventObj,
                 OldObject = eventOldObj
-            }, GetSourceHeader(), string.Format("{0}_{1}", (object)claims.AccountId, (object)claims.Database));
+            }, GetSourceHeader(), string.Format("{0}_{1}", claims.AccountId, claims.Database));
         }
 
         /// <summary>
@@ -1347,7 +1347,7 @@ namespace act.web.api.Controllers
                 Event = eventName,
                 Claims = (string.IsNullOrEmpty(forUserId) || !(forUserId != claims.ID.ToString())) ? claims : new act.web.api.Security.Claims(Guid.Parse(forUserId), string.Empty, string.Empty, claims.Database, string.Empty, string.Empty, DateTime.MinValue, string.Empty, claims.AccountId, false),
                 Object = eventObj
-            }, GetSourceHeader(), string.Format("{0}_{1}", (object)claims.AccountId, (object)claims.Database));
+            }, GetSourceHeader(), string.Format("{0}_{1}", claims.AccountId, claims.Database));
         }
 
         #endregion

@@ -484,7 +484,7 @@ namespace act.web.api.Controllers
                     // enum's own casing matches the replacement and stays as it is.
                     if (queryValue.ToLower().Contains(compareStatus))
                     {
-                        queryKeyValues["$filter"] = queryValue.Replace(compareStatus, replaceStatus);
+                        queryKeyValues["$filter"] = queryValue = queryValue.Replace(compareStatus, replaceStatus);
                     }
 
                     // Replace numeric status values with status names
@@ -492,7 +492,7 @@ namespace act.web.api.Controllers
                     compareStatus = string.Format("status eq {0}", statusValue);
                     if (queryValue.ToLower().Contains(compareStatus))
                     {
-                        queryKeyValues["$filter"] = queryValue.Replace(compareStatus, replaceStatus);
+                        queryKeyValues["$filter"] = queryValue = queryValue.Replace(compareStatus, replaceStatus);
                     }
                 }
             }
@@ -543,8 +543,14 @@ namespace act.web.api.Controllers
                 return this.BadRequest();
             }
 
-            // Every entry must be a GUID. Guid.Parse throws FormatException for any other text,
-            // such as "abc", before the service is called.
+            // Every entry must be a GUID. Any other text, such as "abc", gets BadRequest before
+            // the service is called.
+            System.Guid parsedId;
+            if (ids.Any(id => !System.Guid.TryParse(id, out parsedId)))
+            {
+                return this.BadRequest();
+            }
+
             var idsGuid = ids.Select(System.Guid.Parse).ToArray();
 
             var pagination = new Pagination();
@@ -901,7 +907,7 @@ namespace act.web.api.Controllers
         public IHttpActionResult PutAssociatedOpportunitiesToContact(System.Guid contactId, [FromBody] OpportunityListRequest opportunityList)
         {
             // A present but empty Opportunities array gets BadRequest.
-            if (contactId == System.Guid.Empty || opportunityList == null || (opportunityList.Opportunities?.Length == 0))
+            if (contactId == System.Guid.Empty || opportunityList == null || opportunityList.Opportunities == null || opportunityList.Opportunities.Length == 0)
             {
                 return this.BadRequest();
             }
@@ -945,7 +951,7 @@ namespace act.web.api.Controllers
         [Route("api/contacts/{contactId}/associated-opportunities", Name = "delete:AssociatedOpportunitiesFromContact")]
         public IHttpActionResult DeleteAssociatedOpportunitiesFromContact(System.Guid contactId, [FromBody] OpportunityListRequest opportunityList)
         {
-            if (contactId == System.Guid.Empty || opportunityList == null || (opportunityList.Opportunities?.Length == 0))
+            if (contactId == System.Guid.Empty || opportunityList == null || opportunityList.Opportunities == null || opportunityList.Opportunities.Length == 0)
             {
                 return this.BadRequest();
             }

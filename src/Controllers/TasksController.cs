@@ -742,14 +742,11 @@ namespace act.web.api.Controllers
             if (result == null || string.IsNullOrEmpty(result.ID)) 
                 return NotFound();
 
-            // The 201 response names the get:Tasks route and supplies controller, action and
-            // taskId values. PostTasks supplies only taskId to the same route name.
+            // The 201 response names the get:Task route with the new taskId, as PostTasks does.
             return CreatedContent(
-                "get:Tasks",
+                "get:Task",
                 new
                 {
-                    controller = "tasks",
-                    action = "Get",
                     taskId = result.ID
                 },
                 result);
@@ -786,7 +783,7 @@ namespace act.web.api.Controllers
                 return NotFound();
 
             return CreatedContent(
-                "get:Tasks", 
+                "get:Task", 
                 new
                 {
                     taskId = result.ID
@@ -1316,7 +1313,7 @@ namespace act.web.api.Controllers
                 Claims = claims,
                 Object = eventObj,
                 OldObject = eventOldObj
-            }, GetSourceHeader(), string.Format("{0}_{1}", (object)claims.AccountId, (object)claims.Database));
+            }, GetSourceHeader(), string.Format("{0}_{1}", claims.AccountId, claims.Database));
         }
 
         /// <summary>
@@ -1350,7 +1347,7 @@ namespace act.web.api.Controllers
                 Event = eventName,
                 Claims = (string.IsNullOrEmpty(forUserId) || !(forUserId != claims.ID.ToString())) ? claims : new act.web.api.Security.Claims(Guid.Parse(forUserId), string.Empty, string.Empty, claims.Database, string.Empty, string.Empty, DateTime.MinValue, string.Empty, claims.AccountId, false),
                 Object = eventObj
-            }, GetSourceHeader(), string.Format("{0}_{1}", (object)claims.AccountId, (object)claims.Database));
+            }, GetSourceHeader(), string.Format("{0}_{1}", claims.AccountId, claims.Database));
         }
 
         #endregion

@@ -145,9 +145,10 @@ namespace act.web.api.OData
         }
 
         /// <summary>
-        /// Joins two bound subtrees under And or Or. Under And, a side that bound to null is discarded
-        /// and the other is returned as is, so A and B with B unbindable becomes just A; under Or, a
-        /// null side makes the result null. If both are null the result is null. Comparison criteria whose IsDB() reports false are rewritten through
+        /// Joins two bound subtrees under And or Or. Under And, a side that bound to null is
+        /// discarded and the other is returned as is, so A and B with B unbindable becomes just A;
+        /// under Or, a null side makes the result null. If both are null the result is null.
+        /// Comparison criteria whose IsDB() reports false are rewritten through
         /// MapActivityPropertyToDb before being placed in the clause.
         /// </summary>
         private static IActivityFilterCriteria BindCombination(IActivityFilterCriteria left, IActivityFilterCriteria right, BinaryOperatorKind operation)

@@ -562,9 +562,8 @@ namespace act.web.api.Services
             catch (Exception e)
             {
                 EventLogs(userId, "DatabaseLock", string.Format("{0} : {1}", reason.ToString(), e.Message), ApiEventLogEntryType.MAINTENANCE_DATABASE_LOCK, ApiEventLogDetailStatus.CompletedWithErrors, framework);
-                // Runs from the timer callback, so the failure is written to the audit log before
-                // it is rethrown.
-                throw;
+                // Runs from the timer callback, where nothing would catch a rethrow, so the
+                // failure is only written to the audit log.
             }
         }
 

@@ -641,6 +641,11 @@ namespace act.web.api.OData
         /// </summary>
         private static void BindBinaryNodeLookup(BinaryOperatorNode node, BinaryOperatorKind? parentKind, IActFrameworkWrapper framework, IFieldSource mapper, bool isRightMostLeaf, ref int listIndex, ref List<LookupNode> result)
         {
+            // A bare constant or property, such as $filter=true, comes here as null and makes no
+            // criterion, so it is refused as the callers refuse a filter that binds to nothing.
+            if (node == null)
+                throw new ArgumentException("Unable to process filter");
+
             // A group's operator is set only once, by its first node. Later nodes in the same
             // group keep it unless a transition rewrites it.
             if (result[listIndex].OperatorKind == null)

@@ -738,6 +738,11 @@ namespace act.web.api.OData
 		/// </summary>
 		private static void BindBinaryNodeLookup(BinaryOperatorNode node, BinaryOperatorKind? parentKind, IActFrameworkWrapper framework, IFieldSource mapper, bool isRightMostLeaf, ref int listIndex, ref List<LookupNode> result)
 		{
+			// A bare constant or property, such as $filter=true, comes here as null and makes no
+			// criterion, so it is refused as the callers refuse a filter that binds to nothing.
+			if (node == null)
+				throw new ArgumentException("Unable to process filter");
+
 			// A group's operator kind is set only once, by the first binary node that reaches it:
 			// the parent's operator if one is given, otherwise this node's own.
 			if (result[listIndex].OperatorKind == null)

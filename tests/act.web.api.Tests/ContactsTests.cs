@@ -42,6 +42,7 @@ namespace act.web.api.Tests
             var list = site.Client.GetAsync("api/contacts?$filter=lastName eq '" + last + "'&$orderby=firstName desc").Result;
             Assert.Equal(HttpStatusCode.OK, list.StatusCode);
             Assert.Equal(new[] { "Bert", "Anna" }, Read(list).Select(c => (string)c["firstName"]));
+            Assert.Contains("Unable to process filter", site.Client.GetAsync("api/contacts?$filter=true").Result.Content.ReadAsStringAsync().Result);
             var host = new OwinContext();
             var pageRequest = new HttpRequestMessage(HttpMethod.Get, "api/contacts?$filter=lastName eq '" + last + "'&$orderby=firstName&$top=1&$skip=1");
             pageRequest.SetOwinContext(host);

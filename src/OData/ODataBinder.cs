@@ -379,13 +379,13 @@ namespace act.web.api.OData
 						}
 
 						// An 'in' whose left side is a plain property becomes an InFilterCriteria
-						// over the raw constant values. The left side is cast to a declared
+						// over the raw constant values. The left side is a declared or an open
 						// property access.
 						if (convertNode is InNode inNode)
 						{
 							SingleValueNode left = inNode.Left;
 							CollectionConstantNode right = inNode.Right as CollectionConstantNode;
-							ICustomFieldInfo leftField = GetProperty<T>((SingleValuePropertyAccessNode)left, mappers, framework).Property;
+							ICustomFieldInfo leftField = (left is SingleValueOpenPropertyAccessNode openLeft ? GetProperty<T>(openLeft, mappers, framework) : GetProperty<T>((SingleValuePropertyAccessNode)left, mappers, framework)).Property;
 
 							// The value array is null when the right side is not a constant
 							// collection.
@@ -428,7 +428,7 @@ namespace act.web.api.OData
 
 						var left = inNode.Left;
 						var right = inNode.Right as CollectionConstantNode;
-						var leftField = GetProperty<T>((SingleValuePropertyAccessNode)left, mappers, framework).Property;
+						var leftField = (left is SingleValueOpenPropertyAccessNode openLeft ? GetProperty<T>(openLeft, mappers, framework) : GetProperty<T>((SingleValuePropertyAccessNode)left, mappers, framework)).Property;
 						var leftColumn = right?.Collection.Select(x => x.Value).ToArray();
 						return new InFilterCriteria(leftField.Descriptor, leftColumn);
 					}

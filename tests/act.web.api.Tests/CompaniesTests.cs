@@ -64,7 +64,7 @@ namespace act.web.api.Tests
         [Fact]
         public void ContactsAndCompaniesAreLinkedAndUnlinkedFromEitherSide()
         {
-            var company = New("api/companies", new { name = Unique("Linked ") });
+            var company = New("api/companies", new { name = Unique("Linked "), address = new { city = "Leeds" } });
             var one = New("api/contacts", new { firstName = "One", lastName = Unique("L") });
             var two = New("api/contacts", new { firstName = "Two", lastName = Unique("L") });
 
@@ -74,6 +74,8 @@ namespace act.web.api.Tests
             var contacts = site.Get("api/companies/" + company + "/associated-contacts").Select(c => (string)c["id"]).ToList();
             Assert.Equal(new[] { one, two }.OrderBy(i => i), contacts.OrderBy(i => i));
             Assert.Equal(new[] { company }, site.Get("api/contacts/" + one + "/associated-companies").Select(c => (string)c["id"]));
+            Assert.Equal(new[] { company }, site.Get("api/contacts/" + one + "/associated-companies?$filter=City in ('Leeds', 'York')").Select(c => (string)c["id"]));
+            Assert.Empty(site.Get("api/contacts/" + one + "/associated-companies?$filter=City in ('York')"));
             Assert.Equal(new[] { company }, site.Get("api/contacts/" + two + "/companies").Select(c => (string)c["id"]));
             Assert.Equal(2, site.Get("api/companies/" + company + "/contacts").Count());
 

@@ -69,9 +69,9 @@ namespace act.web.api.Services
                 if (member.Value is System.Collections.ICollection && parents.ContainsKey(member.Key))
                     parents[member.Key] = MapDynamicParentIdToGuidArray(parents[member.Key].Item1, member.Value);
 
-                // Matches the raw display name here, while Update matches the patched display
-                // name, so a body key that works for one call may not match in the other.
-                var descriptor = entityManager.Descriptors.FirstOrDefault(c => c.DisplayName.Equals(member.Key, StringComparison.CurrentCultureIgnoreCase));
+                // Matches the raw display name or the patched display name, the name that reads
+                // and Update use.
+                var descriptor = entityManager.Descriptors.FirstOrDefault(c => c.DisplayName.Equals(member.Key, StringComparison.CurrentCultureIgnoreCase) || FieldDescriptorPatch.PatchDisplayName(c.DisplayName).Equals(member.Key, StringComparison.CurrentCultureIgnoreCase));
                 if (descriptor == null) continue;
 
                 if (descriptor.PropertyType == typeof(DateTime))

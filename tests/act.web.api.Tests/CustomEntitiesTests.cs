@@ -40,6 +40,8 @@ namespace act.web.api.Tests
             var put = site.Client.PutAsync("api/custom/entities/Invoice/" + id, Json(new JObject { ["id"] = id, ["Invoice_Number"] = number + "b", ["contacts"] = Ids(contact) })).Result;
             Assert.Equal(HttpStatusCode.OK, put.StatusCode);
             Assert.Equal(number + "b", (string)JObject.Parse(site.Client.GetStringAsync("api/custom/entities/Invoice/" + id).Result)["invoice_Number"]);
+            var byReadName = JObject.Parse(Post("Invoice", new JObject { ["invoice_Number"] = number + "c", ["contacts"] = Ids(contact) }).Content.ReadAsStringAsync().Result);
+            Assert.Equal(number + "c", (string)byReadName["invoice_Number"]);
 
             Assert.Equal(HttpStatusCode.NoContent, site.Client.DeleteAsync("api/custom/entities/Invoice/" + id).Result.StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, site.Client.GetAsync("api/custom/entities/Invoice/" + id).Result.StatusCode);

@@ -302,6 +302,10 @@ namespace act.web.api.Services
             // Built-in types skip mapping, the name check and the framework update entirely.
             if (domainCustomActivityType.IsCustom)
             {
+                // A full update needs the HistoryTypes list, as a create does. It is refused here,
+                // before anything is mapped or saved.
+                if (!partial && taskType.HistoryTypes == null)
+                    throw new ArgumentNullException(nameof(taskType.HistoryTypes));
                 List<BareCustomHistoryType> historyTypes = this.GetBareCustomHistoryTypesForCustomActivityType(framework, domainCustomActivityType);
                 mappers[typeof(TaskType)].MapToWithoutCustomFields<TaskType, BaseFrameworkMutableEntity<ActivityType>, ActivityType>(taskType, new FrameworkEntity<ActivityType>(domainCustomActivityType), partial, null);
                 // A partial update that sends no name skips the duplicate check. The type's own id
@@ -327,8 +331,6 @@ namespace act.web.api.Services
                 framework.Activities.UpdateCustomActivityType(domainCustomActivityType, taskType.IsActive ?? domainCustomActivityType.IsActive, historyTypes.ToArray());
                 if (!partial || taskType.HistoryTypes != null)
                 {
-                    // This throws ArgumentNullException for a full update with no HistoryTypes,
-                    // after the first framework update has already been saved.
                     historyTypes = this.GetBareCustomHistoryTypesFromClearHistoryTypes(taskType.HistoryTypes, domainCustomActivityType.Name);//Overwrite the default clear history type values.
                 }
                 framework.Activities.UpdateCustomActivityType(domainCustomActivityType, taskType.IsActive ?? domainCustomActivityType.IsActive, historyTypes.ToArray());

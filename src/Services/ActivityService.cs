@@ -1568,13 +1568,8 @@ namespace act.web.api.Services
                 var activityType = framework.Activities.GetActivityTypes().ToList().FirstOrDefault(t => t.ActivityTypeId.Equals(sourceActivity.ActivityTypeId));
                 if (activityType != null)
                 {
-                    // Type and priority are written only when partial is false. On a partial
-                    // update a changed ID or name is looked up but not applied.
-                    if (!partial)
-                    {
-                        if (targetActivity.Type.ActivityTypeId != activityType.ActivityTypeId)
-                            targetActivity.Type = activityType;
-                    }
+                    if (targetActivity.Type.ActivityTypeId != activityType.ActivityTypeId)
+                        targetActivity.Type = activityType;
                 }
             }
             else if (sourceActivity.ChangedProperties.Contains(nameof(BaseActivity<TModel>.ActivityTypeName)))
@@ -1587,11 +1582,8 @@ namespace act.web.api.Services
 
                 if (activityType != null)
                 {
-                    if (!partial)
-                    {
-                        if (targetActivity.Type.Name != activityType.Name)
-                            targetActivity.Type = activityType;
-                    }
+                    if (targetActivity.Type.Name != activityType.Name)
+                        targetActivity.Type = activityType;
                 }
             }
 
@@ -1604,11 +1596,8 @@ namespace act.web.api.Services
 
                 if (activityPriority != null)
                 {
-                    if (!partial)
-                    {
-                        if (targetActivity.Priority.Id != activityPriority.Id)
-                            targetActivity.Priority = activityPriority;
-                    }
+                    if (targetActivity.Priority.Id != activityPriority.Id)
+                        targetActivity.Priority = activityPriority;
                 }
                 // Returning here skips the name lookup, so a changed priority ID wins over a
                 // changed priority name.
@@ -1624,11 +1613,8 @@ namespace act.web.api.Services
 
                 if (activityPriority != null)
                 {
-                    if (!partial)
-                    {
-                        if (targetActivity.Priority.Name != activityPriority.Name)
-                            targetActivity.Priority = activityPriority;
-                    }
+                    if (targetActivity.Priority.Name != activityPriority.Name)
+                        targetActivity.Priority = activityPriority;
                 }
             }
         }

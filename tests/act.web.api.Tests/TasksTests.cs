@@ -82,9 +82,9 @@ namespace act.web.api.Tests
             task["subject"] = "Replaced " + id;
             task["activityTypeId"] = 1;
             Assert.Equal(HttpStatusCode.OK, site.Send("PUT", "api/tasks/" + id, task).StatusCode);
-            Assert.Equal(HttpStatusCode.OK, site.Send("PATCH", "api/tasks/" + id, new { Details = "patched" }).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, site.Send("PATCH", "api/tasks/" + id, new { Details = "patched", ActivityPriorityName = "Low" }).StatusCode);
             var changed = site.Get("api/tasks/" + id);
-            Assert.Equal(new[] { "Replaced " + id, "Call", "patched" }, new[] { (string)changed["subject"], (string)changed["activityTypeName"], (string)changed["details"] });
+            Assert.Equal(new[] { "Replaced " + id, "Call", "patched", "Low" }, new[] { (string)changed["subject"], (string)changed["activityTypeName"], (string)changed["details"], (string)changed["activityPriorityName"] });
 
             var other = (string)PostTask(new DateTime(2028, 3, 2, 9, 0, 0, DateTimeKind.Utc), uri: $"api/organizers/{Jane}/tasks")["id"];
             Assert.Equal(Jane, (Guid)site.Get("api/tasks/" + other)["organizerId"]);

@@ -299,6 +299,9 @@ namespace act.web.api.Services {
         }
       }
 
+      if (errors.Count > 0)
+        throw new ModelStateException("Model validation exceptions") {ModelState = errors};
+
       return null;
     }
 

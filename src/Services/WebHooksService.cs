@@ -332,17 +332,22 @@ namespace act.web.api.Services {
       var start     = result.Index + result.Length;
       var hasFilter = start > 0 && filter.Substring(start, 1) != ")";
       var and       = hasFilter ? " and " : string.Empty;
+      // The user's filter is wrapped whole, so the condition below covers every term of it.
+      if (hasFilter) {
+        start  = result.Index + "$filter=".Length;
+        filter = filter.Insert(start, "(") + ")";
+      }
 
       switch (trigger) {
         case TriggerEvents.On:
-          var startTime = DateTimeOffset.Now.Subtract(new TimeSpan(30, 0, 0, 0));
-          filter = filter.Insert(start, $"(leadMinutes gt 0) and (startTime ge {startTime:yyyy-MM-ddTHH:mm:sszzz}){and}");
+          var startTime = DateTimeOffset.UtcNow.Subtract(new TimeSpan(30, 0, 0, 0));
+          filter = filter.Insert(start, $"(leadMinutes gt 0) and (startTime ge {startTime:yyyy-MM-ddTHH:mm:ssZ}){and}");
           break;
         case TriggerEvents.Created:
-          filter = filter.Insert(start, $"({FieldCreated(monitor)} gt {DateTimeOffset.Now:yyyy-MM-ddTHH:mm:sszzz}){and}");
+          filter = filter.Insert(start, $"({FieldCreated(monitor)} gt {DateTimeOffset.UtcNow:yyyy-MM-ddTHH:mm:ssZ}){and}");
           break;
         case TriggerEvents.Edited:
-          filter = filter.Insert(start, $"({FieldEdited(monitor)} gt {DateTimeOffset.Now:yyyy-MM-ddTHH:mm:sszzz}){and}");
+          filter = filter.Insert(start, $"({FieldEdited(monitor)} gt {DateTimeOffset.UtcNow:yyyy-MM-ddTHH:mm:ssZ}){and}");
           break;
       }
         

@@ -409,8 +409,8 @@ namespace act.web.api.Services {
             if (webhook.ChangedProperties.Contains("QueryOption"))
               app.QueryOption        = webhook.QueryOption;
 
-            app.QueryId         = webhook.QueryOption.Get64BitHashCode();
-            app.ResourceUrl     = ResourceUrl(webhook.Monitor, webhook.TriggerEvent, url, webhook.MonitorName, webhook.QueryOption);
+            app.QueryId         = app.QueryOption.Get64BitHashCode();
+            app.ResourceUrl     = ResourceUrl(app.Monitor, app.TriggerEvent, url, webhook.MonitorName ?? app.MonitorName, app.QueryOption);
           }
 
           if (!partial || webhook.ChangedProperties.Contains("Description")) 

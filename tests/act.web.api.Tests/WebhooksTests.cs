@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
+using act.web.api.Webhooks.Schema;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static act.web.api.Tests.Shared;
@@ -89,6 +91,28 @@ namespace act.web.api.Tests
             var put = site.Client.PutAsync("api/webhooks/" + id, Json(new { monitor = "contact", triggerEvent = "On", queryOption = "$filter=(lastName eq '" + description + " put')", callbackUrl = "http://127.0.0.1:9/other", callbackToken = "secret", description = description + " put" })).Result;
             Assert.Equal(HttpStatusCode.BadRequest, put.StatusCode);
             Assert.Equal(description, (string)JObject.Parse(site.Client.GetStringAsync("api/webhooks/" + id).Result)["description"]);
+            site.Client.DeleteAsync("api/webhooks/" + id).Wait();
+        }
+
+        [Fact]
+        public void TheStoredResourceUrlCoversTheWholeFilterAndKeepsItThroughAPatch()
+        {
+            var description = "url " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var created = site.Client.PostAsync("api/webhooks", Json(new { monitor = "activity", triggerEvent = "Created", queryOption = "$filter=(regarding eq '" + description + "') or (regarding eq 'other')", callbackUrl = "http://127.0.0.1:9/hook", callbackToken = "secret", description })).Result;
+            var id = (Guid)JObject.Parse(created.Content.ReadAsStringAsync().Result)["id"];
+            string Filter()
+            {
+                using (var db = new WebhookContext())
+                {
+                    var url = db.Registrations.Single(r => r.Id == id).ResourceUrl;
+                    return WebUtility.UrlDecode(url.Substring(url.IndexOf("&$filter=") + "&$filter=".Length));
+                }
+            }
+            var expected = @"^\(\w+ gt \d{4}-\d\d-\d\dT\d\d:\d\d:\d\d(Z|[+-]\d\d:\d\d)\) and \(\(regarding eq '" + description + @"'\) or \(regarding eq 'other'\)\)$";
+
+            Assert.Matches(expected, Filter());
+            Assert.Equal(HttpStatusCode.OK, site.Send("PATCH", "api/webhooks/" + id, new { triggerEvent = "Edited" }).StatusCode);
+            Assert.Matches(expected, Filter());
             site.Client.DeleteAsync("api/webhooks/" + id).Wait();
         }
 

@@ -350,9 +350,10 @@ namespace act.web.api.Services
 
             // Preferences are saved from the incoming model, not from result. A partial update
             // without DefaultPreferences leaves result.DefaultPreferences as mapped and writes no
-            // preferences.
+            // preferences; a full update without them writes the defaults, as a create does.
             if (!partial || taskType.DefaultPreferences != null)
             {
+                taskType.DefaultPreferences = taskType.DefaultPreferences ?? new TaskDefaultPreferences();
                 result.DefaultPreferences = this.TaskPreferencesService.UpdateTaskPreferences(taskType, userId, framework)?.DefaultPreferences;
             }
 

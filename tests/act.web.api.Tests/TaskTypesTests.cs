@@ -34,6 +34,7 @@ namespace act.web.api.Tests
 
             Assert.NotEqual(HttpStatusCode.OK, site.Send("PUT", $"api/task-types/{id}", new { Id = id, Name = name + " lost", Description = "second", DefaultPreferences }).StatusCode);
             Assert.Equal(name, (string)Read(site.Send("GET", $"api/task-types/{id}"))["name"]);
+            Assert.Equal(HttpStatusCode.OK, site.Send("PUT", $"api/task-types/{id}", new { Id = id, Name = name, Description = "first", HistoryTypes = new object[0] }).StatusCode);
             Assert.Equal(HttpStatusCode.OK, site.Send("PUT", $"api/task-types/{id}", new { Id = id, Name = name + " put", Description = "second", HistoryTypes = new object[0], DefaultPreferences }).StatusCode);
             Assert.Equal(HttpStatusCode.OK, site.Send("PATCH", $"api/task-types/{id}", new { Id = id, Description = "third" }).StatusCode);
             var batch = Read(site.Send("PATCH", "api/task-types/batch", new[] { new { Id = id, IsActive = false } })).Single();

@@ -308,7 +308,12 @@ namespace act.web.api.Services
             var result = new List<Feature>();
             // Unlike GetAvaiableFeatures, this lists every feature of the user's own role, not
             // just those in the ID list.
-            var permissions = framework.Users.GetUser(userId).Role.Permissions;
+            var user = framework.Users.GetUser(userId);
+            if (user == null)
+            {
+                return null;
+            }
+            var permissions = user.Role.Permissions;
             while (permissions.MoveNext())
             {
                 var feature = (FrameworkFeature)permissions.Current;

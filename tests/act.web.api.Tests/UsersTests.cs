@@ -105,6 +105,7 @@ namespace act.web.api.Tests
             Assert.Equal(new[] { ApiAccess }, site.Get("api/users/" + Jane + "/permissions").Select(p => (string)p["id"]));
             Assert.Equal("Integration", (string)site.Get("api/users/" + Jane + "/permissions/" + ApiAccess)["category"]["name"]);
             Assert.Equal(HttpStatusCode.NotFound, site.Client.GetAsync("api/users/" + Jane + "/permissions/" + AdministerUsers).Result.StatusCode);
+            Assert.Empty(site.Get("api/users/" + Guid.NewGuid() + "/permissions"));
             Assert.Equal(HttpStatusCode.BadRequest, site.Client.GetAsync("api/users/" + Guid.Empty + "/permissions").Result.StatusCode);
         }
     }

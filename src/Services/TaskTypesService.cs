@@ -305,7 +305,9 @@ namespace act.web.api.Services
                 // A full update needs the HistoryTypes list, as a create does. It is refused here,
                 // before anything is mapped or saved.
                 if (!partial && taskType.HistoryTypes == null)
+                {
                     throw new ArgumentNullException(nameof(taskType.HistoryTypes));
+                }
                 List<BareCustomHistoryType> historyTypes = this.GetBareCustomHistoryTypesForCustomActivityType(framework, domainCustomActivityType);
                 mappers[typeof(TaskType)].MapToWithoutCustomFields<TaskType, BaseFrameworkMutableEntity<ActivityType>, ActivityType>(taskType, new FrameworkEntity<ActivityType>(domainCustomActivityType), partial, null);
                 // A partial update that sends no name skips the duplicate check. The type's own id

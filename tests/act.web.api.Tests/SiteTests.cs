@@ -98,7 +98,12 @@ namespace act.web.api.Tests
         {
             public List<object> Objects { get; } = new List<object>();
 
-            public void MarshaledObject(object obj, ObjRef or) => Objects.Add(obj);
+            /// <summary>The test runner marshals its own objects across domains meanwhile; those are not the site's.</summary>
+            public void MarshaledObject(object obj, ObjRef or)
+            {
+                if (!obj.GetType().Assembly.GetName().Name.StartsWith("xunit", StringComparison.OrdinalIgnoreCase))
+                    Objects.Add(obj);
+            }
 
             public void UnmarshaledObject(object obj, ObjRef or)
             {
